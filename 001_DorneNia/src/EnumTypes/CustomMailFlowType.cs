@@ -1,0 +1,9 @@
+namespace DorneNia.EnumTypes
+{
+    public enum CustomMailFlowType
+    {
+        Internal,
+        ForcedTls,
+        AssumeTlsTrue
+    }
+}

@@ -1,0 +1,11 @@
+namespace DorneNia.EnumTypes
+{
+    public enum DescriptionType
+    {
+        Text,
+        Boolean,
+        Integer,
+        Double,
+        SecureString
+    }
+}

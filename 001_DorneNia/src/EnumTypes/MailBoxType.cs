@@ -1,0 +1,16 @@
+namespace DorneNia.EnumTypes
+{
+    public enum MailBoxType
+    {
+        SystemMailBox,
+        SecuredDefaultTunnelMailBox,
+        SecuredMailBox,
+        RedistributionMailBox,
+        AutoReplyMailBox,
+        AutoReplyDomainMailBox,
+        DefaultRelay,
+        Relay,
+        SecuredTemplate,
+        SystemMailBoxAlternative
+    }
+}

@@ -1,0 +1,12 @@
+namespace DorneNia.Types
+{
+    /// <summary>
+    /// Names the alert period.
+    /// </summary>
+    public enum TriggerType
+    {
+        PerDay,
+        PerWeek,
+        PerMonth
+    }
+}

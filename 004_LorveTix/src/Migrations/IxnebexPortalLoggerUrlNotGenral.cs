@@ -1,0 +1,24 @@
+namespace LorveTix.Migrations
+{
+    using System.Data.Entity.Migrations;
+    
+    public partial class IxnebexPortalLoggerUrlNotGenral : DbMigration
+    {
+        public override void Up()
+        {
+            // Gives each non-Default customer its own copy of Default's parameter 194; without a
+            // Default row, nothing is inserted.
+            Sql(@"INSERT INTO SystemParameters (ParameterType, Customer, Value)
+SELECT 194, customer.Alias, spgeneral.Value
+FROM CustomerConfigurations customer
+LEFT JOIN SystemParameters spgeneral on spgeneral.ParameterType=194 and spgeneral.Customer = 'Default'
+WHERE customer.Alias!='Default' and spgeneral.Customer is not null",false);
+        }
+        
+        public override void Down()
+        {
+            // The Default row stays; customer copies go, edited or not.
+            Sql("DELETE FROM SystemParameters WHERE ParameterType=194 and Customer !=  'Default'", false);
+        }
+    }
+}
