@@ -11,12 +11,14 @@ namespace DalraRix
 {
     public static class RestSharpHelper
     {
-        public static RestClient Create(string url, X509Certificate2 cert, TimeSpan? timeout, string networkIpAddress)
+        public static RestClient Create(string url, X509Certificate2 cert, TimeSpan? timeout = null, string networkIpAddress = null)
         {
             // Null, empty or whitespace means no local binding; any other text must parse as an IP
             // address or IPAddress.Parse throws FormatException.
             return Create(url, cert, timeout, string.IsNullOrWhiteSpace(networkIpAddress) ? null : IPAddress.Parse(networkIpAddress));
         }
+
+        public static RestClient Create(string url, TimeSpan? timeout = null, IPAddress bindAddress = null) => Create(url, (X509Certificate2)null, timeout, bindAddress);
 
         public static RestClient Create(string url, string username, string password, TimeSpan? timeout, string networkIpAddress)
         {
@@ -90,9 +92,9 @@ namespace DalraRix
             return httpClient;
         }
 
-        public static StandardSocketsHttpHandler CreateStandardSocketsHttpHandler(IPAddress networkIpAddress, X509Certificate2 cert)
+        public static SocketsHttpHandler CreateStandardSocketsHttpHandler(IPAddress networkIpAddress, X509Certificate2 cert)
         {
-            var clientHandler = new StandardSocketsHttpHandler()
+            var clientHandler = new SocketsHttpHandler()
             {
                 ConnectCallback = async (context, cancellationToken) =>
                 {

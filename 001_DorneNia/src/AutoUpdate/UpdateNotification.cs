@@ -42,7 +42,7 @@ namespace DorneNia.AutoUpdate
                            NewVersion + " (current version is " + PreviousVersion + ")";
             }
             string bodyE = includeDescription ? "<p>" + theThing + "</p>" : "";
-            return string.Format(htmlTemplate, bodyE);
+            return string.Format(htmlTemplate, bodyE + release);
         }
     }
 }

@@ -188,7 +188,7 @@ namespace DorneNia.AutoUpdate
 
             foreach (var directory in Directory.EnumerateDirectories(sourcePath))
             {
-                var directoryName = directory.Replace(sourcePath + "\\", "");
+                var directoryName = Path.GetFileName(directory);
                 var destinationDir = Path.Combine(destinationPath, directoryName);
                 if (!Directory.Exists(destinationDir))
                 {

@@ -6,6 +6,7 @@ namespace DorneNia.EnumTypes
         Boolean,
         Integer,
         Double,
-        SecureString
+        SecureString,
+        PathMustExistInFileSystemOnHost
     }
 }

@@ -485,5 +485,7 @@ namespace DorneNia.EnumTypes
         /// </summary>
         [DefaultDescription(Description = "#NGDPORMITDK# beskeden er for stor til at levere i funktionspostkassen #SECUREMAILBOX# og samtidig også for stor til at levere i organisationens hovedpostkasse #MAINSECUREMAILBOX#. Da den ikke kunne leveres i løbet af de sidste 8 dage vil den blive leveret i portalen #NGDPORMITDKPORTAL# og ikke forsøgt leveret mere. Du skal kontakte din mail-administrator med det samme og sikre at funktionspostkassen #SECUREMAILBOX# samt organisationens hovedpostkasse #MAINSECUREMAILBOX# fremover tillader modtagelse af mail på op til 150 MB.")]
         MsgReceiveMemoOrganisationMailboxDeliveryNotPossibleBody = 183,
+        [DefaultDescription(Description = "Mailen kunne ikke håndteres, da modtagerens postkasse ikke findes i IXNEBEX systemets opsætning.")]
+        ImapErrorMailboxNotFoundInIxnebexDatabase = 184,
     }
 }

@@ -6,6 +6,7 @@ namespace DorneNia.EnumTypes
     public enum ReceiptMailRecipient
     {
         OriginalFrom,
-        From
+        From,
+        BOTH
     }
 }

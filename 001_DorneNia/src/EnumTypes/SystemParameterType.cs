@@ -657,5 +657,11 @@ namespace DorneNia.EnumTypes
         MitDkMaxLimitationHeaderWaitTimeInSeconds = 283,
         [DefaultDescription(Description = "true", DescriptionType = DescriptionType.Boolean, ValidValues = "true;false")]
         TlsInboundMailAddSignatureInfoAttachment = 284,
+        [DefaultDescription(Description = "", RegExFilter = "\n|\r")]
+        SmtpServer = 285,
+        [DefaultDescription(Description = "", DescriptionType = DescriptionType.SecureString, RegExFilter = "\n|\r")]
+        SmtPassword = 286,
+        [DefaultDescription(Description = "false", DescriptionType = DescriptionType.Boolean, ValidValues = "true;false")]
+        OverrideRegularSendMail = 287,
     }
 }

@@ -9,6 +9,10 @@ namespace DorneNia.Exceptions
             MailMessage = mailMessage;
         }
 
+        public IxnebexSystemException(string message) : base(message)
+        {
+        }
+
         public IxnebexSystemException(string message, string mailMessage) : base(message)
         {
             MailMessage = mailMessage;

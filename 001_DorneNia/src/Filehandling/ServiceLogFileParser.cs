@@ -1,3 +1,4 @@
+using DorneNia.Container;
 using DorneNia.Extensions;
 using DorneNia.Types;
 using System;
@@ -22,6 +23,7 @@ namespace DorneNia.Filehandling
         public string Version { get; set; }
     }
 
+    [Service(typeof(IServiceLogFileParser))]
     public class ServiceLogFileParser : IServiceLogFileParser
     {
         /// <summary>
@@ -42,7 +44,7 @@ namespace DorneNia.Filehandling
         public List<LogEntry> GetLogEntries(DateTime from, DateTime to, List<Customer> customers, Int32 maxEntries)
         {
             List<LogEntry> entries = new List<LogEntry>();
-            string logFileDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Calvevel\Log");
+            string logFileDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Calvevel", "Log");
 
             // A customer with a null alias stands for the general log.
             Customer defaultCustomer = customers.FirstOrDefault(c => c.Alias == null);

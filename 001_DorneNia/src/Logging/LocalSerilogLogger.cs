@@ -87,7 +87,7 @@ namespace DorneNia.Logging
 
             if (!localCustomerLoggers.ContainsKey(filePart))
             {
-                string folderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Calvevel\Log");
+                string folderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Calvevel", "Log");
                 // Because we didn't have full customer alias on the general log on installation we are using the general log
 
                 if (filePart == "general")

@@ -31,7 +31,7 @@ namespace DorneNia.Logging
             // Web hosts keep their assemblies under bin, so the config is looked for there.
             // Without the file, log4net falls back to the application config.
             var basePath = System.AppDomain.CurrentDomain.BaseDirectory;
-            var logFileConfig = isWeb ? System.IO.Path.Combine(basePath, "bin\\Logging\\log4net.config") : System.IO.Path.Combine(basePath, "Logging\\log4net.config");
+            var logFileConfig = isWeb ? System.IO.Path.Combine(basePath, "bin", "Logging", "log4net.config") : System.IO.Path.Combine(basePath, "Logging", "log4net.config");
 
             // Must be set before Configure so the config can expand the logFileLocation property.
             log4net.GlobalContext.Properties["logFileLocation"] = logfile;

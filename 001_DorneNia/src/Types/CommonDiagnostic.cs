@@ -23,5 +23,6 @@ namespace DorneNia.Types
         public bool CheckReadMails { get; set; }
         public bool IncludeAttachmentDetails { get; set; }
         public bool IncludeCvrCprLookupInfo { get; set; }
+        public bool IsActive { get; set; }
     }
 }

@@ -16,6 +16,8 @@ namespace DorneNia.Types
         AtpToken,
         InvalidOutboundOnbehalf,
         NgDpDeliveryNdr,
-        MitdkDeliveryNdr
+        MitdkDeliveryNdr,
+        CalendarInvite,
+        Tunnelmail
     }
 }

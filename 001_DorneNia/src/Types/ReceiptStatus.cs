@@ -18,6 +18,10 @@ namespace DorneNia.Types
         [EnumMember(Value = "INVALID")]
         Invalid,
         [EnumMember(Value = "RECEIVED")]
-        Received
+        Received,
+        [EnumMember(Value = "ERROR")]
+        Error,
+        [EnumMember(Value = "CONTENT_FILE_TOO_LARGE")]
+        ContentFileTooLarge
     }
 }

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Castle.Windsor;
+using DalraRix;
+using DorneNia.Container;
+using DorneNia.Filehandling;
+using DorneNia.Logging;
+using DorneNia.Types;
+using Newtonsoft.Json;
+
+namespace Backend
+{
+    /// <summary>
+    /// The back end's start: sets up logging and the container, then runs one command.
+    /// </summary>
+    public static class Program
+    {
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// Component name of the local per-customer logs; ServiceLogFileParser reads only its files.
+        /// </summary>
+        public const string Component = "IXNEBEXService";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max]");
+                return 2;
+            }
+
+            InitializeLogging();
+            Logger.Info($"Backend started: {string.Join(" ", args)}");
+            LocalSerilogLogger.Information(null, "Backend started: {Command}", args[0]);
+
+            using (var container = CreateContainer())
+            {
+                try
+                {
+                    switch (args[0])
+                    {
+                        case "logs":
+                            return Logs(container, args);
+                        default:
+                            Console.Error.WriteLine($"Unknown command: {args[0]}");
+                            return 2;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Error($"Command {args[0]} failed", e);
+                    Console.Error.WriteLine(e.Message);
+                    return 1;
+                }
+            }
+        }
+
+        /// <summary>
+        /// log4net from Logging/log4net.config beside the program, and the local per-customer logs.
+        /// </summary>
+        public static void InitializeLogging()
+        {
+            string logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Calvevel", "Log");
+            LogHelper.Initialize(Path.Combine(logFolder, "Backend.log"));
+            LocalSerilogLogger.Initialize(Component);
+        }
+
+        /// <summary>
+        /// The container with every [Service] of the parts in the build.
+        /// </summary>
+        public static WindsorContainer CreateContainer()
+        {
+            var container = new WindsorContainer();
+            new ComponentRegistrar()
+                .WindsorSelfRegistrar(container)
+                .AutoRegisterFromAssemblyOf<FileService>(container)
+                .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
+            return container;
+        }
+
+        /// <summary>
+        /// The customers whose logs are known: the default customer (the general log).
+        /// </summary>
+        private static List<Customer> KnownCustomers()
+        {
+            return new List<Customer> { new Customer { Name = "general" } };
+        }
+
+        private static int Logs(IWindsorContainer container, string[] args)
+        {
+            DateTime from = DateTime.Parse(args[1]).ToUniversalTime();
+            DateTime to = DateTime.Parse(args[2]).ToUniversalTime();
+            int max = args.Length > 3 ? int.Parse(args[3]) : 1000;
+
+            var entries = container.Resolve<IServiceLogFileParser>().GetLogEntries(from, to, KnownCustomers(), max);
+            Console.WriteLine(JsonConvert.SerializeObject(entries, Formatting.Indented));
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Backend;
+using DorneNia.AutoUpdate;
+using DorneNia.Conversion;
+using DorneNia.Extensions;
+using DorneNia.Filehandling;
+using DorneNia.Logging;
+using DorneNia.Types;
+using DorneNia.Validation;
+using Xunit;
+
+namespace Backend.Tests
+{
+    public class DorneNiaTests
+    {
+        [Fact]
+        public void LocalLogsAreWrittenAndReadBackPerCustomer()
+        {
+            Program.InitializeLogging();
+            string alias = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var customer = new Customer { Alias = alias, Name = "Test " + alias, LogSubFolder = "sub" + alias };
+            LocalSerilogLogger.SetupMapping(alias, new NameAndFolder { Name = customer.NameForFilePart, SubFolder = customer.LogSubFolder });
+            LocalSerilogLogger.Information(alias, "first line {Value}", 42);
+            LocalSerilogLogger.Error(new InvalidOperationException("boom"), alias, "second line");
+
+            var parser = Program.CreateContainer().Resolve<IServiceLogFileParser>();
+            var customers = new List<Customer> { customer };
+            List<LogEntry> entries = parser.GetLogEntries(DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1), customers, 100);
+
+            Assert.Equal(2, entries.Count);
+            Assert.All(entries, e => Assert.Equal(customer.Name, e.CustomerName));
+            Assert.Contains("first line 42", entries[0].Message);
+            Assert.Equal("Error", entries[1].LogLevel);
+            Assert.Contains("boom", entries[1].Message);
+            Assert.Single(parser.GetLogEntries(DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1), customers, 1));
+            Assert.Empty(parser.GetLogEntries(DateTime.UtcNow.AddHours(-3), DateTime.UtcNow.AddHours(-2), customers, 100));
+        }
+
+        [Theory]
+        [InlineData("anne.hansen@firma.dk", true)]
+        [InlineData("Ærø.Øster@ø-post.dk", true)]
+        [InlineData(".anne@firma.dk", false)]
+        [InlineData("anne.@firma.dk", false)]
+        [InlineData("anne@firma", false)]
+        [InlineData(" ", false)]
+        public void EmailValidationRules(string mail, bool valid)
+        {
+            Assert.Equal(valid, EmailValidation.IsValid(mail));
+        }
+
+        [Theory]
+        [InlineData("firma.dk", true)]
+        [InlineData("mail.firma.co.uk", true)]
+        [InlineData("firma", false)]
+        [InlineData("firma.dk1", false)]
+        [InlineData("", false)]
+        public void DomainValidationRules(string domain, bool valid)
+        {
+            Assert.Equal(valid, DomainValidation.IsValid(domain));
+        }
+
+        [Fact]
+        public void ConvertGuidRoundTripsAndRefusesTextThatDoesNotFit()
+        {
+            Guid[] guids = ConvertGuid.Convert("anne.hansen@firma.dk", 2);
+            Assert.Equal(2, guids.Length);
+            Assert.Equal("anne.hansen@firma.dk", ConvertGuid.Convert(guids));
+            Assert.Null(ConvertGuid.Convert("this text is far too long for one guid", 1));
+            Assert.Null(ConvertGuid.Convert((Guid[])null));
+        }
+
+        [Fact]
+        public void StringExtensionsRecogniseEncryptionFormats()
+        {
+            Assert.True((Convert.ToBase64String(new byte[16]) + "#iv#" + Convert.ToBase64String(new byte[32])).IsAesEncryptedWithIv());
+            Assert.False((Convert.ToBase64String(new byte[8]) + "#IV#" + Convert.ToBase64String(new byte[32])).IsAesEncryptedWithIv());
+            Assert.False(Convert.ToBase64String(new byte[32]).IsAesEncryptedWithIv());
+
+            Assert.True(Convert.ToBase64String(new byte[32]).IsEncryptedBase64());
+            Assert.False(Convert.ToBase64String(new byte[20]).IsEncryptedBase64());
+            Assert.False("not base64!".IsEncryptedBase64());
+
+            Assert.True(new string('a', 64).IsHexEncrypted());
+            Assert.False(new string('a', 40).IsHexEncrypted());
+            Assert.True(("\u200E" + new string('F', 40)).IsThumbprint());
+            Assert.False(new string('g', 40).IsThumbprint());
+        }
+
+        [Fact]
+        public void StringExtensionsHelpers()
+        {
+            Assert.Equal("firma.dk", "anne@firma.dk".GetMailDomain());
+            Assert.Null("a@b@c".GetMailDomain());
+            Assert.Equal("cpr 010203xxxx og 040506-xxxx", "cpr 0102031234 og 040506-5678".HideLast4ValuesInCpr());
+            Assert.Equal("#010203xxxx#", "#0102031234#".HideLast4ValuesInCpr("#"));
+            Assert.Equal("pdf", "Report.PDF".GetFileExtension());
+            Assert.Equal(string.Empty, "README".GetFileExtension());
+            Assert.True("abc".ContainsOnlyCharacters("a-c"));
+            Assert.False("abd".ContainsOnlyCharacters("a-c"));
+        }
+
+        [Fact]
+        public void DateTimeFloorAndCeiling()
+        {
+            var time = new DateTime(2026, 3, 1, 10, 47, 12, DateTimeKind.Utc);
+            Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc), time.Floor(TimeSpan.FromHours(1)));
+            Assert.Equal(new DateTime(2026, 3, 1, 11, 0, 0, DateTimeKind.Utc), time.Ceiling(TimeSpan.FromHours(1)));
+            Assert.Equal(time, time.Floor(TimeSpan.Zero));
+            Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0), new DateTime(2026, 3, 1, 10, 0, 0).Ceiling(TimeSpan.FromHours(1)));
+        }
+
+        [Fact]
+        public void FileServiceWritesAndReads()
+        {
+            var fileService = Program.CreateContainer().Resolve<IFileService>();
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "a", "b");
+            Assert.False(fileService.DirectoryExist(folder));
+            fileService.CreateDirectoryIfNotExist(folder);
+            string file = Path.Combine(folder, "x.txt");
+            fileService.WriteToFile(file, "indhold");
+            Assert.True(fileService.FileExist(file));
+            Assert.Equal("indhold", fileService.ReadFile(file));
+        }
+
+        [Fact]
+        public void UpdateNotificationHtmlHoldsDescriptionAndVersionList()
+        {
+            var notification = new UpdateNotification
+            {
+                PreviousVersion = "1.0",
+                NewVersion = "2.0",
+                ReleaseDateTime = new DateTime(2026, 5, 1, 12, 0, 0),
+                VersionInformation = new VersionInformation { VersionInfos = new List<VersionInfoItem> { new VersionInfoItem { Version = "2.0", Infos = new List<string> { "Ny funktion" } } } }
+            };
+
+            string updated = notification.CreateHtml(true, false);
+            Assert.Contains("<p>The IXNEBEX has been updated to version 2.0 (previous version was 1.0)</p>", updated);
+            Assert.Contains("<li><span>Ny funktion</span></li>", updated);
+            Assert.Contains("scheduled to be updated 2026-05-01 12:00:00Z", notification.CreateHtml(true, true));
+            Assert.DoesNotContain("updated to version", notification.CreateHtml(false, false));
+        }
+    }
+}
