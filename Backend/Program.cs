@@ -2,13 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Castle.MicroKernel.Lifestyle;
+using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using DalraRix;
 using DorneNia.Container;
 using DorneNia.Filehandling;
 using DorneNia.Logging;
 using DorneNia.Types;
+using JaltaRia.DataContext;
+using LorveTix.DataContext;
 using Newtonsoft.Json;
+using SyraVan.Crypto;
+using SyraVan.Validation;
 
 namespace Backend
 {
@@ -22,7 +28,7 @@ namespace Backend
         /// <summary>
         /// Component name of the local per-customer logs; ServiceLogFileParser reads only its files.
         /// </summary>
-        public const string Component = "IXNEBEXService";
+        public const string ComponentName = "IXNEBEXService";
 
         public static int Main(string[] args)
         {
@@ -32,6 +38,10 @@ namespace Backend
                 return 2;
             }
 
+            // The databases and their empty template live beside the program; files named on the
+            // command line are read from the caller's folder.
+            CallerDirectory = Environment.CurrentDirectory;
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             InitializeLogging();
             Logger.Info($"Backend started: {string.Join(" ", args)}");
             LocalSerilogLogger.Information(null, "Backend started: {Command}", args[0]);
@@ -40,6 +50,7 @@ namespace Backend
             {
                 try
                 {
+                    InitializeDatabases(container);
                     switch (args[0])
                     {
                         case "logs":
@@ -59,13 +70,18 @@ namespace Backend
         }
 
         /// <summary>
+        /// The folder the program was started from.
+        /// </summary>
+        public static string CallerDirectory { get; private set; }
+
+        /// <summary>
         /// log4net from Logging/log4net.config beside the program, and the local per-customer logs.
         /// </summary>
         public static void InitializeLogging()
         {
             string logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Calvevel", "Log");
             LogHelper.Initialize(Path.Combine(logFolder, "Backend.log"));
-            LocalSerilogLogger.Initialize(Component);
+            LocalSerilogLogger.Initialize(ComponentName);
         }
 
         /// <summary>
@@ -77,8 +93,24 @@ namespace Backend
             new ComponentRegistrar()
                 .WindsorSelfRegistrar(container)
                 .AutoRegisterFromAssemblyOf<FileService>(container)
+                .AutoRegisterFromAssemblyOf<CryptoService>(container)
+                .AutoRegisterFromAssemblyOf<IxnebexContext>(container)
+                .AutoRegisterFromAssemblyOf<LegalNotificationContext>(container)
                 .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
+            container.Register(Component.For<ICrlSettings>().ImplementedBy<SimpleCrlSettings>());
             return container;
+        }
+
+        /// <summary>
+        /// Creates or migrates the configuration and legal-notification databases.
+        /// </summary>
+        public static void InitializeDatabases(IWindsorContainer container)
+        {
+            using (container.BeginScope())
+            {
+                container.Resolve<IIxnebexContext>().Initialize(true);
+                container.Resolve<ILegalNotificationContext>().Initialize(true);
+            }
         }
 
         /// <summary>

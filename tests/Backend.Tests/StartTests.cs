@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Backend;
+using Castle.MicroKernel.Lifestyle;
 using Castle.Windsor;
 using Xunit;
 
@@ -13,6 +14,7 @@ namespace Backend.Tests
         public void ContainerResolvesEveryRegisteredService()
         {
             using (WindsorContainer container = Program.CreateContainer())
+            using (container.BeginScope())
             {
                 var services = container.Kernel.GetAssignableHandlers(typeof(object)).SelectMany(h => h.ComponentModel.Services).ToList();
                 Assert.NotEmpty(services);

@@ -17,6 +17,7 @@ using SyraVan.Extensions;
 using SyraVan.Validation;
 using Polly;
 using Exception = System.Exception;
+using StringBuilder = System.Text.StringBuilder;
 
 namespace SyraVan.Certificates {
     [Service(typeof(ICertificateService), Lifestyle = LifestyleType.Singleton)]

@@ -1,5 +1,4 @@
 using System;
-using DorneNia.Configuration;
 
 namespace SyraVan.ChilkatUtil
 {

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 
 namespace LorveTix.Repositories
 {
@@ -17,5 +20,17 @@ namespace LorveTix.Repositories
         TEntity GetById(params object[] id);
         void Insert(TEntity entity);
         void Delete(TEntity entity);
+        /// <summary>
+        /// The matching entities; the predicate runs in the database.
+        /// </summary>
+        List<TEntity> FindAll(Expression<Func<TEntity, bool>> predicate);
+        /// <summary>
+        /// Throws unless exactly one entity matches.
+        /// </summary>
+        TEntity FindSingle(Expression<Func<TEntity, bool>> predicate);
+        /// <summary>
+        /// Marks the entity as changed; saved with the context like the other operations.
+        /// </summary>
+        void Update(TEntity entity);
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using System.Linq.Expressions;
 using LorveTix.DataContext;
 
 namespace LorveTix.Repositories
@@ -48,6 +50,22 @@ namespace LorveTix.Repositories
         public void Delete(TEntity entity)
         {
             Entities.Remove(entity);
+        }
+
+        public List<TEntity> FindAll(Expression<Func<TEntity, bool>> predicate)
+        {
+            return GetAll().Where(predicate).ToList();
+        }
+
+        public TEntity FindSingle(Expression<Func<TEntity, bool>> predicate)
+        {
+            return GetAll().Single(predicate);
+        }
+
+        public void Update(TEntity entity)
+        {
+            // Attaches a detached entity too; the context behind the interface is a DbContext.
+            ((DbContext)Context).Entry(entity).State = EntityState.Modified;
         }
     }
 }

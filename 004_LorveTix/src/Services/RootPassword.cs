@@ -33,7 +33,7 @@ namespace LorveTix.Services
         public bool HasPassword()
         {
             var cryptedPassword = systemParameterRepository.GetById(SystemParameterType.RootPassword, "default");
-            var certId = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessCertificateThumprintOrRfc822Name, "default");
+            var certId = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessRfc822NameOrThumbprint, "default");
             // Both the encrypted password and the certificate identifier must exist and be
             // non-empty; either one alone cannot yield a usable password.
             return cryptedPassword != null && certId != null && !string.IsNullOrEmpty(cryptedPassword.Value) && !string.IsNullOrEmpty(certId.Value);
@@ -53,7 +53,7 @@ namespace LorveTix.Services
             var cryptedPassword = systemParameterRepository.GetById(SystemParameterType.RootPassword, "default").Value;
             // Both lookups read Value directly, so a missing parameter throws instead of returning
             // null. Call HasPassword first.
-            var certId = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessCertificateThumprintOrRfc822Name, "default").Value;
+            var certId = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessRfc822NameOrThumbprint, "default").Value;
             // Then the certificate id is used to decrypt the root password. The crypted password from the database is the second parameter.
             rootPassword = crypto.CertDecryptPassword(certId, cryptedPassword);
             // Later calls return this cached value without reading the database again, so changes
@@ -84,12 +84,12 @@ namespace LorveTix.Services
             // The value is encrypted with the certificate given to this call, not with the one
             // already stored. The certificate parameter is then updated to match.
             rootPasswordParameter.Value = crypto.CertEncryptPassword(ixnebexAccessRfc822NameOrThumbprint, password);
-            var ixnebexAccessRfc822NameOrThumbprintParameters = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessCertificateThumprintOrRfc822Name, "default");
+            var ixnebexAccessRfc822NameOrThumbprintParameters = systemParameterRepository.GetById(SystemParameterType.IxnebexAccessRfc822NameOrThumbprint, "default");
             if (ixnebexAccessRfc822NameOrThumbprintParameters == null)
             {
                 ixnebexAccessRfc822NameOrThumbprintParameters = new SystemParameter
                 {
-                    ParameterType = SystemParameterType.IxnebexAccessCertificateThumprintOrRfc822Name,
+                    ParameterType = SystemParameterType.IxnebexAccessRfc822NameOrThumbprint,
                     Customer = "default",
                 };
                 systemParameterRepository.Insert(ixnebexAccessRfc822NameOrThumbprintParameters);

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using JaltaRia.Entities;
-using JaltaRia.Migrations;
 using DorneNia.Container;
 using Castle.Core;
 
