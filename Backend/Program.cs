@@ -10,7 +10,9 @@ using DorneNia.Container;
 using DorneNia.Filehandling;
 using DorneNia.Logging;
 using DorneNia.Types;
+using DralaLix;
 using JaltaRia.DataContext;
+using LordeZa;
 using LorveTix.DataContext;
 using Newtonsoft.Json;
 using SyraVan.Crypto;
@@ -34,7 +36,7 @@ namespace Backend
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max]");
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], task <WorkTaskName> [file.json|-]");
                 return 2;
             }
 
@@ -55,6 +57,8 @@ namespace Backend
                     {
                         case "logs":
                             return Logs(container, args);
+                        case "task":
+                            return RunTask(container, args);
                         default:
                             Console.Error.WriteLine($"Unknown command: {args[0]}");
                             return 2;
@@ -96,6 +100,8 @@ namespace Backend
                 .AutoRegisterFromAssemblyOf<CryptoService>(container)
                 .AutoRegisterFromAssemblyOf<IxnebexContext>(container)
                 .AutoRegisterFromAssemblyOf<LegalNotificationContext>(container)
+                .AutoRegisterFromAssemblyOf<AddressLookupService>(container)
+                .AutoRegisterFromAssemblyOf<WorkManager>(container)
                 .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
             container.Register(Component.For<ICrlSettings>().ImplementedBy<SimpleCrlSettings>());
             return container;
@@ -114,11 +120,19 @@ namespace Backend
         }
 
         /// <summary>
-        /// The customers whose logs are known: the default customer (the general log).
+        /// The customers whose logs are known: the default customer (the general log) and every
+        /// customer in the database, each mapped to its own log file.
         /// </summary>
-        private static List<Customer> KnownCustomers()
+        public static List<Customer> KnownCustomers(IWindsorContainer container)
         {
-            return new List<Customer> { new Customer { Name = "general" } };
+            var customers = container.Resolve<IWorkManager>().Execute(new DralaLix.WorkTasks.GetAllCustomersWorkTask()).Customers;
+            foreach (Customer customer in customers)
+            {
+                LocalSerilogLogger.SetupMapping(customer.Alias, new NameAndFolder { Name = customer.NameForFilePart, SubFolder = customer.LogSubFolder });
+            }
+
+            customers.Insert(0, new Customer { Name = "general" });
+            return customers;
         }
 
         private static int Logs(IWindsorContainer container, string[] args)
@@ -127,8 +141,28 @@ namespace Backend
             DateTime to = DateTime.Parse(args[2]).ToUniversalTime();
             int max = args.Length > 3 ? int.Parse(args[3]) : 1000;
 
-            var entries = container.Resolve<IServiceLogFileParser>().GetLogEntries(from, to, KnownCustomers(), max);
+            var entries = container.Resolve<IServiceLogFileParser>().GetLogEntries(from, to, KnownCustomers(container), max);
             Console.WriteLine(JsonConvert.SerializeObject(entries, Formatting.Indented));
+            return 0;
+        }
+    
+        /// <summary>
+        /// Runs DralaLix.WorkTasks.&lt;name&gt; with the input properties read from the JSON file (or
+        /// standard input for "-") and prints the task's public properties as JSON.
+        /// </summary>
+        private static int RunTask(IWindsorContainer container, string[] args)
+        {
+            Type taskType = typeof(WorkManager).Assembly.GetType("DralaLix.WorkTasks." + args[1]);
+            if (taskType == null || !typeof(IWorkTask).IsAssignableFrom(taskType))
+            {
+                Console.Error.WriteLine($"Unknown work task: {args[1]}");
+                return 2;
+            }
+
+            string json = args.Length < 3 ? "{}" : args[2] == "-" ? Console.In.ReadToEnd() : File.ReadAllText(Path.Combine(CallerDirectory, args[2]));
+            object task = JsonConvert.DeserializeObject(json, taskType);
+            container.Resolve<IWorkManager>().Execute(task);
+            Console.WriteLine(JsonConvert.SerializeObject(task, Formatting.Indented));
             return 0;
         }
     }

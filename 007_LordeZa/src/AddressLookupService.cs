@@ -1,5 +1,4 @@
 using DorneNia.Exceptions;
-using DorneNia.Response;
 using DorneNia.Types;
 using DalraRix;
 using RestSharp;
@@ -8,10 +7,10 @@ using System.Collections.Generic;
 using DorneNia.Container;
 using DorneNia.Logging;
 using System.Linq;
-using DorneNia.Interface;
 using DorneNia.Extensions;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
 namespace LordeZa
@@ -37,7 +36,7 @@ namespace LordeZa
                         {
                             // Binding to this local address makes the service see the public
                             // address reached through that interface.
-                            Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, timeout: TimeSpan.FromMilliseconds(timeoutinms), bindAddress: i).ExecuteAsync<string>(new RestRequest("", Method.Get));
+                            Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, (X509Certificate2)null, TimeSpan.FromMilliseconds(timeoutinms), i).ExecuteAsync<string>(new RestRequest("", Method.Get));
                             // Wait does not cancel the request; a late task is left running and
                             // this address is treated as failed.
                             t.Wait(timeoutinms);
@@ -50,7 +49,7 @@ namespace LordeZa
                         }
                         catch (Exception e)
                         {
-                            LocalSerilogLogger.Error(e, message: "Failed to lookup External IpAdresses");
+                            LocalSerilogLogger.Error(e, null, "Failed to lookup External IpAdresses");
                             // On any failure the local address is still listed, with no external
                             // address.
                             results.Add(new IpAddressInfo() { LocalIpAddress = i.ToString() });
@@ -66,7 +65,7 @@ namespace LordeZa
                 {
                     // No bind address here, so the system's default route decides which interface
                     // is used.
-                    Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, timeout: TimeSpan.FromMilliseconds(timeoutinms)).ExecuteAsync<string>(new RestRequest("", Method.Get));
+                    Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, (X509Certificate2)null, TimeSpan.FromMilliseconds(timeoutinms), (IPAddress)null).ExecuteAsync<string>(new RestRequest("", Method.Get));
                     t.Wait(timeoutinms);
                     if (!t.IsCompleted)
                         throw new Exception("Task not complete within time");
@@ -80,7 +79,7 @@ namespace LordeZa
                 catch (Exception e)
                 {
                     // If this fails, the list is returned with no entry marked as default.
-                    LocalSerilogLogger.Error(e, message: "Failed to determine default ip address");
+                    LocalSerilogLogger.Error(e, null, "Failed to determine default ip address");
                 }
             }
             return results;

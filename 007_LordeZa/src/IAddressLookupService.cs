@@ -1,4 +1,3 @@
-using DorneNia.Interface;
 using DorneNia.Types;
 using System.Collections.Generic;
 

@@ -28,7 +28,7 @@ namespace DralaLix.MailboxFile
             this.cryptoService = cryptoService;
             // Both files live in the same per-user local application data folder, so each Windows
             // user has separate settings.
-            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Calvevel\IXNEBEX");
+            filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Calvevel", "IXNEBEX");
             mailBoxfileAndPath = Path.Combine(filePath, @"conf.sys");
             tunnelMailBoxfileAndPath = Path.Combine(filePath, @"TunnelMail.csv");
         }
@@ -60,7 +60,7 @@ namespace DralaLix.MailboxFile
                                         {
                                             return new MailBox
                                             {
-                                                MailBoxType = (index == 1) ? DorneNia.EnumTypes.MailBoxType.InSecure : (index == 0 ? DorneNia.EnumTypes.MailBoxType.Default : DorneNia.EnumTypes.MailBoxType.Secure),
+                                                MailBoxType = (index == 1) ? DorneNia.EnumTypes.MailBoxType.SecuredDefaultTunnelMailBox : (index == 0 ? DorneNia.EnumTypes.MailBoxType.SystemMailBox : DorneNia.EnumTypes.MailBoxType.SecuredMailBox),
                                                 DisplaySenderName = Parse<string>(mailboxItems, 0, true),
                                                 PasswordToMailAccount = Parse<string>(mailboxItems, 1, true),
                                                 Username = Parse<string>(mailboxItems, 2, true),

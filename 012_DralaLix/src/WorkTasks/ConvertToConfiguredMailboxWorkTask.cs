@@ -70,7 +70,7 @@ namespace DralaLix.WorkTasks
 
             //get example mailbox for configured mail account
             var exampleMailbox =
-                mailBoxRepository.GetAllByCustomer(Customer).SingleOrDefault(m => m.MailBoxType == MailBoxType.MailAccountConfiguredByUser);
+                mailBoxRepository.GetAllByCustomer(Customer).SingleOrDefault(m => m.MailBoxType == MailBoxType.SecuredTemplate);
 
             if (exampleMailbox == null)
             {
@@ -84,7 +84,7 @@ namespace DralaLix.WorkTasks
             newMb.MailAddress = maa.MailAddress;
             newMb.SmtpMailAddress = maa.MailAddress;
             newMb.InboundMailAliases = maa.InboundMailAliases;
-            newMb.MailBoxType = MailBoxType.LocalPop;
+            newMb.MailBoxType = MailBoxType.SecuredMailBox;
 
             // Clear store password property as it will not be in database
             newMb.SmtpPasswordToMailAccount = null;

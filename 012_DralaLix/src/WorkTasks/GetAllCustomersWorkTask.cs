@@ -64,7 +64,7 @@ namespace DralaLix.WorkTasks
                 if (string.IsNullOrWhiteSpace(customer.NetworkInterfaceIpAddress))
                 {
                     var nicOverride = parameters != null
-                        ? parameters.FirstOrDefault(s => s.ParameterType == SystemParameterType.NicOverride) 
+                        ? parameters.FirstOrDefault(s => s.ParameterType == SystemParameterType.NetworkInterfaceIpAddress) 
                         : null;
 
                     if (nicOverride != null && !string.IsNullOrWhiteSpace(nicOverride.Value))
@@ -76,7 +76,7 @@ namespace DralaLix.WorkTasks
                 // The disabled flag needs a value bool.TryParse accepts, such as "True" or
                 // "false"; anything missing or unparsable counts as not disabled.
                 var disabledBySystemParameter = parameters != null
-                    ? parameters.FirstOrDefault(s => s.ParameterType == SystemParameterType.StandaloneDisabled)?.Value
+                    ? parameters.FirstOrDefault(s => s.ParameterType == SystemParameterType.DisableCustomer)?.Value
                     : null;
 
                 if (!string.IsNullOrWhiteSpace(disabledBySystemParameter))

@@ -4,6 +4,7 @@ using LordeZa;
 using System.Collections.Generic;
 using System.Linq;
 using DorneNia.Types;
+using DorneNia.EnumTypes;
 using LorveTix.Repositories;
 using LorveTix.Services;
 
@@ -47,7 +48,7 @@ namespace DralaLix.WorkTasks
 
             // Null when no IpServiceUrl parameter exists; the null is passed on to the lookup
             // service unchanged.
-            var serviceUrl = task.Parameters.FirstOrDefault(p => p.SystemParameterType == SystemParameterType.IpServiceUrl)?.Value;
+            var serviceUrl = task.Parameters.FirstOrDefault(p => p.SystemParameterType == SystemParameterType.ExternalIpAddressLookupUrl)?.Value;
             // When no timeout is set, the lookup falls back to 500 ms.
             if (TimeoutInMs.HasValue)
             {

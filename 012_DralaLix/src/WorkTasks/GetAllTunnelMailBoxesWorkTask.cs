@@ -32,7 +32,7 @@ namespace DralaLix.WorkTasks
         {
 
             //Find all own mailboxes that either supports tunnelmail or is of the tunnelmail type (classic or keystore).
-            var allOwnTunnelmailBoxes = mailBoxRepository.GetAllByCustomer(Customer).Where(m => m.MailBoxType == MailBoxType.TunnelMail || (m.MailBoxType == MailBoxType.Mailbox && m.SupportTunnelmail)).ToList();
+            var allOwnTunnelmailBoxes = mailBoxRepository.GetAllByCustomer(Customer).Where(m => m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || (m.MailBoxType == MailBoxType.SecuredMailBox && m.SupportTunnelmail)).ToList();
 
             // Entries with a blank mailbox or domain are dropped; the address match ignores case.
             TunnelMailBoxs = (

@@ -44,7 +44,7 @@ namespace DralaLix.WorkTasks
                 // Starts at local midnight today, expressed in UTC.
                 var uduLastRun = currentLocalTime.Date.ToUniversalTime();
 
-                if (diagnosticConfig.TriggerType == TriggerType.Daily)
+                if (diagnosticConfig.TriggerType == TriggerType.PerDay)
                 {
                     // One diagnostic is sent per day, where the time is designatd by the TimesPrDay field, e.g. 8 means that diagnostic is send at the hour 00:00, 03:00, 06:00, .. 21:00
                     var pushInterval = 1440 / diagnosticConfig.TimesPrDay;
@@ -58,7 +58,7 @@ namespace DralaLix.WorkTasks
                         }
                     }
                 }
-                else if (diagnosticConfig.TriggerType == TriggerType.Weekly)
+                else if (diagnosticConfig.TriggerType == TriggerType.PerWeek)
                 {
                     // Weeks start on Monday; each case steps back to that Monday's local midnight.
                     switch (currentLocalTime.DayOfWeek)

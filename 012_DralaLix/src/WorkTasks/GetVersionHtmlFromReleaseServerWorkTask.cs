@@ -42,7 +42,7 @@ namespace DralaLix.WorkTasks
                 // Update settings are always read from the "default" customer.
                 var parameters = systemParameterRepository.GetAllByCustomer("default").ToList();
                 var versionUrl = GetParameterTypeValue(parameters, DorneNia.EnumTypes.SystemParameterType.IxnebexVersionInfoUrl);
-                var release = GetParameterTypeValue(parameters, DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateReleaseType);
+                var release = GetParameterTypeValue(parameters, DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateUrlUser);
                 var password = GetParameterTypeValue(parameters, DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateUrlPassword);
 
                 // The password is decrypted only if it looks encrypted and a root password exists;

@@ -80,7 +80,7 @@ namespace DralaLix.WorkTasks
                         StartTls = m.StartTls,
                         ImapStartTls = m.ImapStartTls,
                         Username = m.Username,
-                        ReceiptMailType = ReceiptMailType.NO_CONFIRMATIONS,
+                        ReceiptMailType = ReceiptMailType.None,
                         SuccessReceiptMailRecipient = ReceiptMailRecipient.BOTH,
                         ErrorReceiptMailRecipient = ReceiptMailRecipient.BOTH,
                         InboundAutoReply = m.InboundAutoReply,

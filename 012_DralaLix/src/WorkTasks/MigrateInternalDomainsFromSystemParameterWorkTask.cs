@@ -34,7 +34,7 @@ namespace DralaLix.WorkTasks
         public void Execute()
         {
             var dataUpdated = false;
-            systemParameterRepository.GetAllOfType(SystemParameterType.INTERNALDOMAINS).ForEach(s =>
+            systemParameterRepository.GetAllOfType(SystemParameterType.InternalDomains).ForEach(s =>
             {
                 var existingItems = customMailFlowEntityRepository.GetAllByCustomer(s.Customer);
                 // A blank parameter adds no records but is still deleted below.
@@ -54,12 +54,12 @@ namespace DralaLix.WorkTasks
                         // Skips domains the customer already has as INTERNAL, ignoring case, so
                         // running again adds no duplicates; duplicates within one value are not
                         // filtered.
-                        if(!existingItems.Any(c => c.MailFlowType == CustomMailFlowType.INTERNAL && c.MailAddressOrDomain.Equals(item, System.StringComparison.InvariantCultureIgnoreCase)))
+                        if(!existingItems.Any(c => c.MailFlowType == CustomMailFlowType.Internal && c.MailAddressOrDomain.Equals(item, System.StringComparison.InvariantCultureIgnoreCase)))
                         {
                             customMailFlowEntityRepository.Insert(new LorveTix.Entities.CustomMailFlowEntity
                             {
                                 Customer = s.Customer,
-                                MailFlowType = CustomMailFlowType.INTERNAL,
+                                MailFlowType = CustomMailFlowType.Internal,
                                 MailAddressOrDomain = item
                             });
                         }

@@ -33,8 +33,8 @@ namespace DralaLix.WorkTasks
         public void Execute()
         {
             var deleteParams = false;
-            var contentTypes = systemParameterRepository.GetAllOfType(SystemParameterType.EBOKS_CONTENT_TYPE);
-            var signatures = systemParameterRepository.GetAllOfType(SystemParameterType.EBOKS_SIGNATURE_SYS_ID);
+            var contentTypes = systemParameterRepository.GetAllOfType(SystemParameterType.EboksRestSignatureContentType);
+            var signatures = systemParameterRepository.GetAllOfType(SystemParameterType.EboksRestSignatureSysId);
             foreach (var contentType in contentTypes)
             {
                 var sig = signatures.FirstOrDefault(s => s.Customer == contentType.Customer);
@@ -46,7 +46,7 @@ namespace DralaLix.WorkTasks
                     if(string.IsNullOrWhiteSpace(contentType.Value) == false && string.IsNullOrWhiteSpace(sig.Value) == false)
                     {
                         // Mailboxes marked SendAsMailBox are left unchanged.
-                        var boxes = mailBoxRepository.GetAllByCustomer(contentType.Customer).Where(m => (m.MailBoxType == MailBoxType.EBOKS || m.MailBoxType == MailBoxType.EBOKS_PFU) && m.SendAsMailBox == false);
+                        var boxes = mailBoxRepository.GetAllByCustomer(contentType.Customer).Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && m.SendAsMailBox == false);
                         foreach (var box in boxes)
                         {
                             // Existing types are ordered by Order, with those missing one placed

@@ -12,6 +12,7 @@ using SyraVan.Crypto;
 using LorveTix.Entities;
 using LorveTix.Repositories;
 using LorveTix.Services;
+using MailBox = LorveTix.Entities.MailBox;
 
 namespace DralaLix.WorkTasks
 {
@@ -51,7 +52,7 @@ namespace DralaLix.WorkTasks
         {
             // Reset on every run, so the caller sees only this run's errors.
             ErrorsDuringProcess = new List<Exception>();
-            List<SystemParameter> systemParameters;
+            List<LorveTix.Entities.SystemParameter> systemParameters;
             // In thumbprint mode all customers' parameters are loaded because references are
             // converted for every customer. Only the "default" customer's rows are passed on to
             // ReencryptDbIfNeeded.
@@ -139,12 +140,12 @@ namespace DralaLix.WorkTasks
             return changed;
         }
 
-        private bool ChangeCertificateReferencesToThumbprintForSystemParemters(List<SystemParameter> systemParameters)
+        private bool ChangeCertificateReferencesToThumbprintForSystemParemters(List<LorveTix.Entities.SystemParameter> systemParameters)
         {
             var changed = false;
             // Only these two parameter types hold certificate references. Other parameters are
             // never touched.
-            foreach (SystemParameter systemParameter in systemParameters.Where(s => s.ParameterType == SystemParameterType.DpAccessRfc822NameOrThumbprint || s.ParameterType == SystemParameterType.EboksRestCertRfc822NameOrThumbprint))
+            foreach (LorveTix.Entities.SystemParameter systemParameter in systemParameters.Where(s => s.ParameterType == SystemParameterType.IxnebexAccessRfc822NameOrThumbprint || s.ParameterType == SystemParameterType.ExchangeRestCertificateRfc822NameOrThumbprint))
             {
                 try
                 {
@@ -198,13 +199,13 @@ namespace DralaLix.WorkTasks
         /// Expects only "default" customer parameters. It does nothing unless both the previous and
         /// current access parameters exist and a root password is available.
         /// </summary>
-        private void ReencryptDbIfNeeded(List<SystemParameter> systemParameters)
+        private void ReencryptDbIfNeeded(List<LorveTix.Entities.SystemParameter> systemParameters)
         {
             try
             {
-                SystemParameter previousDpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.DpDpAccessRfc822NameOrThumbprint);
-                SystemParameter dpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.DpAccessRfc822NameOrThumbprint);
-                SystemParameter dpDontUpdateDpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.DpDontUpdateDpAccessRfc822NameOrThumbprint);
+                LorveTix.Entities.SystemParameter previousDpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.RootPassword);
+                LorveTix.Entities.SystemParameter dpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.IxnebexAccessRfc822NameOrThumbprint);
+                LorveTix.Entities.SystemParameter dpDontUpdateDpAccessRfc822NameOrThumbprint = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.IxnebexAccessAutoReencryptDb);
 
                 if (previousDpAccessRfc822NameOrThumbprint == null || dpAccessRfc822NameOrThumbprint == null || !rootPasswordService.HasPassword())
                 {
@@ -219,9 +220,9 @@ namespace DralaLix.WorkTasks
                 // and dereferencing it below ends in the catch, where the error is recorded.
                 ICertificate dpCert = dpValueIsThumprintOrEmail
                     ? certificateService.SingleCertLookupInOutlookStore(dpAccessRfc822NameOrThumbprint.Value, true)
-                    : certificateService.FindCertificateFromThumbprint(dpAccessRfc822NameOrThumbprint.Value, validOnly:true, allStores:true, postHsm:true);
+                    : certificateService.FindCertificateFromThumbprint(dpAccessRfc822NameOrThumbprint.Value, false, false);
 
-                SystemParameter reloadCertificateCache = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.ReloadCertificateCache);
+                LorveTix.Entities.SystemParameter reloadCertificateCache = systemParameters.FirstOrDefault(p => p.ParameterType == SystemParameterType.RequestCertificateCacheReloadAndReencryptDbIfNeeded);
                 if (reloadCertificateCache != null && "true".Equals(reloadCertificateCache.Value, StringComparison.InvariantCultureIgnoreCase))
                 {
                     LocalSerilogLogger.Information(null, "Start reloading certificates by clearing cache");
@@ -230,7 +231,7 @@ namespace DralaLix.WorkTasks
                     certificateService.Reset();
                     // When the parameter row is missing, the default comes from the enum member's
                     // DefaultDescriptionAttribute. When the row exists, its own Value decides.
-                    if ((dpDontUpdateDpAccessRfc822NameOrThumbprint == null && "true".Equals(GetAttribute(SystemParameterType.DpDontUpdateDpAccessRfc822NameOrThumbprint).Description, StringComparison.InvariantCultureIgnoreCase)) || "true".Equals(dpDontUpdateDpAccessRfc822NameOrThumbprint?.Value ?? "", StringComparison.InvariantCultureIgnoreCase))
+                    if ((dpDontUpdateDpAccessRfc822NameOrThumbprint == null && "true".Equals(GetAttribute(SystemParameterType.IxnebexAccessAutoReencryptDb).Description, StringComparison.InvariantCultureIgnoreCase)) || "true".Equals(dpDontUpdateDpAccessRfc822NameOrThumbprint?.Value ?? "", StringComparison.InvariantCultureIgnoreCase))
                     {
                         string emailAddress = dpCert.GetEmailAddress();
                         if (!string.IsNullOrWhiteSpace(emailAddress))

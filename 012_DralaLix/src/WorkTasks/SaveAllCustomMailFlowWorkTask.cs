@@ -79,7 +79,7 @@ namespace DralaLix.WorkTasks
             var internalDomainsList = internalDomains.Split(new[] { ";", "," }, StringSplitOptions.RemoveEmptyEntries).Where(i => !string.IsNullOrWhiteSpace(i)).Select(i=> i.TrimmSpecialCharacters().Trim()).ToList();
             // Only Default, ServiceMailBox and UnsecuredMailBox mailboxes count. Their addresses
             // are reduced to the domain part.
-            var securedMailDomains = mailBoxRepository.GetAllByCustomer(Customer).Where(c => c.MailBoxType == MailBoxType.Default || c.MailBoxType == MailBoxType.ServiceMailBox || c.MailBoxType == MailBoxType.UnsecuredMailBox).Select(m => m.MailAddress.GetMailDomain()).ToList();
+            var securedMailDomains = mailBoxRepository.GetAllByCustomer(Customer).Where(c => c.MailBoxType == MailBoxType.SystemMailBox || c.MailBoxType == MailBoxType.SecuredMailBox || c.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox).Select(m => m.MailAddress.GetMailDomain()).ToList();
             var nonConfiguredMailDomains = mailAddressAndInboundAliasesRepository.GetAllByCustomer(Customer).Select(u => u.MailAddress.GetMailDomain()).ToList();
             
             foreach (var c in CustomMailFlowItems.ToList())

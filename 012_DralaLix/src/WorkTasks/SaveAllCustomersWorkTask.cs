@@ -7,7 +7,6 @@ using DorneNia.Extensions;
 using DorneNia.Types;
 using LorveTix.Entities;
 using LorveTix.Repositories;
-using LorveTix.RepositoryExtensions;
 using LordeZa;
 
 namespace DralaLix.WorkTasks
@@ -51,6 +50,51 @@ namespace DralaLix.WorkTasks
         }
 
         public List<Customer> Customers { get; set; }
+
+        /// <summary>
+        /// Replaces the stored customer list with Customers. A stored customer that is missing from
+        /// the list is removed together with its configuration.
+        /// </summary>
+        public void Execute()
+        {
+            // Validation runs before anything is deleted, so a rejected list leaves the stored
+            // customers untouched. "default" is always in a valid list and so is never removed.
+            ValidateCustomers();
+
+            var storedCustomers = customerConfigurationRepository.GetAll().ToList();
+            foreach (var removedCustomer in storedCustomers.Where(s => !Customers.Exists(c => c.Alias == s.Alias)).Select(s => s.Alias))
+            {
+                mailBoxRepository.DeleteByCustomer(removedCustomer);
+                diagnosticConfigurationRepository.DeleteByCustomer(removedCustomer);
+                messageTypeDescriptionRepository.DeleteByCustomer(removedCustomer);
+                redistributionActionRepository.DeleteByCustomer(removedCustomer);
+                systemParameterRepository.DeleteByCustomer(removedCustomer);
+                mailAddressAndInboundAliasesRepository.DeleteByCustomer(removedCustomer);
+                ngDpDomainReplacementRepository.DeleteByCustomer(removedCustomer);
+                ngDpOrganisationRepository.DeleteByCustomer(removedCustomer);
+                midMitdkOrganisationRepository.DeleteByCustomer(removedCustomer);
+            }
+
+            // The stored list is deleted and then rebuilt from Customers.
+            storedCustomers.ForEach(customerConfigurationRepository.Delete);
+            foreach (var c in Customers)
+            {
+                customerConfigurationRepository.Insert(new CustomerConfiguration
+                {
+                    Alias = c.Alias,
+                    Id = c.Id,
+                    Name = c.Name,
+                    AgreementNumber = c.AgreementNumber,
+                    NetworkInterfaceIpAddress = c.NetworkInterfaceIpAddress,
+                    ContactName = c.ContactName,
+                    ContactEmail = c.ContactEmail,
+                    LogSubFolder = c.LogSubFolder,
+                    UpdateNotification = c.UpdateNotification
+                });
+            }
+
+            databaseUpdateRepository.UpdateLatest(Time.Now());
+        }
 
         /// <summary>
         /// The checks run in order, so the first failing rule determines the message. Id, Alias and

@@ -99,7 +99,7 @@ namespace DralaLix.WorkTasks
             sysParamWorkTask.Execute();
             // The ForwardRuleMaxNumbers parameter must exist and be an integer, or this throws. A
             // negative value means no limit, and 0 allows no rules.
-            var max = int.Parse(sysParamWorkTask.Parameters.First(p => p.SystemParameterType == SystemParameterType.ForwardRuleMaxNumbers).Value);
+            var max = int.Parse(sysParamWorkTask.Parameters.First(p => p.SystemParameterType == SystemParameterType.ForwardRulesMaxLimit).Value);
             if(max >= 0 && ForwardRules.Count > max)
             {
                 throw new Exception($"Max number of allowed rules ({max}) exceeded: {ForwardRules.Count}");

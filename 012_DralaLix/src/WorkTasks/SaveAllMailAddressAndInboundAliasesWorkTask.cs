@@ -170,7 +170,7 @@ namespace DralaLix.WorkTasks
             // Secure addresses may point to an unconfigured address or to a Company or Person
             // mailbox that is not a send-as mailbox. Any other reference is cleared by the two
             // updates below.
-            var allAvailableMailAddresses = allAvailableUnconfiguredMailaddresses.Concat(allMailBoxes.Where(m => (m.MailBoxType == MailBoxType.Company || m.MailBoxType == MailBoxType.Person) && !m.SendAsMailBox)
+            var allAvailableMailAddresses = allAvailableUnconfiguredMailaddresses.Concat(allMailBoxes.Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && !m.SendAsMailBox)
                 .Select(m => m.MailAddress?.ToLowerInvariant())).Where(a => !string.IsNullOrWhiteSpace(a)).Distinct().ToList();
             // This runs after the inserts above, so newly added addresses already count as
             // available.

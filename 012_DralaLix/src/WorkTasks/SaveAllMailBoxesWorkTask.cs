@@ -11,6 +11,9 @@ using SyraVan.Crypto;
 using LorveTix.Entities;
 using System.Text.RegularExpressions;
 using DorneNia.EnumTypes;
+using Newtonsoft.Json;
+using MailBox = DorneNia.Types.MailBox;
+using MailBoxEntity = LorveTix.Entities.MailBox;
 
 namespace DralaLix.WorkTasks
 {
@@ -50,6 +53,108 @@ namespace DralaLix.WorkTasks
         public List<MailBox> MailBoxes { get; set; }
 
         /// <summary>
+        /// Replaces every mailbox of one customer with MailBoxes, storing the passwords encrypted.
+        /// Validation runs before the delete, so a rejected list leaves the stored set untouched.
+        /// </summary>
+        public void Execute()
+        {
+            // A blank customer falls back to "default", and the property keeps that value
+            // afterwards.
+            if (string.IsNullOrWhiteSpace(Customer))
+            {
+                Customer = "default";
+            }
+
+            ValidateMailBoxes();
+
+            // Redistribution actions that refer to none of the saved mailboxes are removed.
+            redistributionActionRepository.GetAllByCustomer(Customer).Where(RedistributionActionPartOfMailBox).ToList().ForEach(redistributionActionRepository.Delete);
+
+            var password = rootPassword.GetPassword();
+            mailBoxRepository.DeleteByCustomer(Customer);
+
+            foreach (var m in MailBoxes)
+            {
+                var mailBox = new MailBoxEntity
+                {
+                    Customer = Customer,
+                    AlwaysSecure = m.AlwaysSecure,
+                    ImapServer = m.ImapServer,
+                    ConnectTimeout = m.ConnectTimeout,
+                    DisplaySenderName = m.DisplaySenderName,
+                    ImapPort = m.ImapPort,
+                    ImapSsl = m.ImapSsl,
+                    MailBoxType = m.MailBoxType,
+                    SendBufferSize = m.SendBufferSize,
+                    SmtpAuth = m.SmtpAuth,
+                    SmtpDomain = m.SmtpDomain,
+                    InboundMailAliases = m.InboundMailAliases,
+                    ImapAuth = m.ImapAuth,
+                    ImapDomain = m.ImapDomain,
+                    DigitalPostConfig = m.DigitalPostConfig,
+                    SmtpMailAddress = m.SmtpMailAddress,
+                    MailAddress = m.MailAddress,
+                    SmtpPort = m.SmtpPort,
+                    SmtpServer = m.SmtpServer,
+                    SmtpSsl = m.SmtpSsl,
+                    StartTls = m.StartTls,
+                    ImapStartTls = m.ImapStartTls,
+                    Username = m.Username,
+                    SmtpUsername = m.SmtpUsername,
+                    ReceiptMailType = m.ReceiptMailType,
+                    SaveOutboundEmailInSentItems = m.SaveOutboundEmailInSentItems,
+                    SuccessReceiptMailRecipient = m.SuccessReceiptMailRecipient,
+                    ErrorReceiptMailRecipient = m.ErrorReceiptMailRecipient,
+                    InboundAutoReply = m.InboundAutoReply,
+                    VisibleInAddIn = m.VisibleInAddIn,
+                    RelayDomain = m.RelayDomain,
+                    SmtpClientCertificateThumbprint = m.SmtpClientCertificateThumbprint,
+                    MsipLabel = m.MsipLabel,
+                    UseInboundEwsInsteadOfSmtp = m.UseInboundEwsInsteadOfSmtp,
+                    UseExchangeRestInsteadOfImap = m.UseExchangeRestInsteadOfImap,
+                    UseEwsImpersonationOnMailBox = m.UseEwsImpersonationOnMailBox,
+                    InboundAutoReplySubjectPrefix = m.InboundAutoReplySubjectPrefix,
+                    InboundAutoReplyBody = m.InboundAutoReplyBody,
+                    SubjectTagLinkage = m.SubjectTagLinkage,
+                    SendAsMailBox = m.SendAsMailBox,
+                    SubjectTagForceSignOnly = m.SubjectTagForceSignOnly,
+                    EboksRestSysId = m.EboksRestSysId,
+                    EboksSignatureSysId = m.EboksSignatureSysId,
+                    EboksRestSignedListSysId = m.EboksRestSignedListSysId,
+                    EboksRestPublicRegisterSysId = m.EboksRestPublicRegisterSysId,
+                    EboksCprReplyMaterialType = m.EboksCprReplyMaterialType,
+                    EboksCvrReplyMaterialType = m.EboksCvrReplyMaterialType,
+                    DisableSmime = m.DisableSmime,
+                    SupportTunnelmail = m.SupportTunnelmail,
+                    AlternativeExchangeRestVersion = m.AlternativeExchangeRestVersion,
+                    AlternativeExchangeRestApplicationId = m.AlternativeExchangeRestApplicationId,
+                    AlternativeExchangeRestTenantId = m.AlternativeExchangeRestTenantId,
+                    AlternativeExchangeRestMaxNumberOfMailsPerCycle = m.AlternativeExchangeRestMaxNumberOfMailsPerCycle,
+                    AlternativeExchangeRestCertificateRfc822NameOrThumbprint = m.AlternativeExchangeRestCertificateRfc822NameOrThumbprint,
+                    AlternativeEwsExchangeServiceUrlInsteadOfAutodiscover = m.AlternativeEwsExchangeServiceUrlInsteadOfAutodiscover,
+                    AlternativeUnconfiguredMailboxExchangeGroup = m.AlternativeUnconfiguredMailboxExchangeGroup,
+                    AlternativeInboxNames = m.AlternativeInboxNames,
+                    JunkEmailFolderNames = m.JunkEmailFolderNames,
+                    ExchangePickupFolder = m.ExchangePickupFolder,
+                    EboksRestAlternativeCertRfc822NameOrThumbprint = m.EboksRestAlternativeCertRfc822NameOrThumbprint,
+                    EboksMaterialTypes = m.EboksMaterialTypes == null ? null : JsonConvert.SerializeObject(m.EboksMaterialTypes)
+                };
+
+                // The reverse of GetAllMailBoxesWorkTask: the mail-account password is encrypted
+                // with the root password, and an SMTP password that differs from it is encrypted
+                // with the mail-account password (256 with IV); an equal or blank one is not stored.
+                MailBoxAuthorizationData.UpdateAuthorizationData(crypto, password, m.PasswordToMailAccount, mailBox);
+                mailBox.SmtpPasswordToMailAccount = string.IsNullOrWhiteSpace(m.SmtpPasswordToMailAccount) || m.SmtpPasswordToMailAccount == m.PasswordToMailAccount
+                    ? null
+                    : crypto.Encrypt(m.SmtpPasswordToMailAccount, m.PasswordToMailAccount, 256, true);
+
+                mailBoxRepository.Insert(mailBox);
+            }
+
+            databaseUpdateRepository.UpdateLatest(Time.Now());
+        }
+
+        /// <summary>
         /// Throws on the first broken rule and never changes MailBoxes. The checks run in this
         /// order because the tunnel-mailbox lookup depends on the count checks before it, and the
         /// alias checks depend on the lists built in the loop.
@@ -65,10 +170,10 @@ namespace DralaLix.WorkTasks
             if (MailBoxes.GroupBy(m => m.DisplaySenderName).Count() != MailBoxes.Count)
                 throw new Exception("The display name for a Mailbox must be unique for a customer");
 
-            if (MailBoxes.Any(m => m.SendAsMailBox && m.MailBoxType != MailBoxType.SecureMailBox))
+            if (MailBoxes.Any(m => m.SendAsMailBox && m.MailBoxType != MailBoxType.SecuredMailBox))
                 throw new Exception("Only a secure mailbox must be marked as SendAs Mailbox");
 
-            if (MailBoxes.Count(m => m.MailBoxType == MailBoxType.SecuredTypesTemplatesMailbox) > 1)
+            if (MailBoxes.Count(m => m.MailBoxType == MailBoxType.SecuredTemplate) > 1)
                 throw new Exception("Only one secured template may exist");
 
             if (MailBoxes.Count(m => m.SendAsMailBox) > 1)
@@ -88,7 +193,7 @@ namespace DralaLix.WorkTasks
 
             // These mailbox types need a non-empty SmtpMailAddress that also passes mail
             // validation.
-            if (MailBoxes.Any(m => (m.MailBoxType == MailBoxType.SystemMailbox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.AutoReplyMailBox || m.MailBoxType == MailBoxType.AutoReplyDomainMailBox || m.MailBoxType == MailBoxType.SecureMailBox) && (string.IsNullOrEmpty(m.SmtpMailAddress) || !EmailValidation.IsValid(m.SmtpMailAddress))))
+            if (MailBoxes.Any(m => (m.MailBoxType == MailBoxType.SystemMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.AutoReplyMailBox || m.MailBoxType == MailBoxType.AutoReplyDomainMailBox || m.MailBoxType == MailBoxType.SecuredMailBox) && (string.IsNullOrEmpty(m.SmtpMailAddress) || !EmailValidation.IsValid(m.SmtpMailAddress))))
                 throw new Exception("A valid SmtpMailAddress must be specified for SystemMailBox, SecuredDefaultTunnelMailBox, AutoReplyMailBox, AutoReplyDomainMailBox and SecuredMailBoxes");
 
             // Distinct over the relay domains is case-sensitive, so "X.dk" and "x.dk" count as
@@ -96,7 +201,7 @@ namespace DralaLix.WorkTasks
             if (MailBoxes.Where(m => m.MailBoxType == MailBoxType.DefaultRelay || m.MailBoxType == MailBoxType.Relay).Select(m => m.RelayDomain).Distinct().Count() != MailBoxes.Count(m => m.MailBoxType == MailBoxType.DefaultRelay || m.MailBoxType == MailBoxType.Relay))
                 throw new Exception("The RelayDomain must be unique for each Relay and DefaultRelay");
 
-            if (MailBoxes.Count(m => m.MailBoxType == MailBoxType.SystemMailbox) != 1)
+            if (MailBoxes.Count(m => m.MailBoxType == MailBoxType.SystemMailBox) != 1)
                 throw new Exception("There always has to be one an only one System MailBox");
 
             if (MailBoxes.Count(m => m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) != 1)
@@ -115,15 +220,15 @@ namespace DralaLix.WorkTasks
 
             // The domains are compared case-sensitively in this check, unlike the uniqueness check
             // further down.
-            if (MailBoxes.Any(m => m.MailBoxType == MailBoxType.SecureMailBox && m.SupportTunnelmail && tunnelmailbox.MailAddress.GetMailDomain().Equals(m.MailAddress.GetMailDomain())))
+            if (MailBoxes.Any(m => m.MailBoxType == MailBoxType.SecuredMailBox && m.SupportTunnelmail && tunnelmailbox.MailAddress.GetMailDomain().Equals(m.MailAddress.GetMailDomain())))
                 throw new Exception("A SecureMailbox market to SupportTunnelmail may not have the same mail domain as the SecuredDefaultTunnelMailBox");
 
-            if (MailBoxes.Any(m => m.MailBoxType != MailBoxType.SecureMailBox && m.SupportTunnelmail))
+            if (MailBoxes.Any(m => m.MailBoxType != MailBoxType.SecuredMailBox && m.SupportTunnelmail))
                 throw new Exception("Only a SecureMailbox can be market to SupportTunnelmail");
 
             // Domains are lowercased here so that two tunnel-mail mailboxes on "X.dk" and "x.dk"
             // clash.
-            if (MailBoxes.Where(m => m.MailBoxType == MailBoxType.SecureMailBox && m.SupportTunnelmail).GroupBy(m => m.MailAddress.GetMailDomain().ToLowerInvariant()).Any(g => g.Count() > 1))
+            if (MailBoxes.Where(m => m.MailBoxType == MailBoxType.SecuredMailBox && m.SupportTunnelmail).GroupBy(m => m.MailAddress.GetMailDomain().ToLowerInvariant()).Any(g => g.Count() > 1))
                 throw new Exception("A SecureMailbox market to SupportTunnelmail must have unique mail domain (compared to other SecureMailboxes marked to SupportTunnelmail)");
 
 
@@ -215,14 +320,14 @@ namespace DralaLix.WorkTasks
                 // The referenced address must still belong to a SecureMailBox or the
                 // SecuredDefaultTunnelMailBox, matched ignoring case, so removing a mailbox or
                 // renaming its address is rejected while an organisation points at it.
-                if (!MailBoxes.Exists(m => (m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.SecureMailBox) && m.MailAddress.Equals(ngdpMainMailbox, StringComparison.InvariantCultureIgnoreCase)))
+                if (!MailBoxes.Exists(m => (m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.SecuredMailBox) && m.MailAddress.Equals(ngdpMainMailbox, StringComparison.InvariantCultureIgnoreCase)))
                     throw new Exception(ngdpMainMailbox + " is configured as a main NgDP mailbox and can therefore not be deleted or have the mail address changed. Fix this before deleting or changing the mailbox");
             }
 
             // Check that the mailboxes referenced by Mit.dk-organisations still exist
             foreach (var mitdkMainMailbox in mitdkOrganisationRepository.GetAllByCustomer(Customer).Select(o => o.ContactPoints.FirstOrDefault(c => c.ContactPointId.Length == 8)?.SecureMailBoxMailAddress).Where(m => !string.IsNullOrWhiteSpace(m)).Distinct().ToList())
             {
-                if (!MailBoxes.Exists(m => (m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.SecureMailBox) && m.MailAddress.Equals(mitdkMainMailbox, StringComparison.InvariantCultureIgnoreCase)))
+                if (!MailBoxes.Exists(m => (m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox || m.MailBoxType == MailBoxType.SecuredMailBox) && m.MailAddress.Equals(mitdkMainMailbox, StringComparison.InvariantCultureIgnoreCase)))
                     throw new Exception(mitdkMainMailbox + " is configured as a main Mit.dk mailbox and can therefore not be deleted or have the mail address changed. Fix this before deleting or changing the mailbox");
             }
 

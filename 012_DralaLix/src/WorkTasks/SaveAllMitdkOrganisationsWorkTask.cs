@@ -89,7 +89,7 @@ namespace DralaLix.WorkTasks
 
             // Only configured or unconfigured mailboxes that are not send-as count as secure
             // mailboxes. Inbound aliases are added to the set that contact points may reference.
-            var configuredMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.Configured || m.MailBoxType == MailBoxType.UnConfigured) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
+            var configuredMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
             var mailAddresses = configuredMailAddresses.ToList();
             mailAddresses.AddRange(mailAddressAndInboundAliasesRepository.GetAllByCustomer(Customer).Select(m => m.MailAddress));
 

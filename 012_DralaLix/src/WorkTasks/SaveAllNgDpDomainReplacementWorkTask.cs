@@ -41,6 +41,31 @@ namespace DralaLix.WorkTasks
         public string Customer { get; set; }
 
         public List<NgDpDomainReplacementItem> ReplacementItems { get; set; }
+
+        /// <summary>
+        /// Replaces every domain-rewrite rule of one customer with ReplacementItems. Validation runs
+        /// before the delete, so a rejected list leaves the stored rules untouched.
+        /// </summary>
+        public void Execute()
+        {
+            // A blank customer falls back to "default", and the property keeps that value
+            // afterwards.
+            if (string.IsNullOrWhiteSpace(Customer))
+            {
+                Customer = "default";
+            }
+
+            ValidateItems();
+
+            ngDpDomainReplacementRepository.DeleteByCustomer(Customer);
+
+            foreach (var item in ReplacementItems)
+            {
+                ngDpDomainReplacementRepository.Insert(new NgDpDomainReplacement { Customer = Customer, FromDomain = item.FromDomain, ToDomain = item.ToDomain });
+            }
+
+            databaseUpdateRepository.UpdateLatest(Time.Now());
+        }
         
         private void ValidateItems()
         {
@@ -50,7 +75,7 @@ namespace DralaLix.WorkTasks
             systemParameterWorkTask.Execute();
 
             // First throws if the customer has no CustomerDomain parameter.
-            var customerDomain = systemParameterWorkTask.Parameters.First(p => p.SystemParameterType == SystemParameterType.CustomerDomain).Value;
+            var customerDomain = systemParameterWorkTask.Parameters.First(p => p.SystemParameterType == SystemParameterType.DigitalPostLinkDomain).Value;
             var ngDpDomain = "NgDP." + customerDomain;
 
             foreach (var item in ReplacementItems)

@@ -106,7 +106,7 @@ namespace DralaLix.WorkTasks
                 return;
 
             // Find all unconfigured secure mailboxes - they need to be checked as well if any ActiveinIxnebex ContactPoints have been added using them as SecureMailBoxMailAddress
-            var allUnconfiguredSecureMailBoxMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.UnconfiguredSecure || m.MailBoxType == MailBoxType.UnconfiguredSecureFromPublic) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
+            var allUnconfiguredSecureMailBoxMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
 
             // A copy, so that adding the aliases below leaves the unconfigured-only list intact
             // for the later per-organisation check.

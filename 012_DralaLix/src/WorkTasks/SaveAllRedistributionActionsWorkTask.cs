@@ -6,6 +6,7 @@ using DorneNia.Extensions;
 using DorneNia.Types;
 using LorveTix.Entities;
 using LorveTix.Repositories;
+using MailBox = LorveTix.Entities.MailBox;
 
 namespace DralaLix.WorkTasks
 {
@@ -37,6 +38,53 @@ namespace DralaLix.WorkTasks
 
         public string Customer { get; set; }
         public List<CommonRedistributionAction> RedistributionActions { get; set; }
+
+        /// <summary>
+        /// Replaces every redistribution action of one customer with RedistributionActions.
+        /// Validation against the customer's stored mailboxes runs before the delete, so a rejected
+        /// list leaves the stored actions untouched.
+        /// </summary>
+        public void Execute()
+        {
+            // A blank customer falls back to "default", and the property keeps that value
+            // afterwards.
+            if (string.IsNullOrWhiteSpace(Customer))
+            {
+                Customer = "default";
+            }
+
+            ValidateRedistributionActions(mailBoxRepository.GetAllByCustomer(Customer), RedistributionActions);
+
+            redistributionActionRepository.DeleteByCustomer(Customer);
+
+            foreach (var r in RedistributionActions)
+            {
+                redistributionActionRepository.Insert(new RedistributionAction
+                {
+                    Name = r.Name,
+                    Customer = Customer,
+                    Action = r.Action,
+                    Priority = r.Priority,
+                    EncryptedMailsOnly = r.EncryptedMailsOnly,
+                    HeaderField1 = r.HeaderField1,
+                    HeaderField1Filter = r.HeaderField1Filter,
+                    HeaderField2 = r.HeaderField2,
+                    HeaderField2Filter = r.HeaderField2Filter,
+                    HeaderField3 = r.HeaderField3,
+                    HeaderField3Filter = r.HeaderField3Filter,
+                    HeaderField4 = r.HeaderField4,
+                    HeaderField4Filter = r.HeaderField4Filter,
+                    ReadMailsOnly = r.ReadMailsOnly,
+                    FromMailBox = r.FromMailBox,
+                    FromMailBoxFolder = r.FromMailBoxFolder,
+                    RelayMailAddress = r.RelayMailAddress,
+                    ToMailBox = r.ToMailBox,
+                    ToMailBoxFolder = r.ToMailBoxFolder
+                });
+            }
+
+            databaseUpdateRepository.UpdateLatest(Time.Now());
+        }
 
         /// <summary>
         /// Throws on the first invalid action. Each action must name existing mailboxes and use

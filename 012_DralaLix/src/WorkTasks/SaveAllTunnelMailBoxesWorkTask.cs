@@ -30,6 +30,39 @@ namespace DralaLix.WorkTasks
 
         public List<DorneNia.Types.TunnelMailBox> TunnelMailBoxes { get; set; }
 
+        /// <summary>
+        /// Brings the stored tunnel mailboxes in line with TunnelMailBoxes: obsolete entries are
+        /// removed, and the entries of a domain are replaced only when that domain has changes.
+        /// </summary>
+        public void Execute()
+        {
+            // Throws before anything is changed when the list has duplicates.
+            ValidateTunnelMailBoxes();
+
+            var storedTunnelMailBoxes = tunnelMailBoxRepository.GetAll().ToList();
+            foreach (var obsolete in storedTunnelMailBoxes.Where(IsObsoleteTunnelMailBox).ToList())
+            {
+                tunnelMailBoxRepository.Delete(obsolete);
+                storedTunnelMailBoxes.Remove(obsolete);
+            }
+
+            // Domains are matched ignoring case, as in the validation.
+            foreach (var domainTunnelMails in TunnelMailBoxes.GroupBy(t => t.MailBoxDomaine.ToLower()))
+            {
+                var dbDomainTunnelMails = storedTunnelMailBoxes.Where(t => t.MailBoxDomaine.Equals(domainTunnelMails.Key, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                if (!DomainHasChanges(dbDomainTunnelMails, domainTunnelMails.ToList()))
+                    continue;
+
+                dbDomainTunnelMails.ForEach(tunnelMailBoxRepository.Delete);
+                foreach (var t in domainTunnelMails)
+                {
+                    tunnelMailBoxRepository.Insert(new LorveTix.Entities.TunnelMailBox { Name = t.Name, MailBoxDomaine = t.MailBoxDomaine, MailBox = t.MailBox, ValidFrom = t.ValidFrom });
+                }
+            }
+
+            databaseUpdateRepository.UpdateLatest(Time.Now());
+        }
+
         // Counts are compared first so the index walk below can assume both lists have the same
         // length.
         private bool DomainHasChanges(List<LorveTix.Entities.TunnelMailBox> dbDomainTunnelMails, List<DorneNia.Types.TunnelMailBox> domainTunnelMails)
