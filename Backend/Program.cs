@@ -1,22 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using BraraTor;
 using Castle.MicroKernel.Lifestyle;
-using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using DalraRix;
+using DorneNia.AutoUpdate;
 using DorneNia.Container;
+using DorneNia.EnumTypes;
 using DorneNia.Filehandling;
 using DorneNia.Logging;
 using DorneNia.Types;
 using DralaLix;
+using DralaLix.WorkTasks;
+using IXNEBEXRestCaching;
 using JaltaRia.DataContext;
 using LordeZa;
 using LorveTix.DataContext;
 using Newtonsoft.Json;
 using SyraVan.Crypto;
-using SyraVan.Validation;
 
 namespace Backend
 {
@@ -36,7 +41,7 @@ namespace Backend
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], task <WorkTaskName> [file.json|-]");
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], serve, task <WorkTaskName> [file.json|-], update <installFolder>");
                 return 2;
             }
 
@@ -53,12 +58,17 @@ namespace Backend
                 try
                 {
                     InitializeDatabases(container);
+                    LoadCache(container);
                     switch (args[0])
                     {
                         case "logs":
                             return Logs(container, args);
+                        case "serve":
+                            return Serve(container);
                         case "task":
                             return RunTask(container, args);
+                        case "update":
+                            return Update(container, args[1]);
                         default:
                             Console.Error.WriteLine($"Unknown command: {args[0]}");
                             return 2;
@@ -102,8 +112,9 @@ namespace Backend
                 .AutoRegisterFromAssemblyOf<LegalNotificationContext>(container)
                 .AutoRegisterFromAssemblyOf<AddressLookupService>(container)
                 .AutoRegisterFromAssemblyOf<WorkManager>(container)
+                .AutoRegisterFromAssemblyOf<DataAccessCache>(container)
+                .AutoRegisterFromAssemblyOf<RestCache>(container)
                 .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
-            container.Register(Component.For<ICrlSettings>().ImplementedBy<SimpleCrlSettings>());
             return container;
         }
 
@@ -117,6 +128,61 @@ namespace Backend
                 container.Resolve<IIxnebexContext>().Initialize(true);
                 container.Resolve<ILegalNotificationContext>().Initialize(true);
             }
+        }
+
+        /// <summary>
+        /// Loads every customer and its data from the database into the cache, as the server holds
+        /// them, and sets up the logs from the customers' settings.
+        /// </summary>
+        public static void LoadCache(IWindsorContainer container)
+        {
+            var workManager = container.Resolve<IWorkManager>();
+            var cache = container.Resolve<IDataAccessCache>();
+            DateTime lastUpdate = workManager.Execute(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate;
+            foreach (Customer customer in KnownCustomers(container).Skip(1))
+            {
+                string alias = customer.Alias;
+                cache.Initialize(customer, true);
+                cache.Update(workManager.Execute(new GetAllSystemParametersWorkTask { Customer = alias }).Parameters, alias);
+                cache.Update(workManager.Execute(new GetAllMessagesWorkTask { Customer = alias }).Messages, alias);
+                cache.Update(workManager.Execute(new GetAllMailBoxesWorkTask { Customer = alias }).MailBoxes, alias);
+                cache.Update(workManager.Execute(new GetAllTunnelMailBoxesWorkTask { Customer = alias }).TunnelMailBoxs, alias);
+                cache.Update(workManager.Execute(new GetAllNgDpOrganisationsWorkTask { Customer = alias }).Organisations, alias);
+                cache.Update(workManager.Execute(new GetAllMitdkOrganisationsWorkTask { Customer = alias }).Organisations, alias);
+                cache.Update(workManager.Execute(new GetAllNgDpDomainReplacementWorkTask { Customer = alias }).ReplacementItems, alias);
+                cache.Update(workManager.Execute(new GetAllRedistributionActionsWorkTask { Customer = alias }).RedistributionActions, alias);
+                cache.Update(workManager.Execute(new GetAllForwardRulesWorkTask { Customer = alias }).ForwardRules, alias);
+                cache.Update(workManager.Execute(new GetAllMailGuardWhitelistItemWorkTask { Customer = alias }).MailGuardWhitelistItems, alias);
+                cache.Update(workManager.Execute(new GetAllCustomMailFlowWorkTask { Customer = alias }).CustomMailFlowItems, alias);
+                cache.Update(workManager.Execute(new GetAllMailAddressAndInboundAliasesWorkTask { Customer = alias }).MailAddressAndInboundAliases, alias);
+            }
+
+            cache.CacheDataTimeStamp = lastUpdate;
+            container.Resolve<IRestCache>().Initialize();
+            LogHelper.InitializeSerilog(cache.GetSystemParameter(DorneNia.EnumTypes.SystemParameterType.ElasticSearchConnection, "default"), ComponentName,
+                cache.GetSystemParameter(DorneNia.EnumTypes.SystemParameterType.SinkAzureApplicationInsightsKey, "default"));
+        }
+
+        /// <summary>
+        /// The server: holds the cache and reloads it when the database shows a newer change, until
+        /// stopped.
+        /// </summary>
+        private static int Serve(IWindsorContainer container)
+        {
+            var cache = container.Resolve<IDataAccessCache>();
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            Console.WriteLine($"Serving {cache.GetAllCustomerAliases().Count} customers; Ctrl+C stops");
+            while (!stop.Wait(TimeSpan.FromSeconds(5)))
+            {
+                if (container.Resolve<IWorkManager>().Execute(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate > cache.CacheDataTimeStamp)
+                {
+                    LoadCache(container);
+                    Console.WriteLine($"Reloaded {cache.GetAllCustomerAliases().Count} customers after a change at {cache.CacheDataTimeStamp:u}");
+                }
+            }
+
+            return 0;
         }
 
         /// <summary>
@@ -164,6 +230,59 @@ namespace Backend
             container.Resolve<IWorkManager>().Execute(task);
             Console.WriteLine(JsonConvert.SerializeObject(task, Formatting.Indented));
             return 0;
+        }
+    
+        /// <summary>
+        /// Updates the installation from the update list: when it names a newer version than the
+        /// running one, the package is downloaded and extracted, and each of its folders replaces
+        /// the content of the installation's folder of that name, with that service stopped.
+        /// </summary>
+        private static int Update(IWindsorContainer container, string installFolder)
+        {
+            installFolder = Path.Combine(CallerDirectory, installFolder);
+            var parameters = container.Resolve<IWorkManager>().Execute(new DralaLix.WorkTasks.GetAllSystemParametersWorkTask()).Parameters
+                .ToDictionary(p => p.SystemParameterType, p => p.Value);
+            string user = parameters[SystemParameterType.IxnebexUpdateUrlUser];
+            string password = parameters[SystemParameterType.IxnebexUpdateUrlPassword];
+            var updater = container.Resolve<IUpdaterService>();
+
+            UpdateInfo newest = updater.GetUpdateInfo(parameters[SystemParameterType.IxnebexUpdateUrl], user, password)
+                .Where(u => u.Version != null).OrderByDescending(u => u.OrderIndex).FirstOrDefault();
+            if (newest == null || !updater.IsUpdateRequired(LogHelper.Version, newest.Version))
+            {
+                Console.WriteLine($"No update needed: running version {LogHelper.Version}, newest on the update list {newest?.Version ?? "none"}");
+                return 0;
+            }
+
+            string zip = updater.DownloadZipPackage(newest, Path.Combine(CallerDirectory, parameters[SystemParameterType.IxnebexUpdateDownloadFolder]), user, password);
+            string package = updater.ExstractZipFile(zip, parameters[SystemParameterType.IxnebexUpdatePassword]);
+            Console.WriteLine($"Downloaded version {newest.Version} to {zip}, extracted to {package}");
+            foreach (string folder in Directory.EnumerateDirectories(package).Select(Path.GetFileName).Where(f => updater.FolderExist(installFolder, f)))
+            {
+                RunServiceControl(() => updater.StopServices(folder), $"Stopped service {folder}");
+                updater.ReplaceFolderContent(package, installFolder, folder);
+                Console.WriteLine($"Replaced the content of {folder} in {installFolder}");
+                RunServiceControl(() => updater.StartServices(folder), $"Started service {folder}");
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Services are stopped and started through the Windows Service Control Manager, which only
+        /// Windows has.
+        /// </summary>
+        private static void RunServiceControl(Action serviceControl, string done)
+        {
+            try
+            {
+                serviceControl();
+                Console.WriteLine(done);
+            }
+            catch (PlatformNotSupportedException e)
+            {
+                Console.WriteLine($"Not done ({done}): {e.Message}");
+            }
         }
     }
 }

@@ -88,7 +88,7 @@ namespace BraraTor
     /// One shared instance holds every customer's items, so each read or change of cacheItems takes
     /// the lock on this object.
     /// </summary>
-    [Service(typeof(IAddInMailItemCache), Lifestyle.Singleton)]
+    [Service(typeof(IAddInMailItemCache), Lifestyle = Castle.Core.LifestyleType.Singleton)]
     public class AddInMailItemCache : IAddInMailItemCache
     {
         /// <summary>
@@ -111,7 +111,7 @@ namespace BraraTor
                 }
                 catch (Exception e)
                 {
-                        dataAccessCache.LogError(e, "default", internalError: true, loggingText: "Failed to load AddIn Mail item Cache file from disk (Bcc data will be lost for that period)");
+                        dataAccessCache.LogError(e, "default", generalLocalLog: true, msg: "Failed to load AddIn Mail item Cache file from disk (Bcc data will be lost for that period)");
                     cacheItems = new Dictionary<string, List<AddInMailCacheItem>>();
                 }
             }
@@ -151,9 +151,9 @@ namespace BraraTor
         {
             lock (this)
             {
-                var useFallback = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.MailUseFallbackPreviousDataExtractAndStore, customerAlias);
+                var useFallback = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.AddInRestMailInfoUseFallback, customerAlias);
                 // Values below 1 are raised to 1, so an item is always kept at least one day.
-                int numberOfDaysConsideredExpired = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.AddInBccCacheIgnoreOlderThanDays, customerAlias);
+                int numberOfDaysConsideredExpired = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.AddInRestMailInfoBccCacheItemLifetimeInDays, customerAlias);
                 if (numberOfDaysConsideredExpired < 1)
                     numberOfDaysConsideredExpired = 1;
 
@@ -249,7 +249,7 @@ namespace BraraTor
                 }
                 catch (Exception e)
                 {
-                    dataAccessCache.LogError(e, "default", internalError:true, loggingText: "Failed to save AddinMailItems to disk (Ekstra Mail data like BCC information might be lost)");
+                    dataAccessCache.LogError(e, "default", generalLocalLog: true, msg: "Failed to save AddinMailItems to disk (Ekstra Mail data like BCC information might be lost)");
                 }
             }
         }

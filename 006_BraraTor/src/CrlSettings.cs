@@ -5,7 +5,7 @@ using SyraVan.Validation;
 
 namespace BraraTor
 {
-    [Service(typeof(ICrlSettings), Lifestyle.Singleton)]
+    [Service(typeof(ICrlSettings), Lifestyle = Castle.Core.LifestyleType.Singleton)]
     public class CrlSettings : ICrlSettings
     {
         private readonly IDataAccessCache dataAccessCache;
@@ -19,6 +19,6 @@ namespace BraraTor
         /// Read on every access, so a changed parameter takes effect without a restart. The value
         /// is in minutes, so 60 gives one hour.
         /// </summary>
-        public TimeSpan CrlUpdateInterval => TimeSpan.FromMinutes(dataAccessCache.GetSystemParameterAsInt(SystemParameterType.CrlUpdateIntervalInMinutes, "default"));
+        public TimeSpan CrlUpdateInterval => TimeSpan.FromMinutes(dataAccessCache.GetSystemParameterAsInt(SystemParameterType.CrlCacheUpdateIntervalInMinutes, "default"));
     }
 }

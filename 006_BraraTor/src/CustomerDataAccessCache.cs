@@ -82,13 +82,13 @@ namespace BraraTor
                 {
                     // Example: "a.dk; b.dk,,c.dk" gives a.dk, b.dk and c.dk. Empty and
                     // whitespace-only entries are dropped before trimming.
-                    cachedInternalDomains = (GetSystemParameter(SystemParameterType.CustomerDomainName) ?? "")
+                    cachedInternalDomains = (GetSystemParameter(SystemParameterType.InternalDomains) ?? "")
                         .Split(new[] { ";", "," }, StringSplitOptions.RemoveEmptyEntries)
                         .Where(i => !string.IsNullOrWhiteSpace(i))
                         .Select(i => i.TrimmSpecialCharacters().Trim())
                         .ToList();
 
-                    foreach (CustomMailFlow mf in GetCustomMailFlowItems().Where(i => i.MailFlowType == CustomMailFlowType.DomainReplacementPair))
+                    foreach (CustomMailFlow mf in GetCustomMailFlowItems().Where(i => i.MailFlowType == CustomMailFlowType.Internal))
                     {
                         if (!cachedInternalDomains.Exists(d => mf.MailAddressOrDomain.Equals(d, StringComparison.InvariantCultureIgnoreCase)))
                         {
@@ -200,20 +200,20 @@ namespace BraraTor
         /// </summary>
         private void UpdateDebugHandling()
         {
-            debugActivation.MaxTimeForDebugSessionInMinutes = GetSystemParameterAsInt(SystemParameterType.GeneralMaxTimeForDebugSessionInMinutes);
+            debugActivation.MaxTimeForDebugSessionInMinutes = GetSystemParameterAsInt(SystemParameterType.MaxTimeForDebugSessionInMinutes);
             debugActivation.DebugSaveMimeToDiskInCaseOfUnwrapSecurityInfoContainsTxt =
-                string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.CustomerUnwrapSecurityInfoTxtFileContent)) ? (DateTime?)null : debugActivation.DebugSaveMimeToDiskInCaseOfUnwrapSecurityInfoContainsTxt ?? StartTime(SystemParameterType.CustomerUnwrapSecurityInfoTxtFileContent);
+                string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.DebugSaveMimeToDiskInCaseOfUnwrapSecurityInfoContainsTxt)) ? (DateTime?)null : debugActivation.DebugSaveMimeToDiskInCaseOfUnwrapSecurityInfoContainsTxt ?? StartTime(SystemParameterType.DebugSaveMimeToDiskInCaseOfUnwrapSecurityInfoContainsTxt);
 
             debugActivation.EboksRestSignatureSaveXmlForDebugging =
                 !GetSystemParameterAsBool(SystemParameterType.EboksRestSignatureSaveXmlForDebugging) ? (DateTime?)null : debugActivation.EboksRestSignatureSaveXmlForDebugging ?? StartTime(SystemParameterType.EboksRestSignatureSaveXmlForDebugging);
             debugActivation.LogSecureMailsForDebug =
-               !GetSystemParameterAsBool(SystemParameterType.CustomerDebugLogSecureMailsInFolder) ? (DateTime?)null : debugActivation.LogSecureMailsForDebug ?? StartTime(SystemParameterType.CustomerDebugLogSecureMailsInFolder);
+               !GetSystemParameterAsBool(SystemParameterType.LogSecureMailsForDebug) ? (DateTime?)null : debugActivation.LogSecureMailsForDebug ?? StartTime(SystemParameterType.LogSecureMailsForDebug);
             debugActivation.LogDebugForMailSubjectContaining =
-               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.CustomerDebugThisMailSubject)) ? (DateTime?)null : debugActivation.LogDebugForMailSubjectContaining ?? StartTime(SystemParameterType.CustomerDebugThisMailSubject);
+               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.LogDebugForMailSubjectContaining)) ? (DateTime?)null : debugActivation.LogDebugForMailSubjectContaining ?? StartTime(SystemParameterType.LogDebugForMailSubjectContaining);
             debugActivation.MitdkDebugLogFolder =
-               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.MitdkReceiptsDebugLoggingFolder)) ? (DateTime?)null : debugActivation.MitdkDebugLogFolder ?? StartTime(SystemParameterType.MitdkReceiptsDebugLoggingFolder);
+               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.MitdkDebugLogFolder)) ? (DateTime?)null : debugActivation.MitdkDebugLogFolder ?? StartTime(SystemParameterType.MitdkDebugLogFolder);
             debugActivation.NgDpDebugLogFolder =
-               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.NgDpreceiptsDebugLoggingFolder)) ? (DateTime?)null : debugActivation.NgDpDebugLogFolder ?? StartTime(SystemParameterType.NgDpreceiptsDebugLoggingFolder);
+               string.IsNullOrWhiteSpace(GetSystemParameter(SystemParameterType.NgDpDebugLogFolder)) ? (DateTime?)null : debugActivation.NgDpDebugLogFolder ?? StartTime(SystemParameterType.NgDpDebugLogFolder);
 
         }
 
@@ -322,7 +322,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return MailBoxes.First(m => m.MailBoxType == MailBoxType.System);
+                return MailBoxes.First(m => m.MailBoxType == MailBoxType.SystemMailBox);
             }
         }
 
@@ -330,7 +330,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.SystemAlternative).ToArray();
+                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.SystemMailBoxAlternative).ToArray();
             }
         }
 
@@ -366,7 +366,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.Domain).FirstOrDefault(m => mailAddress.EndsWith(m.GetDomainFromMailAddress(), StringComparison.InvariantCultureIgnoreCase));
+                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.AutoReplyDomainMailBox).FirstOrDefault(m => mailAddress.EndsWith(m.GetDomainFromMailAddress(), StringComparison.InvariantCultureIgnoreCase));
             }
         }
 
@@ -374,7 +374,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return MailBoxes.FirstOrDefault(m => m.MailBoxType == MailBoxType.Default);
+                return MailBoxes.FirstOrDefault(m => m.MailBoxType == MailBoxType.AutoReplyMailBox);
             }
         }
 
@@ -405,9 +405,9 @@ namespace BraraTor
         {
             lock (this)
             {
-                List<MailBox> mailBoxes = MailBoxes.Where(m => m.MailBoxType == MailBoxType.Secure ||
-                                                               m.MailBoxType == MailBoxType.MailGuard ||
-                                                               (m.MailBoxType == MailBoxType.System && !excludeSystemMailBox)).ToList();
+                List<MailBox> mailBoxes = MailBoxes.Where(m => m.MailBoxType == MailBoxType.SecuredMailBox ||
+                                                               m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox ||
+                                                               (m.MailBoxType == MailBoxType.SystemMailBox && !excludeSystemMailBox)).ToList();
                 //Add converted unconfigured mailboxes to configured mailboxes
                 mailBoxes.AddRange(CreateSecuredTemplateMailboxes());
                 return mailBoxes.ToArray();
@@ -426,7 +426,7 @@ namespace BraraTor
             // because this reads MailBoxes and UnconfiguredMailBoxes directly.
             List<MailBox> mailBoxes = new List<MailBox>();
 
-            MailBox templateMailbox = MailBoxes.FirstOrDefault(m => m.MailBoxType == MailBoxType.SecureTemplate);
+            MailBox templateMailbox = MailBoxes.FirstOrDefault(m => m.MailBoxType == MailBoxType.SecuredTemplate);
             if (templateMailbox != null)
             {
                 foreach (MailAddressAndInboundAliases umb in UnconfiguredMailBoxes)
@@ -437,7 +437,7 @@ namespace BraraTor
                     convertedMailBox.MailAddress = umb.MailAddress;
                     convertedMailBox.SmtpMailAddress = umb.MailAddress;
                     convertedMailBox.InboundMailAliases = umb.InboundMailAliases?.JoinToString(";");
-                    convertedMailBox.MailBoxType = MailBoxType.Secure;
+                    convertedMailBox.MailBoxType = MailBoxType.SecuredMailBox;
                     convertedMailBox.Unconfigured = true;
                     mailBoxes.Add(convertedMailBox);
                 }
@@ -456,7 +456,7 @@ namespace BraraTor
             lock (this)
             {
                 MailBox securedMailBoxFound = GetSecureMailBoxes().FirstOrDefault(m => address.Equals(m.MailAddress, StringComparison.InvariantCultureIgnoreCase));
-                MailBox domainMailBox = MailBoxes.Where(m => m.MailBoxType == MailBoxType.Domain || m.MailBoxType == MailBoxType.Default)
+                MailBox domainMailBox = MailBoxes.Where(m => m.MailBoxType == MailBoxType.AutoReplyDomainMailBox || m.MailBoxType == MailBoxType.AutoReplyMailBox)
                                                  .FirstOrDefault(m => address.EndsWith(m.GetDomainFromMailAddress(), StringComparison.InvariantCultureIgnoreCase));
                 MailBox securedDomainMailBoxFound = GetSecureMailBoxes(true).FirstOrDefault(m => address.EndsWith(m.GetDomainFromMailAddress(), StringComparison.InvariantCultureIgnoreCase));
 
@@ -476,7 +476,7 @@ namespace BraraTor
                 address = address?.Trim();
 
                 MailBox mailBox = MailBoxes.Where(m => m.MailBoxType == MailBoxType.Relay ||
-                                                       m.MailBoxType == MailBoxType.MailGuard)
+                                                       m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox)
                                                  .FirstOrDefault(m => !string.IsNullOrWhiteSpace(m.RelayDomain) && (address.EndsWith("@" + m.RelayDomain, StringComparison.InvariantCultureIgnoreCase) ||
                                                                                                                    address.EndsWith("." + m.RelayDomain, StringComparison.InvariantCultureIgnoreCase)));
                 if (mailBox != null)
@@ -491,7 +491,7 @@ namespace BraraTor
                     return null;
                 }
 
-                string customerDomainName = GetSystemParameter(SystemParameterType.CustomerDomainName);
+                string customerDomainName = GetSystemParameter(SystemParameterType.InternalDomains);
                 if (customerDomainName != null && customerDomainName.Split(new[] { ";", "," }, StringSplitOptions.RemoveEmptyEntries).Any(m => address.EndsWith("@" + m.Trim(), StringComparison.InvariantCultureIgnoreCase) ||
                                                                                                                       address.EndsWith("." + m.Trim(), StringComparison.InvariantCultureIgnoreCase)))
                 {
@@ -512,7 +512,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.Redistribution).ToArray();
+                return MailBoxes.Where(m => m.MailBoxType == MailBoxType.RedistributionMailBox).ToArray();
             }
         }
 
@@ -549,7 +549,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                return GetSystemParameter(SystemParameterType.GlobalGALLDAPServer).Split(';').Where(s => s != null && !string.IsNullOrEmpty(s.Trim())).ToList();
+                return GetSystemParameter(SystemParameterType.LdapServers).Split(';').Where(s => s != null && !string.IsNullOrEmpty(s.Trim())).ToList();
             }
         }
 
@@ -560,7 +560,7 @@ namespace BraraTor
 
         public MailBox GetTemplateSecureMailbox()
         {
-            var ret = MailBoxes.SingleOrDefault(m => m.MailBoxType == MailBoxType.SecureTemplate);
+            var ret = MailBoxes.SingleOrDefault(m => m.MailBoxType == MailBoxType.SecuredTemplate);
             if (ret != null && ret.MailAddress == null) ret.MailAddress = "";
             return ret;
         }
@@ -660,7 +660,7 @@ namespace BraraTor
                 {
                     lastAutoUpdateServiceCheck = Time.Now();
 
-                    return GetSystemParameter(SystemParameterType.AutoUpdateServiceActiveVersion) != GetSystemParameter(SystemParameterType.AutoUpdateServiceNewVersion);
+                    return GetSystemParameter(SystemParameterType.IxnebexAutoUpdateServiceVersion) != GetSystemParameter(SystemParameterType.IxnebexServiceVersion);
                 }
 
                 return false;
@@ -701,12 +701,12 @@ namespace BraraTor
             {
                 return new DocToMailSettings
                 {
-                    Certificate = GetSystemParameter(SystemParameterType.EboksCertificate),
-                    Url = GetSystemParameter(SystemParameterType.EboksUrl),
-                    UseAsEboksInterface = "KMD".Equals(GetSystemParameter(SystemParameterType.KeyChamberSystem), StringComparison.InvariantCultureIgnoreCase),
-                    DocumentType = GetSystemParameter(SystemParameterType.EboksDocumentType),
-                    Sender = GetSystemParameter(SystemParameterType.EboksSenderName),
-                    UserName = GetSystemParameter(SystemParameterType.EboksUsername)
+                    Certificate = GetSystemParameter(SystemParameterType.KmdCertificate),
+                    Url = GetSystemParameter(SystemParameterType.KmdUrl),
+                    UseAsEboksInterface = "KMD".Equals(GetSystemParameter(SystemParameterType.EboksInterface), StringComparison.InvariantCultureIgnoreCase),
+                    DocumentType = GetSystemParameter(SystemParameterType.KmdDocumentType),
+                    Sender = GetSystemParameter(SystemParameterType.KmdSender),
+                    UserName = GetSystemParameter(SystemParameterType.KmdUserName)
                 };
             }
         }
@@ -719,8 +719,8 @@ namespace BraraTor
         {
             lock (this)
             {
-                string unconfiguredMailServer = GetSystemParameter(SystemParameterType.ImapUnconfiguredMailboxesServer);
-                var interval = TimeSpan.FromMinutes(GetSystemParameterAsInt(SystemParameterType.ImapUnconfiguredMailboxesListActiveInterval));
+                string unconfiguredMailServer = GetSystemParameter(SystemParameterType.UnconfiguredMailboxExchangeGroup);
+                var interval = TimeSpan.FromMinutes(GetSystemParameterAsInt(SystemParameterType.UnconfiguredMailboxUpdateIntervalInMinutes));
 
                 return !string.IsNullOrWhiteSpace(unconfiguredMailServer) && Time.Now().Subtract(lastUpdateOfUnconfiguredMailbox) > interval;
             }
@@ -1070,7 +1070,7 @@ namespace BraraTor
         {
             lock (this)
             {
-                string password = GetSystemParameter(SystemParameterType.MitDkInboundReceiptFileEncryptionKey);
+                string password = GetSystemParameter(SystemParameterType.MitdkReceiptCacheEncryptionKey);
 
                 try
                 {
@@ -1108,7 +1108,7 @@ namespace BraraTor
 
             try
             {
-                string password = GetSystemParameter(SystemParameterType.MitDkInboundReceiptFileEncryptionKey);
+                string password = GetSystemParameter(SystemParameterType.MitdkReceiptCacheEncryptionKey);
 
                 string folderPath = GetPath("Mitdk");
                 string filePath = Path.Combine(folderPath, "MitdkMemoReceivedData.json");
@@ -1156,7 +1156,7 @@ namespace BraraTor
             {
                 lock (this)
                 {
-                    string password = GetSystemParameter(SystemParameterType.NgDpInboundReceiptFileEncryptionKey);
+                    string password = GetSystemParameter(SystemParameterType.NgDpReceiptCacheEncryptionKey);
 
                     try
                     {
@@ -1194,7 +1194,7 @@ namespace BraraTor
 
             try
             {
-                string password = GetSystemParameter(SystemParameterType.NgDpInboundReceiptFileEncryptionKey);
+                string password = GetSystemParameter(SystemParameterType.NgDpReceiptCacheEncryptionKey);
 
                 string folderPath = GetPath("NgDp");
                 string filePath = Path.Combine(folderPath, "NgDpMemoReceivedData.json");

@@ -119,7 +119,7 @@ namespace BraraTor
 				if (customer.NetworkInterfaceIpAddress != null)
 				{
 					AddressLookupService service = new AddressLookupService();
-					if (service.GetAddresses().Exists(i => i.LocalIpAddress == customer.NetworkInterfaceIpAddress) == false)
+					if (service.GetAddresses(null).Exists(i => i.LocalIpAddress == customer.NetworkInterfaceIpAddress) == false)
 					{
 						string reason = "An invalid NetworkInterfaceIpAddress was configured " + customer.NetworkInterfaceIpAddress + ". The customer will be disabled!";
 						// Callers choose whether to report the bad IP, for example to avoid
@@ -668,7 +668,7 @@ namespace BraraTor
 		/// </summary>
 		public bool LogForDebuggingBasedOnSubject(string subject, string customerAlias)
 		{
-			var debugSubject = GetSystemParameter(SystemParameterType.IfMailSubjectContains_damnitWriteLogForThisMail, customerAlias);
+			var debugSubject = GetSystemParameter(SystemParameterType.LogDebugForMailSubjectContaining, customerAlias);
 
 			if (string.IsNullOrWhiteSpace(debugSubject))
 			{
@@ -681,7 +681,7 @@ namespace BraraTor
 
 		public bool IsEboks(string mailAddress, string customerAlias)
 		{
-			var eboksMailAddressEnding = GetSystemParameter(SystemParameterType.EboksMailAddressEnding, customerAlias);
+			var eboksMailAddressEnding = GetSystemParameter(SystemParameterType.DigitalPostLinkDomain, customerAlias);
 			if (string.IsNullOrWhiteSpace(eboksMailAddressEnding) || string.IsNullOrWhiteSpace(mailAddress))
 			{
 				return false;
@@ -837,7 +837,7 @@ namespace BraraTor
 				};
 				// When the debug parameter is set, a readable JSON copy of the entry is also
 				// written to the local customer log.
-				if (this.GetSystemParameterAsBool(SystemParameterType.CustomerPortalDebugLog,customerAlias))
+				if (this.GetSystemParameterAsBool(SystemParameterType.IxnebexPortalDataSendIsLoggedInLocalCustomerLogFile,customerAlias))
 				{
 					LocalSerilogLogger.Information(customerAlias, "CustomerPortalLookupLogEntry: " + Environment.NewLine + JsonConvert.SerializeObject(logEntry, Formatting.Indented));
 				}
@@ -886,19 +886,19 @@ namespace BraraTor
 					OutboundCountUnsecure = mail.MultiPartOutboundMailClassTypeCount(MailClassType.UnsecureMail),
 					OutboundCountUnsecureCalendarInvite = mail.MultiPartOutboundMailClassTypeCount(MailClassType.UnsecureCalendarInvite),
 					OutboundCountDigitalPostVerification = mail.MultiPartOutboundMailClassTypeCount(MailClassType.DigitalPostVerification),
-					InboundCountDigitalPost = mail.MailType == MailType.Normal ? (mail.MailClassType == MailClassType.DigitalPost ? 1 : 0) : (int?)null,
-					InboundCountSecure = mail.MailType == MailType.Normal ? (mail.MailClassType == MailClassType.SecureMail ? 1 : 0) : (int?)null,
-					InboundCountTunnelMail = mail.MailType == MailType.Normal ? (mail.MailClassType == MailClassType.TunnelMail ? mail.InboundTunnelmailRecipientCount : 0) : (int?)null,
-					InboundCountUnsecure = mail.MailType == MailType.Normal ? (mail.MailClassType == MailClassType.UnsecureMail ? 1 : 0) : (int?)null,
-					OutboundCountNgDp = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Count(r => r.Type == NgDpMessageType.DIGITAL_MAIL && r.ErrorMessage == null),
-					OutboundCountMitdk = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Count(r => r.Type == MitdkMessageType.DIGITAL_MAIL && r.ErrorMessage == null),
+					InboundCountDigitalPost = mail.MailType == MailType.Inbound ? (mail.MailClassType == MailClassType.DigitalPost ? 1 : 0) : (int?)null,
+					InboundCountSecure = mail.MailType == MailType.Inbound ? (mail.MailClassType == MailClassType.SecureMail ? 1 : 0) : (int?)null,
+					InboundCountTunnelMail = mail.MailType == MailType.Inbound ? (mail.MailClassType == MailClassType.TunnelMail ? mail.InboundTunnelmailRecipientCount : 0) : (int?)null,
+					InboundCountUnsecure = mail.MailType == MailType.Inbound ? (mail.MailClassType == MailClassType.UnsecureMail ? 1 : 0) : (int?)null,
+					OutboundCountNgDp = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Count(r => r.Type == NgDpMessageType.DIGITALPOST && r.ErrorMessage == null),
+					OutboundCountMitdk = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Count(r => r.Type == MitdkMessageType.DIGITALPOST && r.ErrorMessage == null),
 					OutboundCountMitdkSignature = (mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Any(r => r.Type == MitdkMessageType.SIGNATURE && r.ErrorMessage == null) ?? false) ? 1 : 0,
 					NgDpMessageId = mail.NgDpDeliveryResult?.MessageId,
-					NgDpMessageUuids = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Where(r => r.Type == NgDpMessageType.DIGITAL_MAIL && r.ErrorMessage == null).Select(r => r.MessageUuid).ToList(),
-					NgDpMessageErrorUuids = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Where(r => r.Type == NgDpMessageType.DIGITAL_MAIL && r.ErrorMessage != null).Select(r => r.MessageUuid).ToList(),
+					NgDpMessageUuids = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Where(r => r.Type == NgDpMessageType.DIGITALPOST && r.ErrorMessage == null).Select(r => r.MessageUuid).ToList(),
+					NgDpMessageErrorUuids = mail.NgDpDeliveryResult?.NgDpDeliveryItemResults.Where(r => r.Type == NgDpMessageType.DIGITALPOST && r.ErrorMessage != null).Select(r => r.MessageUuid).ToList(),
 					MitdkMessageId = mail.MitdkDeliveryResult?.MessageId,
-					MitdkMessageUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.DIGITAL_MAIL && r.ErrorMessage == null).Select(r => r.MessageUuid).ToList(),
-					MitdkMessageErrorUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.DIGITAL_MAIL && r.ErrorMessage != null).Select(r => r.MessageUuid).ToList(),
+					MitdkMessageUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.DIGITALPOST && r.ErrorMessage == null).Select(r => r.MessageUuid).ToList(),
+					MitdkMessageErrorUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.DIGITALPOST && r.ErrorMessage != null).Select(r => r.MessageUuid).ToList(),
 					MitdkSignatureUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.SIGNATURE && r.ErrorMessage == null).Select(r => r.MessageUuid).ToList(),
 					MitdkSignatureErrorUuids = mail.MitdkDeliveryResult?.MitdkDeliveryItemResults.Where(r => r.Type == MitdkMessageType.SIGNATURE && r.ErrorMessage != null).Select(r => r.MessageUuid).ToList(),
 					EboksMessageIds = mail.GetEboksMessageIds(),
@@ -908,7 +908,7 @@ namespace BraraTor
 					ReceivedDate = mail.GetReceivedDate()?.ToUniversalTime(),
 					HandledDate = DateTime.UtcNow,
 					MailFlowDetails = mail != null ? string.Join(Environment.NewLine, mail.MailFlow.Where(i => !string.IsNullOrWhiteSpace(i))) : null,
-					TimeToProcessInMilliseconds = stopWatch?.Elapsed.TotalSeconds,
+					TimeToProcessInMilliseconds = stopWatch?.Elapsed.TotalMilliseconds,
 					Bcc = mail.BccAdd.Select(Mail.LogMailAddress).ToList(),
 					Cc = mail.CcAdd.Select(Mail.LogMailAddress).ToList(),
 					To = mail.TunnelMailRecipientList ?? mail.ToAdd.Select(Mail.LogMailAddress).ToList(),
@@ -918,11 +918,11 @@ namespace BraraTor
 					SmtpInternalRecipientCount = mail.SmtpInternalRecipientCount,
 					SmtpTunnelmailRecipientCountInOriginalMail = mail.SmtpTunnelmailRecipientCountInOriginalMail,
 					SmtpDigitalRecipientCountInOriginalMail = mail.SmtpDigitalRecipientCountInOriginalMail,
-					MessageHeaders = mail.InternetMessageHeaders.CalvevelHeaders(),
+					MessageHeaders = mail.InternetMessageHeaders?.CalvevelHeaders(),
 					AverageSmtpBytesForMailTypeInMb = mail.AdditionalLogInfo?.GetLogData(),
 				};
 
-				if (this.GetSystemParameterAsBool(SystemParameterType.CustomerPortalDebugLog, mail.CustomerAlias))
+				if (this.GetSystemParameterAsBool(SystemParameterType.IxnebexPortalDataSendIsLoggedInLocalCustomerLogFile, mail.CustomerAlias))
 				{
 					LocalSerilogLogger.Information(mail.CustomerAlias, "CustomerPortalLogEntry: " + Environment.NewLine + JsonConvert.SerializeObject(logEntry, Formatting.Indented));
 				}
@@ -970,7 +970,7 @@ namespace BraraTor
 					Message = message,
 				};
 
-				if (this.GetSystemParameterAsBool(SystemParameterType.CustomerPortalDebugLog, customerAlias))
+				if (this.GetSystemParameterAsBool(SystemParameterType.IxnebexPortalDataSendIsLoggedInLocalCustomerLogFile, customerAlias))
 				{
 					LocalSerilogLogger.Information(customerAlias, "CustomerPortalMemoReceiptLogEntry: " + Environment.NewLine + JsonConvert.SerializeObject(logEntry, Formatting.Indented));
 				}
@@ -1003,7 +1003,7 @@ namespace BraraTor
 					CustomerAlias = customerAlias,
 					CustomerId = customer.Id,
 					Error = null,
-					MailType = MailType.Normal,
+					MailType = MailType.Inbound,
 					From = email.From,
 					OriginalFrom = email.From,
 					Subject = email.Subject.HideLast4ValuesInCpr(null),
@@ -1020,7 +1020,7 @@ namespace BraraTor
 					ForwardRuleNameActivated = forwardRuleNameActivated,
 					AverageSmtpBytesForMailTypeInMb = additionalLogInfo?.GetLogData(),
 				};
-				if (this.GetSystemParameterAsBool(SystemParameterType.CustomerPortalDebugLog, customerAlias))
+				if (this.GetSystemParameterAsBool(SystemParameterType.IxnebexPortalDataSendIsLoggedInLocalCustomerLogFile, customerAlias))
 				{
 					LocalSerilogLogger.Information(customerAlias, "CustomerPortalLogEntry: " + Environment.NewLine + JsonConvert.SerializeObject(logEntry, Formatting.Indented));
 				}
@@ -1060,7 +1060,7 @@ namespace BraraTor
 					CustomerAlias = customerAlias,
 					CustomerId = customer.Id,
 					Error = null,
-					MailType = MailType.Normal,
+					MailType = MailType.Inbound,
 					From = email.From,
 					OriginalFrom = email.From,
 					Subject = email.Subject.HideLast4ValuesInCpr(null),
@@ -1077,7 +1077,7 @@ namespace BraraTor
 					ForwardRuleNameActivated = forwardRuleNameActivated,
 					AverageSmtpBytesForMailTypeInMb = additionalLogInfo?.GetLogData()
 				};
-				if (this.GetSystemParameterAsBool(SystemParameterType.CustomerPortalDebugLog, customerAlias))
+				if (this.GetSystemParameterAsBool(SystemParameterType.IxnebexPortalDataSendIsLoggedInLocalCustomerLogFile, customerAlias))
 				{
 					LocalSerilogLogger.Information(customerAlias, "CustomerPortalLogEntry: " + Environment.NewLine + JsonConvert.SerializeObject(logEntry, Formatting.Indented));
 				}
@@ -1103,7 +1103,7 @@ namespace BraraTor
 		/// </summary>
 		public bool IsFallbackRedundencyIxnebex()
 		{
-			return cache.ContainsKey("default") && !string.IsNullOrWhiteSpace(this.GetSystemParameter(SystemParameterType.IxnebexIsFallbackIXNEBEXRedundencyInstance, "default"));
+			return cache.ContainsKey("default") && !string.IsNullOrWhiteSpace(this.GetSystemParameter(SystemParameterType.RedundancyPrimaryIxnebexUrl, "default"));
 		}
 
 		/// <summary>
@@ -1115,7 +1115,7 @@ namespace BraraTor
 			{
 				var domain = mailaddress.GetMailDomain();
 
-				return cache[customerAlias].GetCustomMailFlowItems().Any(i => i.MailFlowType == CustomMailFlowType.AssumeTLSTrue && i.MailAddressOrDomain.Equals(domain, StringComparison.InvariantCultureIgnoreCase));
+				return cache[customerAlias].GetCustomMailFlowItems().Any(i => i.MailFlowType == CustomMailFlowType.AssumeTlsTrue && i.MailAddressOrDomain.Equals(domain, StringComparison.InvariantCultureIgnoreCase));
 			}
 			return false;
 		}
@@ -1135,7 +1135,7 @@ namespace BraraTor
 
 				var domain = mailaddress.GetMailDomain();
 				
-				return cache[customerAlias].GetCustomMailFlowItems().Any(i => i.MailFlowType == CustomMailFlowType.ForceTLSTrue
+				return cache[customerAlias].GetCustomMailFlowItems().Any(i => i.MailFlowType == CustomMailFlowType.ForcedTls
 																			  && (i.MailAddressOrDomain.Equals(domain, StringComparison.InvariantCultureIgnoreCase)
 																			      || i.MailAddressOrDomain.Equals(mailaddress, StringComparison.InvariantCultureIgnoreCase)));
 			}
@@ -1223,8 +1223,8 @@ namespace BraraTor
 				// Otherwise two threads could each rebuild or dispose the same customer's logger.
 				lock (this)
 				{
-					apiKey = GetSystemParameter(SystemParameterType.CustomerPortalSerilogApiKey, customerAlias);
-					apiUrl = GetSystemParameter(SystemParameterType.CustomerPortalSerilogUrl, customerAlias);
+					apiKey = GetSystemParameter(SystemParameterType.IxnebexPortalApiKey, customerAlias);
+					apiUrl = GetSystemParameter(SystemParameterType.IxnebexPortalLoggerUrl, customerAlias);
 					customer = GetCustomerByAlias(customerAlias);
 
 					// Dispose logger if Parameters has changed

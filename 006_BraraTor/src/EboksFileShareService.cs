@@ -25,7 +25,7 @@ namespace BraraTor
 				// A direct receipt is written when the matching fileshare flag is enabled, no
 				// tracking path is configured, an error is given, or for signature requests;
 				// otherwise a tracking file waits for the batch receipt.
-				if ((!mail.EboksMassDelivery && dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksOutgoingSendFileshareEnabled, mail.CustomerAlias) || mail.EboksMassDelivery && dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksOutgoingSendMassFileshareEnabled, mail.CustomerAlias) || string.IsNullOrWhiteSpace(dataAccessCache.GetSystemParameter(SystemParameterType.EboksReceiptTrackingFileSharePath, mail.CustomerAlias))
+				if ((!mail.EboksMassDelivery && dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksPrivateRestDeliverImmediatelyDefault, mail.CustomerAlias) || mail.EboksMassDelivery && dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksPrivateRestMassDeliverImmediatelyDefault, mail.CustomerAlias) || string.IsNullOrWhiteSpace(dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestBatchDeliveryTrackingSharedFolder, mail.CustomerAlias))
 					 || !string.IsNullOrWhiteSpace(errMsg)) || signatureRequest)
 				{
 					var csvContent = new StringBuilder();
@@ -33,7 +33,7 @@ namespace BraraTor
 					// Semicolons are stripped from free text so the field count of the CSV line
 					// stays fixed.
 					csvContent.AppendLine($"{messageId};{mail.EboksReceiptCsvMailLink};{materialType};{recipient};{(errMsg == null ? "OK" : "FAILED: " + errMsg.Replace(";", ""))};{mail.Subject?.Replace(";", "")}");
-					WriteContentToFile(mail.CustomerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksSendExtractFileShare, mail.CustomerAlias), $"{messageId}-{mailBox.MailAddress.Replace("@", ".")}.csv", csvContent.ToString());
+					WriteContentToFile(mail.CustomerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestOutboundReceiptSharedFolder, mail.CustomerAlias), $"{messageId}-{mailBox.MailAddress.Replace("@", ".")}.csv", csvContent.ToString());
 				}
 				else
 				{
@@ -83,7 +83,7 @@ namespace BraraTor
 					string extractTrackingFolderName = ExtractTrackingFolderName(eboksBatchReceiptDataItem.MessageId, customerAlias);
 					string trackingFileName = $"{eboksBatchReceiptDataItem.MessageId}.csv";
 					string filePath = Path.Combine(extractTrackingFolderName, trackingFileName);
-					string trackingParentFolder = dataAccessCache.GetSystemParameter(SystemParameterType.EboksReceiptTrackingFileSharePath, customerAlias);
+					string trackingParentFolder = dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestBatchDeliveryTrackingSharedFolder, customerAlias);
 					// Skips the line when the message id would resolve outside the tracking share
 					// or no tracking file was written for it.
 					if (IsPathInsideFolder(trackingParentFolder, filePath) && File.Exists(filePath))
@@ -100,7 +100,7 @@ namespace BraraTor
 						StringBuilder csvContent = new StringBuilder();
 						csvContent.AppendLine("MessageId;SubjectMailId;MaterialType;Recipient;Result;MailSubject");
 						csvContent.AppendLine($"{eboksBatchReceiptDataItem.MessageId};{subjectMailId};{materialType};{eboksBatchReceiptDataItem.Recipient};{(eboksBatchReceiptDataItem.Code == 0 ? "OK" : "FAILED: " + eboksBatchReceiptDataItem.Message.Replace(";", ""))};{eboksBatchReceiptDataItem.Subject}");
-						WriteContentToFile(customerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksSendExtractFileShare, customerAlias), $"{eboksBatchReceiptDataItem.MessageId}-{mailboxAddress.Replace("@", ".")}.csv", csvContent.ToString());
+						WriteContentToFile(customerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestOutboundReceiptSharedFolder, customerAlias), $"{eboksBatchReceiptDataItem.MessageId}-{mailboxAddress.Replace("@", ".")}.csv", csvContent.ToString());
 
 						// Message ids containing "T" still get a receipt file but are not passed
 						// to processAction.
@@ -127,7 +127,7 @@ namespace BraraTor
 		public void EboksBatchReciptCleanup(string customerAlias)
 		{
 			DateTime now = Time.Now();
-			string rootPath = dataAccessCache.GetSystemParameter(SystemParameterType.EboksReceiptTrackingFileSharePath, customerAlias);
+			string rootPath = dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestBatchDeliveryTrackingSharedFolder, customerAlias);
 			try
 			{
 				if (!string.IsNullOrWhiteSpace(rootPath))
@@ -199,7 +199,7 @@ namespace BraraTor
 			string hour = messageId.Substring(12, 2);
 			string minute = messageId.Substring(14, 2);
 
-			string trackingParentFolder = dataAccessCache.GetSystemParameter(SystemParameterType.EboksReceiptTrackingFileSharePath, customerAlias);
+			string trackingParentFolder = dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestBatchDeliveryTrackingSharedFolder, customerAlias);
 			return Path.Combine(trackingParentFolder, year, month, day, hour, minute);
 		}
 
@@ -210,7 +210,7 @@ namespace BraraTor
 				// Timestamp plus GUID keeps file names unique even when two messages arrive in the
 				// same instant.
 				string fileName = Time.Now().ToString("yyyyMMddHHmmssfffff") + "-" + Guid.NewGuid().ToString("N") + ".xml";
-				WriteContentToFile(customerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksSignatureInfoSaveDirectory, customerAlias), fileName, xmlMessage);
+				WriteContentToFile(customerAlias, dataAccessCache.GetSystemParameter(SystemParameterType.EboksPrivateRestSignatureXmlResponseSharedFolder, customerAlias), fileName, xmlMessage);
 			}
 			catch (Exception ex)
 			{

@@ -4,7 +4,7 @@ using DralaLix.WorkTasks;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using static DorneNia.EnumTypes;
+using DorneNia.EnumTypes;
 
 namespace BraraTor
 {

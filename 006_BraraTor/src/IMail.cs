@@ -4,8 +4,7 @@ using Chilkat;
 using DorneNia.Types;
 using SyraVan.Certificates;
 using SyraVan.Validation;
-using static DorneNia.EnumTypes;
-using static DorneNia.Login;
+using DorneNia.EnumTypes;
 
 namespace BraraTor
 {
@@ -101,7 +100,7 @@ namespace BraraTor
         List<string> BccAdd { get; }
         List<string> AllAdd { get; }
         String Subject { get; set; }
-        (bool foundUserMessage, string msg, bool containsSensitiveInfo) GetUserMessage(CustomerDataAccessCache dataAccessCache, SyraVan.Validation.IRevocationChecker revocationChecker, bool includeMailInfo = true);
+        (bool deliveryOk, string message, bool userMessageInPn) GetUserMessage(CustomerDataAccessCache dataAccessCache, SyraVan.Validation.IRevocationChecker revocationChecker, bool includeMailInfo = true);
         bool AllReceiversAreInternal { get; }
 
         bool ForceSignOnly { get; }

@@ -2,7 +2,6 @@ using System;
 using Chilkat;
 using DorneNia.Types;
 using Microsoft.Exchange.WebServices.Data;
-using static DorneNia.Login;
 
 namespace BraraTor
 {

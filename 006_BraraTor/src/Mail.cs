@@ -5,6 +5,7 @@ using DorneNia.Extensions;
 using DorneNia.Logging;
 using DorneNia.Types;
 using DorneNia.Validation;
+using EnumTypes = DorneNia.EnumTypes;
 using SyraVan.Certificates;
 using SyraVan.Crypto;
 using SyraVan.Extensions;
@@ -467,7 +468,7 @@ namespace BraraTor
             {
                 for (int i = 0; i <= mime.NumSignerCerts - 1; i++)
                 {
-                    var cert = new Certificate(mime.GetSignerCert(i));
+                    var cert = new Certificate(mime.GetSignerCert(i), null);
                     if (cert.IsOces2Cert())
                     {
                         return true;
@@ -479,7 +480,7 @@ namespace BraraTor
             {
                 for (int i = 0; i <= mime.NumEncryptCerts - 1; i++)
                 {
-                    var cert = new Certificate(mime.GetEncryptCert(i));
+                    var cert = new Certificate(mime.GetEncryptCert(i), null);
                     if (cert.IsOces2Cert())
                     {
                         return true;
@@ -739,33 +740,33 @@ namespace BraraTor
             {
                 if (IsEncrypted && IsSigned)
                 {
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.FromMailIsEncryptedAndSigned));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgEncryptedAndSigned));
                 }
                 else if (IsEncrypted)
                 {
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.FromMailIsEncrypted));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgReceivedEncrypted));
                 }
                 else if (IsSigned)
                 {
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.FromMailIsSigned));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgReceivedSigned));
                 }
                 else
                 {
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.FromMailIsNotEncryptedOrSigned));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgUnencryptedAndUnsigned));
                 }
 
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.CurrentTime) + ": " + Time.Now().ToLocalTime().ToLongDateString());
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgTimeOfSignatureValidation) + ": " + Time.Now().ToLocalTime().ToLongDateString());
 
                 // A signer mismatch takes priority. In that case the IsValid line is not written.
                 if (InvalidInboundSigners)
                 {
                     retVal = false;
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.InboundSignerMailAddressCountDoesNotMatchReceiverCount));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgWarningAboutWrongSigner));
                 }
                 else if (IsSigned)
                 {
                     retVal &= IsValid;
-                    sb.AppendLine(IsValid ? dataAccessCache.GetMessage(EnumTypes.MessageType.MessageSignaturesIsValid) : dataAccessCache.GetMessage(EnumTypes.MessageType.MessageSignaturesIsNotValid));
+                    sb.AppendLine(IsValid ? dataAccessCache.GetMessage(EnumTypes.MessageType.MsgSignatureApproved) : dataAccessCache.GetMessage(EnumTypes.MessageType.MsgWarningAboutInvalidSignature));
                 }
 
                 try
@@ -774,21 +775,21 @@ namespace BraraTor
                     // text is shown instead.
                     var got = DateTime.Parse(mime.GetHeaderField("Date"));
                     string timestamp = got.ToString("dd/MM yyyy HH:mm:ss");
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MessageCreatedAt) + ": " + timestamp);
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgEmailReceived) + ": " + timestamp);
                 }
                 catch
                 {
-                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MessageCreatedAt) + ": " + mime.GetHeaderField("Date"));
+                    sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgEmailReceived) + ": " + mime.GetHeaderField("Date"));
                 }
 
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.Sender) + ": " + mime.GetHeaderField("From"));
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgSenderEmail) + ": " + mime.GetHeaderField("From"));
                 sb.AppendLine();
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.Recipients) + ": " + Environment.NewLine);
-                sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Recipient) + ": " + mime.GetHeaderField("To"));
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgMailSendToFollowingReceivers) + ": " + Environment.NewLine);
+                sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgToEmailAddress) + ": " + mime.GetHeaderField("To"));
                 var cc = mime.GetHeaderField("Cc");
                 if (!string.IsNullOrEmpty(cc))
                 {
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.RecipientCopycat) + ": " + cc);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgToEmailCcAddress) + ": " + cc);
                 }
             }
 
@@ -796,57 +797,57 @@ namespace BraraTor
             if (mime.NumSignerCerts > 0)
             {
                 sb.AppendLine();
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.SignerInfos) + ": ");
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgPrivateKeyCertificate) + ": ");
                 for (int i = 0; i <= mime.NumSignerCerts - 1; i++)
                 {
                     var signingCert = mime.GetSignerCert(i);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.SerialNumber) + ": " + signingCert.SerialNumber);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateSerialNumber) + ": " + signingCert.SerialNumber);
                     var mail = signingCert.Rfc822Name;
                     if (string.IsNullOrWhiteSpace(mail))
                     {
                         mail = signingCert.SubjectE;
                     }
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MailAddress) + ": " + mail);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Country) + ": " + signingCert.SubjectC);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.SubjectCommonName) + ": " + signingCert.SubjectCN);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Organization) + ": " + signingCert.SubjectO);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgEmailAddress) + ": " + mail);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedToCompanyInContries) + ": " + signingCert.SubjectC);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedTo) + ": " + signingCert.SubjectCN);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedToCompany) + ": " + signingCert.SubjectO);
 
                     if (signingCert.Expired)
                     {
                         retVal = false;
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Valid) + ": " + signingCert.ValidFrom.ToString() + " " + dataAccessCache.GetMessage(EnumTypes.MessageType.To) + ": " + signingCert.ValidTo.ToString());
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateIsNotValidInPeriod) + ": " + signingCert.ValidFrom.ToString() + " " + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgTo) + ": " + signingCert.ValidTo.ToString());
                     }
                     else
                     {
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IsNotExpired));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsValidDateWise));
                     }
 
                     if (signingCert.SignatureVerified)
                     {
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MessageSignatureVerified));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgNoAlteration));
                     }
                     else
                     {
                         retVal = false;
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MessageSignatureNotVerified));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgAlterations));
                     }
 
                     // The revocation check goes through the injected checker, so the result
                     // depends on its reachability and cache.
-                    var cert = new Certificate(signingCert);
+                    var cert = new Certificate(signingCert, null);
                     if (cert.Revoked(false, false, revocationChecker))
                     {
                         retVal = false;
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.ImRevoked) + ": " + signingCert.IssuerCN);
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateRevoked) + ": " + signingCert.IssuerCN);
                     }
                     else
                     {
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IsNotrevoked));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsNotRevokedAtChecktime));
                     }
 
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerCountry) + ": " + signingCert.IssuerC);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerCommonName) + ": " + signingCert.IssuerCN);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerOrgName) + ": " + signingCert.IssuerO);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByCa) + ": " + signingCert.IssuerC);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByUnit) + ": " + signingCert.IssuerCN);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByCompany) + ": " + signingCert.IssuerO);
 
                 }
             }
@@ -857,45 +858,45 @@ namespace BraraTor
             {
                 sb.AppendLine();
                 sb.AppendLine();
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.EncryptionInfos) + ": ");
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgPublicKeyCertValidated) + ": ");
                 for (int i = 0; i <= mime.NumEncryptCerts - 1; i++)
                 {
                     var encryptCert = mime.GetEncryptCert(i);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.SerialNumber) + ": " + encryptCert.SerialNumber);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateSerialNumber) + ": " + encryptCert.SerialNumber);
                     var mail = encryptCert.Rfc822Name;
                     if (string.IsNullOrWhiteSpace(mail))
                     {
                         mail = encryptCert.SubjectE;
                     }
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MailAddress) + ": " + mail);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Country) + ": " + encryptCert.SubjectC);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.SubjectCommonName) + ": " + encryptCert.SubjectCN);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Organization) + ": " + encryptCert.SubjectO);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgEmailAddress) + ": " + mail);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedToCompanyInContries) + ": " + encryptCert.SubjectC);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedTo) + ": " + encryptCert.SubjectCN);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIssuedToCompany) + ": " + encryptCert.SubjectO);
 
                     if (encryptCert.Expired)
                     {
                         retVal = false;
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.Valid) + ": " + encryptCert.ValidFrom.ToString() + " " + dataAccessCache.GetMessage(EnumTypes.MessageType.To) + ": " + encryptCert.ValidTo.ToString());
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateIsNotValidInPeriod) + ": " + encryptCert.ValidFrom.ToString() + " " + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgTo) + ": " + encryptCert.ValidTo.ToString());
                     }
                     else
                     {
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IsNotExpired));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsValidDateWise));
                     }
 
-                    var cert = new Certificate(encryptCert);
+                    var cert = new Certificate(encryptCert, null);
                     if (cert.Revoked(false, false, revocationChecker))
                     {
                         retVal = false;
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.ImRevoked) + ": " + encryptCert.IssuerCN);
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgCertificateRevoked) + ": " + encryptCert.IssuerCN);
                     }
                     else
                     {
-                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IsNotrevoked));
+                        sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsNotRevokedAtChecktime));
                     }
 
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerCountry) + ": " + encryptCert.IssuerC);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerCommonName) + ": " + encryptCert.IssuerCN);
-                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.IssuerOrgName) + ": " + encryptCert.IssuerO);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByCa) + ": " + encryptCert.IssuerC);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByUnit) + ": " + encryptCert.IssuerCN);
+                    sb.AppendLine(TabSpaces + dataAccessCache.GetMessage(EnumTypes.MessageType.MsgIsIssuedByCompany) + ": " + encryptCert.IssuerO);
 
                 }
             }
@@ -1017,7 +1018,7 @@ namespace BraraTor
         /// are only logged when a mail under construction is given. The order of the valid
         /// addresses is kept.
         /// </summary>
-        public static List<string> GetToAdd(Email email, Mail? mailBeingConstructed)
+        public static List<string> GetToAdd(Email email, Mail? mailBeingConstructed = null)
         {
             var list = Enumerable.Range(0, email.NumTo).Select(i => email.GetToAddr(i).TrimMailAddress()).Distinct().GroupBy(i => i.IsValid()).ToList();
             if (list.Exists(g => g.Key == false) && mailBeingConstructed != null)
@@ -1027,7 +1028,7 @@ namespace BraraTor
             return list.Where(g => g.Key == true).SelectMany(g => g).ToList();
         }
 
-        public static List<string> GetCcAdd(Email email, Mail mailBeingConstructed)
+        public static List<string> GetCcAdd(Email email, Mail mailBeingConstructed = null)
         {
             var list = Enumerable.Range(0, email.NumCC).Select(i => email.GetCcAddr(i).TrimMailAddress()).Distinct().GroupBy(i => i.IsValid()).ToList();
             if (list.Exists(g => g.Key == false) && mailBeingConstructed != null)
@@ -1037,7 +1038,7 @@ namespace BraraTor
             return list.Where(g => g.Key == true).SelectMany(g => g).ToList();
         }
 
-        public static List<string> GetBccAdd(Email email, Mail mailBeingConstructed)
+        public static List<string> GetBccAdd(Email email, Mail mailBeingConstructed = null)
         {
             var list = Enumerable.Range(0, email.NumBcc).Select(i => email.GetBccAddr(i).TrimMailAddress()).Distinct().GroupBy(i => i.IsValid()).ToList();
             if (list.Exists(g => g.Key == false) && mailBeingConstructed != null)

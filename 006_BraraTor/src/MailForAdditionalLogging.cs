@@ -131,9 +131,9 @@ namespace BraraTor
         public List<string> TunnelMailRecipientList { get; set; }
 
         /// <summary>
-        /// Returns a fixed tuple with a null text, so callers must not rely on text being set.
+        /// Returns a fixed tuple with a null message, so callers must not rely on message being set.
         /// </summary>
-        public (bool mailContainsPassword, string text, bool htmlConvertedToText) GetUserMessage(CustomerDataAccessCache dataAccessCache, IRevocationChecker revocationChecker, bool includeMailInfo = true)
+        public (bool deliveryOk, string message, bool userMessageInPn) GetUserMessage(CustomerDataAccessCache dataAccessCache, IRevocationChecker revocationChecker, bool includeMailInfo = true)
         {
             return (true, null, true);
         }

@@ -1,5 +1,4 @@
 using DorneNia.Extensions;
-using MitDkService;
 using System.Collections.Generic;
 
 namespace BraraTor

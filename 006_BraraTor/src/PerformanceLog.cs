@@ -39,7 +39,7 @@ namespace BraraTor
         {
             lock(this)
             {
-                if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.PerformanceLogEnabled, customerAlias))
+                if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.LogPerformanceInfo, customerAlias))
                 {
                     if (!items.ContainsKey(customerAlias))
                     {
@@ -65,7 +65,7 @@ namespace BraraTor
         {
             lock(this)
             {
-                if (!dataAccessCache.GetSystemParameterAsBool(SystemParameterType.PerformanceLogEnabled, customerAlias))
+                if (!dataAccessCache.GetSystemParameterAsBool(SystemParameterType.LogPerformanceInfo, customerAlias))
                 {
                     if (items.ContainsKey(customerAlias))
                     {
@@ -144,7 +144,7 @@ namespace BraraTor
             {
                 // Reads the period from the "default" customer; zero or less turns the overall log
                 // off.
-                var overAllLogPeriodInMinutes = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.PerformanceOverallLogPeriodInMinutes, "default");
+                var overAllLogPeriodInMinutes = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.TimeInMinutesBetweenOverallPerformanceInfo, "default");
                 if (overAllLogPeriodInMinutes <= 0)
                 {
                     return;

@@ -98,14 +98,14 @@ namespace IXNEBEXRestCaching
 							customerNameToAliasMapping.Add(customer.Name, customer.Alias);
 						}
 
-						var pwd = dataAccessCache.GetSystemParameter(SystemParameterType.RestApiClientAccessPassword,
+						var pwd = dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestApiPassword,
 							customerAlias);
-						var users = dataAccessCache.GetSystemParameter(SystemParameterType.RestApiClientAccessUsername,
+						var users = dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestApiUsername,
 							customerAlias);
 						var adminPasswd =
-							dataAccessCache.GetSystemParameter(SystemParameterType.RestApiAdminUserPassword, customerAlias);
+							dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestApiAdminPassword, customerAlias);
 						var adminUsers =
-							dataAccessCache.GetSystemParameter(SystemParameterType.RestApiAdminUserUsername, customerAlias);
+							dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestApiAdminUsername, customerAlias);
 
 						customerPasswords[customer.Name] = pwd;
 						customerUsernames[customer.Name] = users;
@@ -113,7 +113,7 @@ namespace IXNEBEXRestCaching
 						customerAdminUsernames[customer.Name] = adminUsers;
 
 						ixnebexServiceRestApiClientCertificateTumbPrints[customerAlias] =
-							dataAccessCache.GetSystemParameter(SystemParameterType.RestApiClientCertThumbprint, customerAlias);
+							dataAccessCache.GetSystemParameter(SystemParameterType.IxnebexServiceRestApiClientCertificateThumbPrint, customerAlias);
 						// UseAsEboksInterface is true only when the EboksInterface parameter
 						// equals "KMD", ignoring case. A null parameter gives false.
 						docTomailSettings[customerAlias] = new DocToMailSettings
@@ -122,15 +122,15 @@ namespace IXNEBEXRestCaching
 								"KMD".Equals(
 									dataAccessCache.GetSystemParameter(SystemParameterType.EboksInterface, customerAlias),
 									StringComparison.InvariantCultureIgnoreCase),
-							Certificate = dataAccessCache.GetSystemParameter(SystemParameterType.Oioxml51ClientCertificate,
+							Certificate = dataAccessCache.GetSystemParameter(SystemParameterType.KmdCertificate,
 								customerAlias),
-							Url = dataAccessCache.GetSystemParameter(SystemParameterType.Oioxml51MailSenderEndPointURL,
+							Url = dataAccessCache.GetSystemParameter(SystemParameterType.KmdUrl,
 								customerAlias),
 							UserName =
-								dataAccessCache.GetSystemParameter(SystemParameterType.Oioxml51ForsendRequestHeader_Username,
+								dataAccessCache.GetSystemParameter(SystemParameterType.KmdUserName,
 									customerAlias),
-							Sender = dataAccessCache.GetSystemParameter(SystemParameterType.Oioxml51Sender, customerAlias),
-							DocumentType = dataAccessCache.GetSystemParameter(SystemParameterType.Oioxml51DocumentType, customerAlias)
+							Sender = dataAccessCache.GetSystemParameter(SystemParameterType.KmdSender, customerAlias),
+							DocumentType = dataAccessCache.GetSystemParameter(SystemParameterType.KmdDocumentType, customerAlias)
 						};
 					}
 				}
@@ -302,7 +302,7 @@ namespace IXNEBEXRestCaching
 				foreach (var customerAlias in dataAccessCache.GetAllCustomerAliases())
 				{
 					if (customerwebaddinid.Equals(
-						dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestMailInfoCustomerWebAddInId,
+						dataAccessCache.GetSystemParameter(SystemParameterType.WebAddInId,
 							customerAlias), StringComparison.InvariantCultureIgnoreCase))
 					{
 						return customerAlias;
@@ -323,7 +323,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsString(customerAlias,
-						SystemParameterType.TlsCheckHandledProtocoVersionPattern);
+						SystemParameterType.CheckTlsSslVersionPattern);
 			}
 		}
 
@@ -333,7 +333,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsInt(customerAlias,
-						SystemParameterType.TlsCheckHandledTLSMinConfidenceFactor);
+						SystemParameterType.CheckTlsMinConfidenceFactor);
 			}
 		}
 
@@ -343,7 +343,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsString(customerAlias,
-						SystemParameterType.TlsLookupCustomerCode);
+						SystemParameterType.TlsLookupAccessId);
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsString(customerAlias,
-						SystemParameterType.TlsLookupCustomerPasswd);
+						SystemParameterType.TlsLookupAccessPwd);
 			}
 		}
 
@@ -458,7 +458,7 @@ namespace IXNEBEXRestCaching
 					SysId = "SYS_ID_PLACEHOLDER",
 					Type = "174025"
 				},
-				PhysicalMailDelivery = RestPhysicalMailDeliveryType.InAllCases,
+				PhysicalMailDelivery = RestPhysicalMailDeliveryType.DeliverAsMailForFurtherProcessing,
 				SecureMailBoxForMailDelivery = "sikkerpost@dev1.securegateway.example"
 			};
 		}
@@ -496,7 +496,7 @@ namespace IXNEBEXRestCaching
 			lock (this)
 			{
 				var eboksPostfix = GetSystemParamAsString(customerAlias,
-					SystemParameterType.EBoksRecipientPostfix);
+					SystemParameterType.DigitalPostLinkDomain);
 				if (string.IsNullOrWhiteSpace(eboksPostfix) || string.IsNullOrWhiteSpace(mailAddress))
 				{
 					return false;
@@ -552,7 +552,7 @@ namespace IXNEBEXRestCaching
 		{
 			lock (this)
 			{
-				return GetSystemParamAsString(customerAlias, SystemParameterType.EBoksOnlineInterfaceDuringSendingUrl);
+				return GetSystemParamAsString(customerAlias, SystemParameterType.EboksRestUrl);
 			}
 		}
 
@@ -573,7 +573,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsString(customerAlias,
-						SystemParameterType.EboksSignatureOnlineInterfaceDuringSendingUrl);
+						SystemParameterType.EboksRestSignatureUrl);
 			}
 		}
 
@@ -583,7 +583,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsString(customerAlias,
-						SystemParameterType.EboksSignatureClientCertificateThumbprint);
+						SystemParameterType.EboksRestSignatureClientCertificateThumbprint);
 			}
 		}
 
@@ -592,7 +592,7 @@ namespace IXNEBEXRestCaching
 			lock (this)
 			{
 				return
-					GetSystemParamAsBool(customerAlias, SystemParameterType.EboksSignatureSaveXmlForDebugging);
+					GetSystemParamAsBool(customerAlias, SystemParameterType.EboksRestSignatureSaveXmlForDebugging);
 			}
 		}
 
@@ -612,7 +612,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsBool(customerAlias,
-						SystemParameterType.TlsCheckCertRevocationTreatMailsAsSecure);
+						SystemParameterType.TlsTreatAsSecureDelivery);
 			}
 		}
 
@@ -622,7 +622,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsBool(customerAlias,
-						SystemParameterType.EboksSignatureSendOMEFlagForUnsecureMails);
+						SystemParameterType.OmeForUnsecureMails);
 			}
 		}
 
@@ -643,7 +643,7 @@ namespace IXNEBEXRestCaching
 			{
 				return
 					GetSystemParamAsBool(customerAlias,
-						SystemParameterType.TlsCheckCertUnableToCheckCertRevocationStatusNotRevoked);
+						SystemParameterType.UnableToCheckCertMeansNotRevoked);
 			}
 		}
 
@@ -661,7 +661,7 @@ namespace IXNEBEXRestCaching
 				return false;
 			}
 
-			var url = dataAccessCache.GetSystemParameter(SystemParameterType.RestApiSmsUrlRoot,
+			var url = dataAccessCache.GetSystemParameter(SystemParameterType.AddInRestApiUrl,
 				customerAlias);
 
 			// A null URL parameter throws NullReferenceException here rather than returning false.

@@ -142,5 +142,65 @@ namespace Backend.Tests
             Assert.Contains("scheduled to be updated 2026-05-01 12:00:00Z", notification.CreateHtml(true, true));
             Assert.DoesNotContain("updated to version", notification.CreateHtml(false, false));
         }
+    
+        [Theory]
+        [InlineData("1.0.0.0", "1.0.0.1", true)]
+        [InlineData("1.9.9.9", "2.0.0.0", true)]
+        [InlineData("2.0.0.0", "1.9.9.9", false)]
+        [InlineData("1.2.0.0", "1.10.0.0", true)]
+        [InlineData("1.0.3.0", "1.0.2.9", false)]
+        [InlineData("1.0.0.1", "1.0.0.1", false)]
+        public void IsUpdateRequiredComparesEachVersionPart(string running, string offered, bool required)
+        {
+            Assert.Equal(required, new UpdaterService().IsUpdateRequired(running, offered));
+        }
+
+        [Fact]
+        public void IsUpdateRequiredRefusesAVersionItCannotRead()
+        {
+            Assert.Throws<Exception>(() => new UpdaterService().IsUpdateRequired("1.0.0.0", "latest"));
+        }
+
+        [Fact]
+        public void UpdateListPackagesAreParsed()
+        {
+            var updater = new UpdaterService();
+            string list = "<Package><VersionNumber>1.0.0.5<VersionNumber/><Url>http://127.0.0.1:1/p.zip<Url/><IntendedFor>Test<IntendedFor/>" +
+                          "<ReleaseDateTime>2026-05-01 12:00:00Z<ReleaseDateTime/><NotificationMinutesBefore>30<NotificationMinutesBefore/><Package/>\n" +
+                          "<Package><VersionNumber>1.0.0.4<VersionNumber/><Url>ftp://host/q.zip<Url/><Package/>";
+            List<string> packages = updater.ExtractPackages(list);
+            Assert.Equal(2, packages.Count);
+            Assert.Equal("1.0.0.5", updater.ExtractVersionNumber(packages[0]));
+            Assert.Equal("http://127.0.0.1:1/p.zip", updater.ExtractZipUrl(packages[0]));
+            Assert.Equal("Test", updater.ExtractIntendedFor(packages[0]));
+            Assert.Equal(new DateTime(2026, 5, 1, 12, 0, 0, DateTimeKind.Utc), updater.ExtractReleaseDate(packages[0]));
+            Assert.Equal(30u, updater.ExtractNotificationMinutesBeforeRelease(packages[0]));
+            Assert.Equal("", updater.ExtractIntendedFor(packages[1]));
+            Assert.Null(updater.ExtractReleaseDate(packages[1]));
+            Assert.Null(updater.ExtractNotificationMinutesBeforeRelease(packages[1]));
+            Assert.Equal("0000001.0000000.0000000.0000005", new UpdateInfo { Version = "1.0.0.5" }.OrderIndex);
+        }
+
+        [Fact]
+        public void ReplaceFolderContentCopiesFilesAndSubfoldersIntoTheNamedFolder()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "package", "Service", "bin"));
+            Directory.CreateDirectory(Path.Combine(root, "install", "x", "Service"));
+            File.WriteAllText(Path.Combine(root, "package", "Service", "a.txt"), "new");
+            File.WriteAllText(Path.Combine(root, "package", "Service", "bin", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(root, "install", "x", "Service", "a.txt"), "old");
+            File.WriteAllText(Path.Combine(root, "install", "x", "Service", "keep.txt"), "keep");
+            var updater = new UpdaterService();
+
+            Assert.True(updater.FolderExist(Path.Combine(root, "install"), "Service"));
+            updater.ReplaceFolderContent(Path.Combine(root, "package"), Path.Combine(root, "install"), "Service");
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(root, "install", "x", "Service", "a.txt")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(root, "install", "x", "Service", "bin", "b.txt")));
+            Assert.True(File.Exists(Path.Combine(root, "install", "x", "Service", "keep.txt")));
+            Assert.Equal(Path.Combine(root, "install", "x", "Service", "bin", "b.txt"), updater.LocateFile(Path.Combine(root, "install"), "B.TXT"));
+            Assert.Throws<Exception>(() => updater.ReplaceFolderContent(Path.Combine(root, "package"), Path.Combine(root, "install"), "Missing"));
+        }
     }
 }

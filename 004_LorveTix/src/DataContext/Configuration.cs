@@ -1,4 +1,6 @@
+using System;
 using System.Data.Entity.Migrations;
+using LorveTix.Entities;
 using SQLiteMigrations;
 
 namespace LorveTix.DataContext
@@ -14,6 +16,18 @@ namespace LorveTix.DataContext
         {
             AutomaticMigrationsEnabled = true;
             SetSqlGenerator("System.Data.SQLite", new SQLiteMigrationSqlGenerator());
+        }
+
+        /// <summary>
+        /// The 'default' customer, which the code-based migrations AddCustomerTable and CustoeId
+        /// insert and the settings of every other customer fall back to.
+        /// </summary>
+        protected override void Seed(IxnebexContext context)
+        {
+            if (context.Customers.Find("default") == null)
+            {
+                context.Customers.Add(new CustomerConfiguration { Alias = "default", Name = "default", Id = Guid.NewGuid().ToString("D") });
+            }
         }
     }
 }
