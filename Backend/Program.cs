@@ -41,7 +41,7 @@ namespace Backend
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], serve, task <WorkTaskName> [file.json|-], update <installFolder>");
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], mail <customer> <file.eml>, serve, task <WorkTaskName> [file.json|-], update <installFolder>");
                 return 2;
             }
 
@@ -63,6 +63,8 @@ namespace Backend
                     {
                         case "logs":
                             return Logs(container, args);
+                        case "mail":
+                            return ReadMail(container, args[1], args[2]);
                         case "serve":
                             return Serve(container);
                         case "task":
@@ -114,6 +116,7 @@ namespace Backend
                 .AutoRegisterFromAssemblyOf<WorkManager>(container)
                 .AutoRegisterFromAssemblyOf<DataAccessCache>(container)
                 .AutoRegisterFromAssemblyOf<RestCache>(container)
+                .AutoRegisterFromAssemblyOf<TalriRel.Services.OrganisationService>(container)
                 .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
             return container;
         }
@@ -209,6 +212,39 @@ namespace Backend
 
             var entries = container.Resolve<IServiceLogFileParser>().GetLogEntries(from, to, KnownCustomers(container), max);
             Console.WriteLine(JsonConvert.SerializeObject(entries, Formatting.Indented));
+            return 0;
+        }
+
+        /// <summary>
+        /// Reads the file (its bytes unchanged) as an inbound mail of the customer in the gateway's
+        /// mail model, with the customer's add-in attachment settings and the add-in Bcc cache, and
+        /// prints what the model reports: addresses, mail type and the signature and encryption report.
+        /// </summary>
+        private static int ReadMail(IWindsorContainer container, string customerAlias, string file)
+        {
+            var cache = container.Resolve<IDataAccessCache>();
+            var mime = new Chilkat.Mime();
+            if (!mime.LoadMime(System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(CallerDirectory, file)))))
+            {
+                Console.Error.WriteLine(mime.LastErrorText);
+                return 1;
+            }
+
+            using (var mail = new Mail(mime, 0, customerAlias, cache.GetSystemParameter(SystemParameterType.AddInRestMailInfoAttachmentFilename, customerAlias),
+                cache.GetSystemParameter(SystemParameterType.AddInRestMailInfoAttachmentEncryptionPassword, customerAlias), MailType.Inbound, container.Resolve<IAddInMailItemCache>()))
+            {
+                // What the mail engine sets on unwrapping: signed, encrypted, and every signature verified.
+                mail.IsSigned = mail.Mime.NumSignerCerts > 0;
+                mail.IsEncrypted = mail.Mime.NumEncryptCerts > 0;
+                mail.IsValid = Enumerable.Range(0, mail.Mime.NumSignerCerts).All(i => mail.Mime.GetSignerCert(i).SignatureVerified);
+                Console.WriteLine($"Sender: {mail.FromAdd}; original sender: {mail.OriginalFromAdd}");
+                Console.WriteLine($"To: {string.Join(", ", mail.ToAdd)}; Cc: {string.Join(", ", mail.CcAdd)}; Bcc: {string.Join(", ", mail.BccAdd)}");
+                Console.WriteLine($"Mail type: {mail.MailType}");
+                var report = mail.GetUserMessage(cache.GetByCustomer(customerAlias), container.Resolve<SyraVan.Validation.IRevocationChecker>());
+                Console.WriteLine($"Delivery ok: {report.deliveryOk}");
+                Console.Write(report.message);
+            }
+
             return 0;
         }
     

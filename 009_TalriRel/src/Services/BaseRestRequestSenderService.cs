@@ -45,9 +45,9 @@ namespace TalriRel.Services
 
         private static void AddApiKey(string apiKey, RestRequest restRequest)
         {
-            // alreadyEncoded keeps RestSharp from altering the key, which must already be Base64
+            // encode: false keeps RestSharp from altering the key, which must already be Base64
             // for Basic auth.
-            restRequest.AddParameter("Authorization", "Basic " + apiKey, ParameterType.HttpHeader, alreadyEncoded: true);
+            restRequest.AddParameter("Authorization", "Basic " + apiKey, ParameterType.HttpHeader, encode: false);
         }
 
         public virtual RestResponse SendGetRequest(string urlpart, string cvr, string customerAlias)
@@ -66,7 +66,7 @@ namespace TalriRel.Services
             // Waiting happens before the send, and the limits are updated from the response
             // headers afterwards. The next call then sees the new limits even if this one failed.
             WaitForReadyToSend(customerAlias);
-            var restResponse = restClient.Get(restRequest);
+            var restResponse = restClient.ExecuteGet(restRequest);
             senderLimitation?.UpdateLimits(restResponse.Headers, customerAlias);
             if (!restResponse.IsSuccessful)
             {
@@ -88,7 +88,7 @@ namespace TalriRel.Services
             restRequest.AddBody(xmlMessage, ContentType.Xml);
             AddApiKey(apiKey, restRequest);
             WaitForReadyToSend(customerAlias);
-            var restResponse = restClient.Post(restRequest);
+            var restResponse = restClient.ExecutePost(restRequest);
             senderLimitation?.UpdateLimits(restResponse.Headers, customerAlias);
             if (!restResponse.IsSuccessful)
             {
@@ -105,7 +105,7 @@ namespace TalriRel.Services
             }
             // Polls once per second. The total wait is bounded by this parameter, and a value of 0
             // throws after about one second.
-            var waitForReadyToSendMaxSec = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpSenderLimitationHeaderWaitTimeInSeconds, customerAlias);
+            var waitForReadyToSendMaxSec = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMaxLimitationHeaderWaitTimeInSeconds, customerAlias);
             var started = Time.Now();
             while (!senderLimitation.ReadyToSend(customerAlias))
             {

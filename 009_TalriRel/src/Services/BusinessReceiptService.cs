@@ -48,7 +48,7 @@ namespace TalriRel.Services
             }
 
             var networkInterfaceIpAddress = dataAccessCache.GetCustomerNetworkInterfaceIpAddress(customerAlias)?.Trim();
-            var cert = certificateService.FindX509Certificate(ngDpSenderClientCertThumbprint, validate: true);
+            var cert = certificateService.FindX509Certificate(ngDpSenderClientCertThumbprint, true);
             if (cert == null)
             {
                 throw new Exception($"Unable to locate NgDpSenderClientCertThumbprint with thumbprint {ngDpSenderClientCertThumbprint}");
@@ -67,7 +67,7 @@ namespace TalriRel.Services
                 restRequest.AddBody(JsonConvert.SerializeObject(receipt), ContentType.Json);
                 AddApiKey(apiKey, restRequest);
 
-                return client.Post(restRequest);
+                return client.ExecutePost(restRequest);
             });
         }
 
@@ -78,7 +78,7 @@ namespace TalriRel.Services
 
         private static void AddApiKey(string apiKey, RestRequest restRequest)
         {
-            restRequest.AddParameter("Authorization", "Basic " + apiKey, ParameterType.HttpHeader, alreadyEncoded: true);
+            restRequest.AddParameter("Authorization", "Basic " + apiKey, ParameterType.HttpHeader, encode: false);
         }
     }
 }

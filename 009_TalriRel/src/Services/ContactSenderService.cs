@@ -27,7 +27,7 @@ namespace TalriRel.Services
         /// subscription has status REGISTERED. Zero contacts gives (false, null); a contact without
         /// a subscription or with another status gives (false, contact).
         /// </summary>
-        public (bool hasMailboxSubscription, Contact? contact) CheckContacts(string cprOrCvr, string organisationCvr, string customerAlias)
+        public (bool, Contact?) CheckContacts(string cprOrCvr, string organisationCvr, string customerAlias)
         {
             // The number is normalised first, so "1234-567890" becomes the 10-character
             // "1234567890". The length check and the query therefore see the stripped value.

@@ -37,7 +37,7 @@ namespace TalriRel.Services
             // When this parameter is true, the header summary page becomes the HTML body and every
             // main-document file is attached. When it is false, a single HTML or plain-text main
             // file can become the body.
-            bool onlyBodyAsBody = restCache.DataAccessCache.GetSystemParameterAsBool(DorneNia.EnumTypes.SystemParameterType.SecureEmailOnlyMainDocAsEmailBody, customerAlias);
+            bool onlyBodyAsBody = restCache.DataAccessCache.GetSystemParameterAsBool(DorneNia.EnumTypes.SystemParameterType.NgDpUseReceivedMessageHeaderAsBody, customerAlias);
 
             Chilkat.Email mail = new Chilkat.Email();
             mail.Subject = message.MessageHeader.label;
@@ -95,7 +95,7 @@ namespace TalriRel.Services
             {
                 LocalSerilogLogger.Information(customerAlias, "Unable to determine NgDP contactpoint mail address to send to. We will try to use the 'Organization' contact point");
                 toMail = organisation.ContactPoints?.FirstOrDefault(c => c.ContactPointId.Equals(message.MessageHeader.Recipient.recipientID, StringComparison.InvariantCultureIgnoreCase))?.SecureMailBoxMailAddress;
-                obsInfo = restCache.DataAccessCache.GetMessage(DorneNia.EnumTypes.MessageType.SecureEmailFallbackInformation, customerAlias);
+                obsInfo = restCache.DataAccessCache.GetMessage(DorneNia.EnumTypes.MessageType.MsgNgDpContactPointNotFound, customerAlias);
             }
 
             // This second check catches the case where even the organisation-level contact point
@@ -150,11 +150,11 @@ namespace TalriRel.Services
             }
             if (message.MessageBody?.MainDocument?.File != null)
             {
-                // The check here is case-insensitive, but the branch below compares exactly. A
-                // file typed as "TEXT/HTML" therefore ends up as the plain-text body.
+                // Both this check and the branch below compare case-insensitively, so a file typed
+                // as "TEXT/HTML" becomes the HTML body.
                 if (!onlyBodyAsBody && message.MessageBody.MainDocument.File.Length == 1 && (message.MessageBody.MainDocument.File[0].encodingFormat?.ToLowerInvariant() == "text/html" || message.MessageBody.MainDocument.File[0].encodingFormat?.ToLowerInvariant() == "text/plain"))
                 {
-                    if (message.MessageBody.MainDocument.File[0].encodingFormat == "text/html")
+                    if (message.MessageBody.MainDocument.File[0].encodingFormat.ToLowerInvariant() == "text/html")
                     {
                         mail.SetHtmlBody(Encoding.UTF8.GetString(GetContentFromBase64String(message.MessageBody.MainDocument.File[0])));
                     }
@@ -216,7 +216,7 @@ namespace TalriRel.Services
             // Sender.senderID is dereferenced without a null check here. The masking call runs on
             // the whole composed address, so a CPR number used as senderID is not exposed in
             // clear.
-            mail.From = (message.MessageHeader.Sender.senderID + "@NgDP." + this.restCache.GetSystemParamAsString(customerAlias, DorneNia.EnumTypes.SystemParameterType.FixedEmailSendingDomain)).HideLast4ValuesInCpr(null);
+            mail.From = (message.MessageHeader.Sender.senderID + "@NgDP." + this.restCache.GetSystemParamAsString(customerAlias, DorneNia.EnumTypes.SystemParameterType.DigitalPostLinkDomain)).HideLast4ValuesInCpr(null);
             mail.AddTo(toMail, toMail);
             return new MemoEmailReceived()
             {
@@ -255,7 +255,7 @@ namespace TalriRel.Services
         /// <summary>
         /// Resolves a link id to a mailbox address, or returns null. A link id that is already a
         /// valid address is used as it is. Otherwise it must decrypt, using the customer's key, to
-        /// a valid address.
+        /// a valid address; the "DPGID" prefix that MemoBuilder.EncryptCaseId puts on is taken off first.
         /// </summary>
         private string TryToDecryptCaseId(string linkId, string customerAlias)
         {
@@ -269,7 +269,7 @@ namespace TalriRel.Services
                 return linkId;
             }
 
-            string systemParam = restCache.GetSystemParamAsString(customerAlias, DorneNia.EnumTypes.SystemParameterType.NGDP_EncryptionKey);
+            string systemParam = restCache.GetSystemParamAsString(customerAlias, DorneNia.EnumTypes.SystemParameterType.NgDpLinkIdEncryptionPassword);
             if (string.IsNullOrWhiteSpace(systemParam))
             {
                 return null;
@@ -277,7 +277,7 @@ namespace TalriRel.Services
 
             try
             {
-                string decrypted = CryptoService.DecryptWithPassword(linkId, systemParam, 128);
+                string decrypted = CryptoService.DecryptWithPassword(linkId.StartsWith("DPGID") ? linkId.Substring("DPGID".Length) : linkId, systemParam, 128);
                 if (EmailValidation.IsValid(decrypted))
                 {
                     return decrypted;

@@ -9,8 +9,6 @@ using DorneNia.Extensions;
 using DorneNia.Logging;
 using DorneNia.Types;
 using BraraTor;
-using BraraTor.Base;
-using DalraRix.RestSharp;
 using Dk.Digst.Digital.Post.Memolib;
 using Dk.Digst.Digital.Post.Memolib.Model;
 using DorneNia.Container;
@@ -61,7 +59,7 @@ namespace TalriRel.Services
             // handled last across all tasks.
             var messageId = string.Empty;
             // This setting controls whether the recipient CPR is masked in the recorded results.
-            var anonymize = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.CprHideMemoQueueLogs, mail.CustomerAlias);
+            var anonymize = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksNgdpAndMitdkAnonymizeRecipientsInReceipt, mail.CustomerAlias);
             var result = new List<NgDpDeliveryItemResult>();
            
             var deliveryData = memoBuilder.CreateMemoThreadParts(mail);
@@ -137,7 +135,7 @@ namespace TalriRel.Services
                                     ExecutionTime = Time.Now(),
                                     MessageUuid = messageUuid,
                                     Recipient = recipient,
-                                    Type = message.MessageHeader.messageType
+                                    Type = Enum.Parse<NgDpMessageType>(message.MessageHeader.messageType.ToString())
                                 });
                             }
                             catch(Exception ex)
@@ -148,7 +146,7 @@ namespace TalriRel.Services
                                     ExecutionTime = Time.Now(), 
                                     MessageUuid = messageUuid, 
                                     Recipient = recipient, 
-                                    Type = message.MessageHeader.messageType,
+                                    Type = Enum.Parse<NgDpMessageType>(message.MessageHeader.messageType.ToString()),
                                     ErrorMessage = ex.Message 
                                 });
                             }
@@ -162,12 +160,12 @@ namespace TalriRel.Services
             }
             // Every part must finish before the counts are taken from the shared result list.
             Task.WaitAll(taskList.ToArray());
-            var memoCount = result.Count(r => r.Type == NgDpMessageType.MeMo);
-            var nemSmsCount = result.Count(r => r.Type == NgDpMessageType.Notification);
+            var memoCount = result.Count(r => r.Type == NgDpMessageType.DIGITALPOST);
+            var nemSmsCount = result.Count(r => r.Type == NgDpMessageType.NEMSMS);
             // Errors are reported per message type as flags only; the counts include both failed
             // and successful messages.
-            var memoErrors = result.Any(r => r.Type == NgDpMessageType.MeMo && r.ErrorMessage != null);
-            var smsErrors = result.Any(r => r.Type == NgDpMessageType.Notification && r.ErrorMessage != null);
+            var memoErrors = result.Any(r => r.Type == NgDpMessageType.DIGITALPOST && r.ErrorMessage != null);
+            var smsErrors = result.Any(r => r.Type == NgDpMessageType.NEMSMS && r.ErrorMessage != null);
             mail.NgDpDeliveryResult = new NgDpDeliveryResult 
                 { 
                     MessageId = messageId, 
@@ -207,7 +205,7 @@ namespace TalriRel.Services
             // mail before anything is sent.
             if (messageSizeInMb > 99.5 || numberOfAttachements > 10)
             {
-                throw new IxnebexSystemException($"MeMo is over the max limits allowed by NgDP ({messageSizeInMb} MB with {numberOfAttachements} attachments)", string.Format(dataAccessCache.GetMessage(MessageType.NgDpMaxTotalSizeAndNumberOfDocumentsExceeded, mail.CustomerAlias), 99.5, 10, messageSizeInMb, numberOfAttachements));
+                throw new IxnebexSystemException($"MeMo is over the max limits allowed by NgDP ({messageSizeInMb} MB with {numberOfAttachements} attachments)", string.Format(dataAccessCache.GetMessage(MessageType.MsgSendMemoFailedBecauseOfMaxLimitations, mail.CustomerAlias), 99.5, 10, messageSizeInMb, numberOfAttachements));
             }
             // Each single file is capped at 10 * 1024 * 1024 = 10485760 bytes, whether it is in
             // the main, additional or technical documents.
@@ -215,7 +213,7 @@ namespace TalriRel.Services
                 lastMessage.MessageBody.AdditionalDocument.SelectMany(a => a.File).Any(f => f.content.Length > 10 * 1024 * 1024) ||
                 lastMessage.MessageBody.TechnicalDocument.SelectMany(a => a.File).Any(f=>f.content.Length > 10*1024*1024))
             {
-                throw new IxnebexSystemException("A MeMo attachement may not exceed 10 MB", dataAccessCache.GetMessage(MessageType.NgDpMaxSizeDocumnetExceeded, mail.CustomerAlias));
+                throw new IxnebexSystemException("A MeMo attachement may not exceed 10 MB", dataAccessCache.GetMessage(MessageType.MsgSendMemoFailedBecauseOfMaxLimitationOnAttachment, mail.CustomerAlias));
             }
 
 
@@ -238,14 +236,14 @@ namespace TalriRel.Services
                             item.MessageHeader.Recipient.label?.HideLast4ValuesInCpr() + " (" + item.MessageHeader.Recipient.recipientID?.HideLast4ValuesInCpr() + ")";
                         // The size is shown in Danish formatting, so 12.5 MB is rendered as
                         // "12,5".
-                        removeErrors.Add(string.Format(dataAccessCache.GetMessage(MessageType.NgDpExceedLimitationsOnRecipientSpecificSizeAndNumberOfDocuments, mail.CustomerAlias), recipientName, limit.MemoSizeThresholdMb, limit.AllowedNumberOfAttachments, messageSizeInMb.ToString("##.###", CultureInfo.CreateSpecificCulture("da-DK")), numberOfAttachements));
+                        removeErrors.Add(string.Format(dataAccessCache.GetMessage(MessageType.MsgSendMemoFailedBecauseOfLimitationsRecipeint, mail.CustomerAlias), recipientName, limit.MemoSizeThresholdMb, limit.AllowedNumberOfAttachments, messageSizeInMb.ToString("##.###", CultureInfo.CreateSpecificCulture("da-DK")), numberOfAttachements));
                     }
                 }
                 // All offending recipients are collected first, so a single exception lists every
                 // one of them.
                 if (removeErrors.Any())
                 {
-                    var removeInformation = dataAccessCache.GetMessage(MessageType.NgDpExceedLimitationsOnRecipientSpecificContactPointFound, mail.CustomerAlias) + Environment.NewLine;
+                    var removeInformation = dataAccessCache.GetMessage(MessageType.MsgSendMemoFailedBecauseOfLimitations, mail.CustomerAlias) + Environment.NewLine;
                     removeInformation += removeErrors.JoinToString(Environment.NewLine);
                     throw new IxnebexSystemException($"MeMo is over the max limits allowed for some recipients", removeInformation);
                 }
@@ -270,8 +268,8 @@ namespace TalriRel.Services
             {
                 // Storage happens only when remote storage is enabled and an SFTP address is
                 // configured for the customer.
-                if (!dataAccessCache.GetSystemParameterAsBool(SystemParameterType.NgDpLegalNotificationRemoteStoreEnabled, customerAlias) ||
-                    string.IsNullOrWhiteSpace(dataAccessCache.GetSystemParameter(SystemParameterType.NgDpLegalNotificationRemoteStoreSftpAddress, customerAlias)))
+                if (!dataAccessCache.GetSystemParameterAsBool(SystemParameterType.NgDpEnableLegalNotification, customerAlias) ||
+                    string.IsNullOrWhiteSpace(dataAccessCache.GetSystemParameter(SystemParameterType.NgDpEnableLegalNotificationCvr, customerAlias)))
                     return;
                 // A scope is opened so the resolved context is scoped to this insert, and it is
                 // released in the finally below.

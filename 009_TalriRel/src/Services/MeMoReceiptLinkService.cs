@@ -50,7 +50,7 @@ namespace TalriRel.Services
         /// <param name="businessReceipt"></param>
         /// <param name="customerAlias"></param>
         /// <returns></returns>
-        public (MessageLinkInfo messageLInkInfo, List<NgDpReceiptLinkItem> receiptLItem, bool done) GetReceiptReceivingAddress(Receipt businessReceipt, string customerAlias)
+        public (MessageLinkInfo info, List<NgDpReceiptLinkItem> linkInfo, bool exist) GetReceiptReceivingAddress(Receipt businessReceipt, string customerAlias)
         {
             MessageLinkInfo link = null;
             var done = false;
@@ -63,9 +63,9 @@ namespace TalriRel.Services
                 if (File.Exists(oldLookupFilename))
                 {
                     link = JsonConvert.DeserializeObject<MessageLinkInfo>(File.ReadAllText(oldLookupFilename, Encoding.UTF8));
-                    // An Initialized receipt is not final, so the file is kept for the later
+                    // A Received (RECEIVED) receipt is not final, so the file is kept for the later
                     // receipts of the same message.
-                    if (businessReceipt.ReceiptStatus != ReceiptStatus.Initialized)
+                    if (businessReceipt.ReceiptStatus != ReceiptStatus.Received)
                     {
                         File.Delete(oldLookupFilename);
                     }
@@ -82,9 +82,9 @@ namespace TalriRel.Services
                         {
                             done = true;
                             var linkList = receiptLinkDataDictionary[customerAlias][businessReceipt.MessageId];
-                            // Only non-Initialized receipts are stored on the item, so an item
+                            // Only non-Received receipts are stored on the item, so an item
                             // counts as finished only once a final receipt has arrived.
-                            if (businessReceipt.ReceiptStatus != ReceiptStatus.Initialized && linkList.LinkItems.ContainsKey(businessReceipt.MessageUuid.ToString("D")))
+                            if (businessReceipt.ReceiptStatus != ReceiptStatus.Received && linkList.LinkItems.ContainsKey(businessReceipt.MessageUuid.ToString("D")))
                             {
                                 linkList.LinkItems[businessReceipt.MessageUuid.ToString("D")].Receipt = businessReceipt;
                             }
@@ -92,7 +92,7 @@ namespace TalriRel.Services
                             // The link is released only after DoneSendingMessage has set
                             // AllLinksAdded, so receipts arriving while MeMos are still being
                             // added cannot complete the message early.
-                            if (linkList.AllLinksAdded && linkList.LinkItems != null && linkList.LinkItems.Values.All(i => i.Receipt != null && i.Receipt.ReceiptStatus != ReceiptStatus.Initialized))
+                            if (linkList.AllLinksAdded && linkList.LinkItems != null && linkList.LinkItems.Values.All(i => i.Receipt != null && i.Receipt.ReceiptStatus != ReceiptStatus.Received))
                             {
                                 var removed = linkList.LinkItems;
                                 // Removal means the full item list is returned exactly once; later
@@ -124,7 +124,7 @@ namespace TalriRel.Services
         {
             // At least one hour, so a zero or negative parameter cannot expire every entry at
             // once. For example, a limit of 24 expires entries created more than 24 hours ago.
-            var receiptHoursLimit = Math.Max(1, dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpOldMemoReceiptsThresholdInHours, customerAlias));
+            var receiptHoursLimit = Math.Max(1, dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpReceiptMaxAcceptedDelayInHoursBeforeNotification, customerAlias));
             var res = new List<(MessageLinkInfo, List<NgDpReceiptLinkItem>)>();
             lock (receiptLinkDataDictionary)
             {
@@ -233,7 +233,7 @@ namespace TalriRel.Services
                 {
                     // Without a secret the data is written as plain JSON; LoadData accepts both
                     // forms.
-                    var passwordForCrypto = dataAccessCache.GetSystemParameter(SystemParameterType.LegalNotificationReceiptSecret, customer);
+                    var passwordForCrypto = dataAccessCache.GetSystemParameter(SystemParameterType.NgDpReceiptCacheEncryptionKey, customer);
                     try
                     {
                         var tempFile = Path.Combine(GetPath(customer), "NgDpLinkData.json");
@@ -259,7 +259,7 @@ namespace TalriRel.Services
         {
             try
             {
-                var passwordForCrypto = dataAccessCache.GetSystemParameter(SystemParameterType.LegalNotificationReceiptSecret, customerAlias);
+                var passwordForCrypto = dataAccessCache.GetSystemParameter(SystemParameterType.NgDpReceiptCacheEncryptionKey, customerAlias);
 
                 lock (receiptLinkDataDictionary)
                 {
@@ -305,8 +305,8 @@ namespace TalriRel.Services
         {
             var countOfMessages = dataAccessCache.GetNgDpReceiptsCountWithEmailsNotHandledYet();
             // Limits use the "default" alias, so throttling is global across customers.
-            var countLimit = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMaxPendingReceiptMailsBeforeThrottle, "default");
-            var countResumeLimit = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMaxPendingReceiptMailsBeforeThrottleUntil, "default");
+            var countLimit = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMemoReceiveThrottlingActivateLimit, "default");
+            var countResumeLimit = dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMemoReceiveThrottlingDeactivateLimit, "default");
 
             // If the resume limit is at or above the throttle limit, the state can flip on every
             // call.

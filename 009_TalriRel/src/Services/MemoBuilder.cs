@@ -132,7 +132,7 @@ namespace TalriRel.Services
                 .Select(han => new MassDeliveryItem { MessageHeader = han.header, Notification = han.notification })
                 .ToList();
             return massDeliveryData.SplitToTreads(
-                this.dataAccessCache.GetSystemParameterAsInt(SystemParameterType.CasesPerThread, mail.CustomerAlias));
+                this.dataAccessCache.GetSystemParameterAsInt(SystemParameterType.NgDpMaxMassDeliveryThreads, mail.CustomerAlias));
         }
 
         private IEnumerable<(MessageHeader header, Message notification)> CreateMessageHeader(IOutboundMail mail, NgDpMessageHeaderInfo headerInfo)
@@ -179,7 +179,7 @@ namespace TalriRel.Services
 
         public NgDpMessageHeaderInfo CreateMessageHeaderInfoFromRecipients(IOutboundMail mail)
         {
-            string ngdpDomain = "NgDP." + dataAccessCache.GetSystemParameter(SystemParameterType.Domain, mail.CustomerAlias);
+            string ngdpDomain = "NgDP." + dataAccessCache.GetSystemParameter(SystemParameterType.DigitalPostLinkDomain, mail.CustomerAlias);
             var ngdpMessageRecipients = mail.AllAdd.Where(a => a.Trim().EndsWith($"@{ngdpDomain}", StringComparison.InvariantCultureIgnoreCase) || a.Trim().EndsWith($".{ngdpDomain}", StringComparison.InvariantCultureIgnoreCase)).ToList();
 
             var messageHeader = new NgDpMessageHeaderInfo();
@@ -201,14 +201,14 @@ namespace TalriRel.Services
                 string recipientCpCvr = recipientCpCvrAndRecipientCp[0].Trim();
 
                 string replyStr = "-reply";
-                // The -reply flag must be the same on every recipient. The first recipient sets
-                // it, and any recipient that differs throws.
-                if (recipientCpCvr.ToLower().Contains(replyStr) && reply == false)
+                // The -reply flag (after the id or after the contact point) must be the same on every
+                // recipient. The first recipient sets it, and any recipient that differs throws.
+                if (recipientNameAndSendercp[0].ToLower().Contains(replyStr) && reply == false)
                     throw new Exception("If -reply is part of the mailaddress it must be part of all the recipients");
-                if (!recipientCpCvr.ToLower().Contains(replyStr) && reply == true)
+                if (!recipientNameAndSendercp[0].ToLower().Contains(replyStr) && reply == true)
                     throw new Exception("If -reply is part of the mailaddress it must be part of all the recipients");
 
-                reply = recipientCpCvr.ToLower().Contains(replyStr);
+                reply = recipientNameAndSendercp[0].ToLower().Contains(replyStr);
 
                 recipientCpCvr = recipientCpCvr.Replace(replyStr, "").Trim();
 
@@ -217,7 +217,7 @@ namespace TalriRel.Services
                 // treated as absent.
                 if (!Regex.IsMatch(recipientCpCvr, @"^\d+$") || recipientCpCvr.Length != 8 && recipientCpCvr.Length != 10)
                     throw new Exception("NgDPRecipeintParsingError: Unable to parse NgDP recipient as a Cpr or Cvr number: " + ngdpMessageRecipient.HideLast4ValuesInCpr());
-                recipientContactPoint = recipientCpCvrAndRecipientCp.Length == 2 && recipientCpCvrAndRecipientCp[1].Trim() != recipientCpCvr ? recipientCpCvrAndRecipientCp[1].Trim() : null;
+                recipientContactPoint = recipientCpCvrAndRecipientCp.Length == 2 && recipientCpCvrAndRecipientCp[1].Replace(replyStr, "").Trim() != recipientCpCvr ? recipientCpCvrAndRecipientCp[1].Replace(replyStr, "").Trim() : null;
                 if (recipientCpCvr.Length == 10 && recipientContactPoint != null)
                     throw new Exception("NgDPRecipeintParsingError: recipient Cpr can not have recipient contact point: " + ngdpMessageRecipient.HideLast4ValuesInCpr());
 
@@ -289,7 +289,7 @@ namespace TalriRel.Services
             var messageId = Guid.NewGuid().ToString("D");
 
             DorneNia.Types.MailBox securemailbox = dataAccessCache.GetSecureMailBoxes(true, mail.CustomerAlias).FirstOrDefault(s => s.MailAddress.Equals(mail.FromAdd, StringComparison.InvariantCultureIgnoreCase));
-            var anonymizeRecipientIdInLinkData = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.AnonymizeNgdpRecipientIdInLinkData, mail.CustomerAlias);
+            var anonymizeRecipientIdInLinkData = dataAccessCache.GetSystemParameterAsBool(SystemParameterType.EboksNgdpAndMitdkAnonymizeRecipientsInReceipt, mail.CustomerAlias);
 
             if (securemailbox == null)
                 throw new Exception("Unable to link the mail to a secure mailbox");
@@ -462,7 +462,7 @@ namespace TalriRel.Services
                 mainDocFile = $"hoveddokument.pdf";
                 var htmlBody = new Chilkat.StringBuilder();
                 if (!mail.Email.GetHtmlBodySb(true, htmlBody))
-                    throw new IxnebexSystemExceptionWithMailDeletion("Invalid mail html mailBody: " + htmlBody.LastErrorText, dataAccessCache.GetMessage(MessageType.ErrorNgDpNotSupportiveMailBody, mail.CustomerAlias));
+                    throw new IxnebexSystemExceptionWithMailDeletion("Invalid mail html mailBody: " + htmlBody.LastErrorText, dataAccessCache.GetMessage(MessageType.MsgInvalidHtmlMailBody, mail.CustomerAlias));
 
                 var htmlBodyAsString = htmlBody.GetAsString();
 
@@ -564,7 +564,7 @@ namespace TalriRel.Services
             // At most 10 additional and technical documents in total are allowed, not counting the
             // main document.
             if (additionalDocuments.Count + technicalDocuments.Count > 10)
-                throw new IxnebexSystemException("To many attachments", dataAccessCache.GetMessage(MessageType.ErrorExcessAttachmentsFields, mail.CustomerAlias));
+                throw new IxnebexSystemException("To many attachments", dataAccessCache.GetMessage(MessageType.MsgNgDpMaxNumberOfAttachments, mail.CustomerAlias));
 
             return (mainFile, additionalDocuments, technicalDocuments);
         }
@@ -574,7 +574,7 @@ namespace TalriRel.Services
             var topdfconverter = new NReco.PdfGenerator.HtmlToPdfConverter();
             topdfconverter.License.SetLicenseKey("<NRECO_LICENSE_OWNER>", "<NRECO_LICENSE_KEY>");
 
-            if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.MailPdfConversionAddTitleFromSubject, mail.CustomerAlias))
+            if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.MailBodyPdfUseMailSubjectAsTitle, mail.CustomerAlias))
             {
                 // Double quotes in the subject become single quotes so the --title argument stays
                 // one quoted value.
@@ -582,11 +582,11 @@ namespace TalriRel.Services
             }
             var bytes = topdfconverter.GeneratePdf(htmlBody);
 
-            if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.MailPdfConversionSetLanguageFromMailBody, mail.CustomerAlias))
+            if (dataAccessCache.GetSystemParameterAsBool(SystemParameterType.MailBodyPdfDetermineAndSpecifyLanguage, mail.CustomerAlias))
             {
                 //We don't know which language the document is determined to be in
                 //We trust the xhtml lang attribute which should hold the info.
-                var language = dataAccessCache.GetSystemParameter(SystemParameterType.MailPdfConversionDefaultLanguage, mail.CustomerAlias);
+                var language = dataAccessCache.GetSystemParameter(SystemParameterType.MailBodyPdfDefaultLanguage, mail.CustomerAlias);
                 // Takes the first lang attribute up to a hyphen, for example lang="da-DK" gives
                 // "da". With no match, the configured default language is kept. If that default is
                 // blank, the PDF is returned unchanged.
@@ -685,7 +685,7 @@ namespace TalriRel.Services
                 default:
                     // The list shown to the user is only message text and is separate from the
                     // switch cases above.
-                    throw new IxnebexSystemException($"Unsupported file extension: [{fileExtension}]", String.Format(this.dataAccessCache.GetMessage(MessageType.ErrorExtensionNotAllowed, customerAlias), fileExtension, ".pdf, .htm, .html, .txt, .bmp, .csv, .ddd, .doc, .docx, .dta, .gif, .htm, .html, .ics, .ical, .jpeg, .jpg, .mov, .mp3, .mp4, .ods, .odt, .pdf, .png, .rtf, .sav, .tif, .tiff, .wav, .xls, .xlsx, .xml, .json"));
+                    throw new IxnebexSystemException($"Unsupported file extension: [{fileExtension}]", String.Format(this.dataAccessCache.GetMessage(MessageType.MsgNgDpUnsupportedFiletype, customerAlias), fileExtension, ".pdf, .htm, .html, .txt, .bmp, .csv, .ddd, .doc, .docx, .dta, .gif, .htm, .html, .ics, .ical, .jpeg, .jpg, .mov, .mp3, .mp4, .ods, .odt, .pdf, .png, .rtf, .sav, .tif, .tiff, .wav, .xls, .xlsx, .xml, .json"));
             }
         }
 
@@ -700,7 +700,7 @@ namespace TalriRel.Services
                 return null;
             }
 
-            var password = this.dataAccessCache.GetSystemParameter(SystemParameterType.EncryptionSalt, customerAlias);
+            var password = this.dataAccessCache.GetSystemParameter(SystemParameterType.NgDpLinkIdEncryptionPassword, customerAlias);
             if (string.IsNullOrWhiteSpace(password))
             {
                 return caseId;

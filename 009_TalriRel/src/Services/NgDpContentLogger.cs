@@ -29,13 +29,13 @@ namespace TalriRel.Services
         {
             try
             {
-                var logPath = dataAccessCache.GetSystemParameter(SystemParameterType.NGDPAuditLogFolder, customerAlias);
+                var logPath = dataAccessCache.GetSystemParameter(SystemParameterType.NgDpDebugLogFolder, customerAlias);
                 if (!string.IsNullOrWhiteSpace(logPath) && Directory.Exists(logPath))
                 {
                     // The timestamp down to fractions of a second plus the postfix keeps file
                     // names apart; two writes with the same postfix in the same tick would
                     // overwrite.
-                    File.WriteAllText(Path.Combine(logPath, $"{DateTime.Now:yyyyMMddHHmmssfffff}.{filePostFix}.{fileExt}"), content, Encoding.UTF8);
+                    System.IO.File.WriteAllText(Path.Combine(logPath, $"{DateTime.Now:yyyyMMddHHmmssfffff}.{filePostFix}.{fileExt}"), content, Encoding.UTF8);
                 }
             }
             catch (Exception ex)
@@ -51,10 +51,10 @@ namespace TalriRel.Services
         {
             if (memoMessage != null)
             {
-                var logPath = dataAccessCache.GetSystemParameter(SystemParameterType.NGDPAuditLogFolder, customerAlias);
+                var logPath = dataAccessCache.GetSystemParameter(SystemParameterType.NgDpDebugLogFolder, customerAlias);
                 if (!string.IsNullOrWhiteSpace(logPath) && Directory.Exists(logPath))
                 {
-                    File.WriteAllText(Path.Combine(logPath, $"{DateTime.Now:yyyyMMddHHmmssfffff}.{filePostFix}.json"), JsonConvert.SerializeObject(memoMessage, Formatting.Indented), Encoding.UTF8);
+                    System.IO.File.WriteAllText(Path.Combine(logPath, $"{DateTime.Now:yyyyMMddHHmmssfffff}.{filePostFix}.json"), JsonConvert.SerializeObject(memoMessage, Formatting.Indented), Encoding.UTF8);
                 }
             }
         }

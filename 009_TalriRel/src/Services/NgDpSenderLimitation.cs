@@ -1,4 +1,3 @@
-using TalriRel.Dtos;
 using TalriRel.Services.Interfaces;
 using DorneNia.Container;
 using DorneNia.Logging;

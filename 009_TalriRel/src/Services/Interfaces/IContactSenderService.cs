@@ -3,7 +3,7 @@ using TalriRel.Models;
 namespace TalriRel.Services.Interfaces
 {
     /*
-     * Implemented in DorneNia
+     * Implemented in TalriRel.Services (ContactSenderService)
      */
     public interface IContactSenderService
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace TalriRel.Services.Interfaces
 {
     /*
-     * Implemented in DorneNia
+     * Implemented in TalriRel.Services (EventSenderService)
      * Currently used to create LegalNotification Receipt
      */
     public interface IEventSenderService
