@@ -22,6 +22,7 @@ using LordeZa;
 using LorveTix.DataContext;
 using Newtonsoft.Json;
 using SyraVan.Crypto;
+using TalriRel.Services.Interfaces;
 
 namespace Backend
 {
@@ -41,7 +42,7 @@ namespace Backend
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], mail <customer> <file.eml>, serve, task <WorkTaskName> [file.json|-], update <installFolder>");
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], mail <customer> <file.eml>, memo-mail <customer> <memo.xml>, memo-receipt <customer> <memoUuid> <cvr> <status>, memo-send <customer> <file.eml>, ngdp-contact <customer> <cpr|cvr> <orgCvr>, ngdp-events <customer> <orgCvr> <from> <to>, ngdp-org <customer> <cvr> <orgCvr>, serve [url], task <WorkTaskName> [file.json|-], update <installFolder>");
                 return 2;
             }
 
@@ -65,8 +66,22 @@ namespace Backend
                             return Logs(container, args);
                         case "mail":
                             return ReadMail(container, args[1], args[2]);
+                        case "match-rule":
+                            return MatchRule(container, args[1], args[2]);
+                        case "memo-mail":
+                            return MemoMail(container, args[1], args[2]);
+                        case "memo-receipt":
+                            return MemoReceipt(container, args[1], args[2], args[3], args[4]);
+                        case "memo-send":
+                            return MemoSend(container, args[1], args[2]);
+                        case "ngdp-contact":
+                            return NgDpContact(container, args[1], args[2], args[3]);
+                        case "ngdp-events":
+                            return NgDpEvents(container, args[1], args[2], args[3], args[4]);
+                        case "ngdp-org":
+                            return NgDpOrg(container, args[1], args[2], args[3]);
                         case "serve":
-                            return Serve(container);
+                            return Serve(container, args.Length > 1 ? args[1] : "http://127.0.0.1:5300/");
                         case "task":
                             return RunTask(container, args);
                         case "update":
@@ -117,6 +132,7 @@ namespace Backend
                 .AutoRegisterFromAssemblyOf<DataAccessCache>(container)
                 .AutoRegisterFromAssemblyOf<RestCache>(container)
                 .AutoRegisterFromAssemblyOf<TalriRel.Services.OrganisationService>(container)
+                .AutoRegisterFromAssemblyOf<TelleZa.ForwardRuleEngine>(container)
                 .AutoRegisterFromAssemblyOf(container, typeof(RestSharpHelper));
             return container;
         }
@@ -167,21 +183,43 @@ namespace Backend
         }
 
         /// <summary>
-        /// The server: holds the cache and reloads it when the database shows a newer change, until
-        /// stopped.
+        /// Runs the customer's forward rules on a mail and prints the rule that matched.
         /// </summary>
-        private static int Serve(IWindsorContainer container)
+        private static int MatchRule(IWindsorContainer container, string customerAlias, string emlFile)
+        {
+            var email = new Chilkat.Email();
+            if (!email.SetFromMimeText(File.ReadAllText(Path.Combine(CallerDirectory, emlFile))))
+            {
+                throw new Exception(email.LastErrorText);
+            }
+
+            ForwardRule rule = container.Resolve<TelleZa.IForwardRuleEngine>().MatchRules(email, PerformanceLogType.OutsideNormalMailProcess, customerAlias);
+            Console.WriteLine(rule == null ? "No rule matched" : $"Rule {rule.RuleOrder} {rule.RuleName} ({rule.RuleDescription}) forwards to {rule.Mailaddresses}");
+            return 0;
+        }
+
+        /// <summary>
+        /// The server: holds the cache and reloads it when the database shows a newer change, and
+        /// answers the admin REST API on the url, until stopped.
+        /// </summary>
+        private static int Serve(IWindsorContainer container, string url)
         {
             var cache = container.Resolve<IDataAccessCache>();
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            Console.WriteLine($"Serving {cache.GetAllCustomerAliases().Count} customers; Ctrl+C stops");
-            while (!stop.Wait(TimeSpan.FromSeconds(5)))
+            using (new AdminRestApi(container, url))
             {
-                if (container.Resolve<IWorkManager>().Execute(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate > cache.CacheDataTimeStamp)
+                Console.WriteLine($"Serving {cache.GetAllCustomerAliases().Count} customers, admin REST API on {url}; Ctrl+C stops");
+                while (!stop.Wait(TimeSpan.FromSeconds(5)))
                 {
-                    LoadCache(container);
-                    Console.WriteLine($"Reloaded {cache.GetAllCustomerAliases().Count} customers after a change at {cache.CacheDataTimeStamp:u}");
+                    lock (container)
+                    {
+                        if (container.Resolve<IWorkManager>().Execute(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate > cache.CacheDataTimeStamp)
+                        {
+                            LoadCache(container);
+                            Console.WriteLine($"Reloaded {cache.GetAllCustomerAliases().Count} customers after a change at {cache.CacheDataTimeStamp:u}");
+                        }
+                    }
                 }
             }
 
@@ -302,6 +340,158 @@ namespace Backend
             }
 
             return 0;
+        }
+
+        /// <summary>
+        /// Sends the mail (its bytes unchanged) from the customer's secure mailbox to NgDP as MeMo
+        /// messages, one per NgDP recipient address (or per recipient of its MemoHeaderInfo.json),
+        /// and prints the delivery result as JSON; a mail over the limits of NgDP or of a recipient's
+        /// contact point is refused with the customer's message text. The receipt links of the sent
+        /// MeMos are kept for memo-receipt.
+        /// </summary>
+        private static int MemoSend(IWindsorContainer container, string customerAlias, string file)
+        {
+            string eml = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(CallerDirectory, file)));
+            var mime = new Chilkat.Mime();
+            var email = new Chilkat.Email();
+            if (!mime.LoadMime(eml) || !email.SetFromMimeText(eml))
+            {
+                Console.Error.WriteLine(mime.LastErrorText + email.LastErrorText);
+                return 1;
+            }
+
+            var links = container.Resolve<IMeMoReceiptLinkService>();
+            links.LoadData(customerAlias);
+            using (var mail = new Mail(mime, 0, customerAlias, null, null, MailType.Outbound, container.Resolve<IAddInMailItemCache>()))
+            {
+                var outbound = new OutboundMail(mime, email, mail.FromAdd, mail.OriginalFromAdd, customerAlias) { ToAdd = mail.ToAdd, CcAdd = mail.CcAdd };
+                outbound.AssignOriginalMail(mail);
+                try
+                {
+                    container.Resolve<IMeMoPushService>().SendMeMo(outbound);
+                    Console.WriteLine(JsonConvert.SerializeObject(outbound.NgDpDeliveryResult, Formatting.Indented));
+                    return outbound.NgDpDeliveryResult.MemoErrors ? 1 : 0;
+                }
+                catch (DorneNia.Exceptions.IxnebexSystemException e) when (e.MailMessage != null)
+                {
+                    Console.Error.WriteLine(e.MailMessage);
+                    return 1;
+                }
+                finally
+                {
+                    links.StoreDataAndDisableFurtherReceival();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads the MeMo XML file as a received MeMo and turns it into a mail for the secure mailbox
+        /// of the recipient organisation's contact point, written beside it as &lt;file&gt;.eml; prints
+        /// the mail's addresses. The recipient must be an NgDP organisation of the customer.
+        /// </summary>
+        private static int MemoMail(IWindsorContainer container, string customerAlias, string file)
+        {
+            string path = Path.Combine(CallerDirectory, file);
+            Dk.Digst.Digital.Post.Memolib.Model.Message message;
+            using (var stream = File.OpenRead(path))
+            {
+                message = container.Resolve<IParseMemoService>().ParseMemoHeader(stream);
+            }
+
+            string recipientCustomer = message == null ? null : container.Resolve<IRestCache>().GetCustomerAliasFromNgDPRecipientID(message.MessageHeader.Recipient?.recipientID);
+            if (recipientCustomer != customerAlias)
+            {
+                Console.Error.WriteLine(message == null ? $"No MeMo message in {file}" : $"The MeMo's recipient {message.MessageHeader.Recipient.recipientID} is an organisation of customer {recipientCustomer}, not of {customerAlias}");
+                return 1;
+            }
+
+            var received = container.Resolve<IMailBuilder>().CreateMail(message);
+            string eml = Path.ChangeExtension(path, ".eml");
+            File.WriteAllBytes(eml, received.Email);
+            Console.WriteLine($"Mail written to {eml}");
+            Console.WriteLine($"To: {received.ToMailAddress}; user: {received.UserMailAddress}; organisation's main mailbox: {received.OrganizationMainMailAddress}");
+            return 0;
+        }
+
+        /// <summary>
+        /// Posts a business receipt with the status (COMPLETED, RECEIVED, NOT_ALLOWED, INVALID, ERROR,
+        /// CONTENT_FILE_TOO_LARGE) for the MeMo received by the organisation cvr, then looks up where
+        /// the receipt goes: the mailbox that sent the MeMo, once every MeMo of its message has a final
+        /// receipt. The MeMo's message id comes from its events at the sending organisation.
+        /// </summary>
+        private static int MemoReceipt(IWindsorContainer container, string customerAlias, string memoUuid, string cvr, string status)
+        {
+            var links = container.Resolve<IMeMoReceiptLinkService>();
+            links.LoadData(customerAlias);
+            try
+            {
+                var events = container.Resolve<IEventSenderService>();
+                string messageId = container.Resolve<IDataAccessCache>().GetNgDpOrganisations(customerAlias)
+                    .Select(o => (string)Newtonsoft.Json.Linq.JObject.Parse(events.GetEvent(memoUuid, o.Cvr, customerAlias)).SelectToken("events[0].metaProperties.messageID"))
+                    .FirstOrDefault(id => id != null);
+                Receipt receipt = container.Resolve<IBusinessReceiptFactory>().CreateBusinessReceipt(memoUuid, messageId, Enum.Parse<ReceiptStatus>(status.Replace("_", ""), true), null);
+                var response = container.Resolve<IBusinessReceiptService>().SendRestBusinessReceiptToNgDP(receipt, memoUuid, cvr, customerAlias);
+                Console.WriteLine($"Receipt {receipt.ReceiptStatus} for MeMo {memoUuid} (message id {messageId ?? "unknown"}) posted by {cvr}: {(int)response.StatusCode} {response.Content}");
+                var (info, linkInfo, exist) = links.GetReceiptReceivingAddress(receipt, customerAlias);
+                Console.WriteLine(info != null ? $"Receipts of message {info.MessageId} ({info.Subject}) go to {info.MailAddress}: {string.Join(", ", linkInfo.Select(l => $"{l.MessageUuid} {l.Receipt?.ReceiptStatus}"))}"
+                    : exist ? "Waiting for the receipts of the message's other MeMos" : "No sent MeMo of the customer is linked to this receipt");
+                return response.IsSuccessful ? 0 : 1;
+            }
+            finally
+            {
+                links.StoreDataAndDisableFurtherReceival();
+            }
+        }
+
+        /// <summary>
+        /// Checks whether the CPR or CVR number is a Digital Post contact with a registered mailbox,
+        /// asked as the organisation orgCvr; prints the contact.
+        /// </summary>
+        private static int NgDpContact(IWindsorContainer container, string customerAlias, string cprOrCvr, string organisationCvr)
+        {
+            var (registered, contact) = container.Resolve<IContactSenderService>().CheckContacts(cprOrCvr, organisationCvr, customerAlias);
+            Console.WriteLine(registered ? "Registered for Digital Post" : contact == null ? "Not a Digital Post contact" : "No registered Digital Post mailbox");
+            if (contact != null)
+            {
+                Console.WriteLine(JsonConvert.SerializeObject(contact, Formatting.Indented));
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Prints the legal-notification events of the organisation between the two times (UTC), each
+        /// with the sender recorded for its MeMo when it was sent, and writes each event as
+        /// &lt;messageUuid&gt;.pdf.
+        /// </summary>
+        private static int NgDpEvents(IWindsorContainer container, string customerAlias, string organisationCvr, string from, string to)
+        {
+            var events = container.Resolve<IEventSenderService>().GetLegalNotificationEvents(DateTime.Parse(from).ToUniversalTime(), DateTime.Parse(to).ToUniversalTime(), organisationCvr, customerAlias);
+            using (container.BeginScope())
+            {
+                var notifications = container.Resolve<JaltaRia.Repositories.ILegalNotificationRepository>();
+                foreach (var e in events)
+                {
+                    string pdf = Path.Combine(CallerDirectory, e.MessageUuid + ".pdf");
+                    File.WriteAllBytes(pdf, e.CreatePdf());
+                    var sent = notifications.GetById(e.MessageUuid);
+                    Console.WriteLine($"{e.EventTime:u} {e.MessageUuid} to {e.Recipient}: {e.Title}; sent from {sent?.From ?? "(not recorded)"}, original sender {sent?.OriginalFrom ?? "-"}; {pdf}");
+                }
+            }
+
+            Console.WriteLine($"{events.Count} legal-notification events");
+            return 0;
+        }
+
+        /// <summary>
+        /// Prints, as JSON, the NgDP organisation cvr with its contact points and their limits, asked
+        /// as the organisation orgCvr.
+        /// </summary>
+        private static int NgDpOrg(IWindsorContainer container, string customerAlias, string cvr, string organisationCvr)
+        {
+            var organisation = container.Resolve<IOrganisationService>().GetContactPoints(cvr, organisationCvr, customerAlias);
+            Console.WriteLine(JsonConvert.SerializeObject(organisation, Formatting.Indented));
+            return organisation.InfoOnError == null ? 0 : 1;
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace TelleZa
                         {
                             var msg = $"ForwardRule did not complete within specific max execution time (ForwardRuleMaxExecutionTimeInMilliSec), Rule will be disabled: {forwardRule.RuleName}";
                             LocalSerilogLogger.Error(customerAlias, msg);
-                            diagnosticImmediateErrorCache.AddMailDiagnosticError(ImmediateErrorType.ForwardRuleExecutionError, msg, customerAlias);
+                            diagnosticImmediateErrorCache.AddMailDiagnosticError(ImmediateErrorType.ForwardRuleIssue, msg, customerAlias);
 
                             // Save in cache that we need to disable
                             forwardRule.Disabled = true;
