@@ -1,5 +1,4 @@
 using DorneNia.Container;
-using DorneNia.DataAccess;
 using RentaRex.Services;
 using RentaRex.ViewModel.Dto;
 using GalaSoft.MvvmLight;

@@ -37,7 +37,7 @@ namespace RentaRex.ViewModel.Dto
                 return new List<string>()
                 {
                     DorneNia.EnumTypes.CustomMailFlowType.Internal.ToString(),
-                    DorneNia.EnumTypes.CustomMailFlowType.None.ToString(),
+                    DorneNia.EnumTypes.CustomMailFlowType.ForcedTls.ToString(),
                     DorneNia.EnumTypes.CustomMailFlowType.AssumeTlsTrue.ToString()
                 }; 
             }
@@ -54,9 +54,9 @@ namespace RentaRex.ViewModel.Dto
                     MailFlowType = CustomMailFlowType.Internal;
                 }
 
-                if (value == DorneNia.EnumTypes.CustomMailFlowType.None.ToString())
+                if (value == DorneNia.EnumTypes.CustomMailFlowType.ForcedTls.ToString())
                 {
-                    MailFlowType = CustomMailFlowType.None;
+                    MailFlowType = CustomMailFlowType.ForcedTls;
                 }
 
                 if (value == DorneNia.EnumTypes.CustomMailFlowType.AssumeTlsTrue.ToString())
