@@ -51,21 +51,20 @@ namespace Backend
 
         private void Listen()
         {
-            while (true)
+            while (listener.IsListening)
             {
-                HttpListenerContext context;
                 try
                 {
-                    context = listener.GetContext();
+                    HttpListenerContext context = listener.GetContext();
+                    lock (container)
+                    {
+                        Answer(context);
+                    }
                 }
-                catch (Exception) when (!listener.IsListening)
+                catch (Exception e)
                 {
-                    return;
-                }
-
-                lock (container)
-                {
-                    Answer(context);
+                    // A caller gone before the answer, or the listener closed.
+                    Logger.Warn("Admin REST API: request not answered", e);
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Backend
         {
             if (args.Length == 0)
             {
-                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], mail <customer> <file.eml>, memo-mail <customer> <memo.xml>, memo-receipt <customer> <memoUuid> <cvr> <status>, memo-send <customer> <file.eml>, ngdp-contact <customer> <cpr|cvr> <orgCvr>, ngdp-events <customer> <orgCvr> <from> <to>, ngdp-org <customer> <cvr> <orgCvr>, serve [url], task <WorkTaskName> [file.json|-], update <installFolder>");
+                Console.Error.WriteLine("usage: Backend <command> [args]; commands: logs <from> <to> [max], mail <customer> <file.eml>, match-rule <customer> <file.eml>, memo-mail <customer> <memo.xml>, memo-receipt <customer> <memoUuid> <cvr> <status>, memo-send <customer> <file.eml>, ngdp-contact <customer> <cpr|cvr> <orgCvr>, ngdp-events <customer> <orgCvr> <from> <to>, ngdp-org <customer> <cvr> <orgCvr>, serve [url], task <WorkTaskName> [file.json|-], update <installFolder>");
                 return 2;
             }
 

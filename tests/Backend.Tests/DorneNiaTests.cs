@@ -10,6 +10,10 @@ using DorneNia.Filehandling;
 using DorneNia.Logging;
 using DorneNia.Types;
 using DorneNia.Validation;
+using Castle.Windsor;
+using DralaLix;
+using DralaLix.WorkTasks;
+using ReleaseServer;
 using Xunit;
 
 namespace Backend.Tests
@@ -201,6 +205,65 @@ namespace Backend.Tests
             Assert.True(File.Exists(Path.Combine(root, "install", "x", "Service", "keep.txt")));
             Assert.Equal(Path.Combine(root, "install", "x", "Service", "bin", "b.txt"), updater.LocateFile(Path.Combine(root, "install"), "B.TXT"));
             Assert.Throws<Exception>(() => updater.ReplaceFolderContent(Path.Combine(root, "package"), Path.Combine(root, "install"), "Missing"));
+        }
+    }
+
+    /// <summary>
+    /// The auto-update job; it stores secure settings, so it runs with the root password set.
+    /// </summary>
+    [Collection("Root password")]
+    public class AutoUpdateTests : IClassFixture<DralaLixTests.Start>
+    {
+        private readonly DralaLixTests.Start start;
+
+        public AutoUpdateTests(DralaLixTests.Start start) => this.start = start;
+
+        [Fact]
+        public void UpdateReplacesTheInstalledFolderWithTheNewerPackage()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "server"));
+            Directory.CreateDirectory(Path.Combine(root, "install", "IXNEBEXService"));
+            File.WriteAllText(Path.Combine(root, "install", "IXNEBEXService", "service.txt"), "old");
+            using (var zip = new Ionic.Zip.ZipFile { Encryption = Ionic.Zip.EncryptionAlgorithm.WinZipAes256, Password = "zip-pw" })
+            {
+                zip.AddEntry("IXNEBEXService/service.txt", "new");
+                zip.Save(Path.Combine(root, "server", "9.0.0.1.zip"));
+            }
+
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using (var server = new ReleaseServerHost(Path.Combine(root, "server"), "upd", "upd-pw", port))
+            {
+                IWindsorContainer container = start.Container;
+                File.WriteAllText(Path.Combine(root, "server", "update.txt"), $"<Package><VersionNumber>9.0.0.1<VersionNumber/><Url>{server.Url}9.0.0.1.zip<Url/><Package/>");
+                SaveUpdateSettings(container, server.Url + "update.txt", "upd", "wrong", root);
+                Assert.Equal(1, Program.Main(new[] { "update", Path.Combine(root, "install") }));
+                Assert.Equal("old", File.ReadAllText(Path.Combine(root, "install", "IXNEBEXService", "service.txt")));
+
+                SaveUpdateSettings(container, server.Url + "update.txt", "upd", "upd-pw", root);
+                Assert.Equal(0, Program.Main(new[] { "update", Path.Combine(root, "install") }));
+                Assert.Equal("new", File.ReadAllText(Path.Combine(root, "install", "IXNEBEXService", "service.txt")));
+            }
+        }
+
+        private static void SaveUpdateSettings(IWindsorContainer container, string url, string user, string password, string root)
+        {
+            var settings = new Dictionary<DorneNia.EnumTypes.SystemParameterType, string>
+            {
+                [DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateUrl] = url,
+                [DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateUrlUser] = user,
+                [DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateUrlPassword] = password,
+                [DorneNia.EnumTypes.SystemParameterType.IxnebexUpdateDownloadFolder] = Path.Combine(root, "download"),
+                [DorneNia.EnumTypes.SystemParameterType.IxnebexUpdatePassword] = "zip-pw",
+            };
+            container.Resolve<IWorkManager>().Execute(new SaveAllSystemParametersWorkTask
+            {
+                Customer = "default",
+                SystemParameters = settings.Select(p => new SystemParameter { SystemParameterType = p.Key, Value = p.Value, Changed = true }).ToList()
+            });
         }
     }
 }

@@ -6,8 +6,24 @@ using Castle.MicroKernel.Lifestyle;
 using Castle.Windsor;
 using Xunit;
 
+// All tests share the start's databases (one SQLite file each), so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Backend.Tests
 {
+    internal static class FreshDatabases
+    {
+        /// <summary>
+        /// Each test run starts from new databases, as a first start does.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Delete()
+        {
+            File.Delete(Path.Combine(AppContext.BaseDirectory, "DPGdatabase.sdf"));
+            File.Delete(Path.Combine(AppContext.BaseDirectory, "LegalNotificationDatabase.sdf"));
+        }
+    }
+
     public class StartTests
     {
         [Fact]

@@ -162,6 +162,13 @@ namespace LorveTix.DataContext
             }
 
             // Repeated calls return the same transaction rather than nesting a new one.
+            // SaveChanges joins this transaction instead of opening one of its own, whose rollback
+            // would also end this one on SQLite.
+            if (transaction == null)
+            {
+                Database.UseTransaction(transaction = Database.Connection.BeginTransaction());
+            }
+
             return transaction ?? (transaction = Database.Connection.BeginTransaction());
         }
 

@@ -124,6 +124,13 @@ namespace JaltaRia.DataContext
 
             // Repeated calls return the same transaction, and it is never reset after commit or
             // rollback.
+            // SaveChanges joins this transaction instead of opening one of its own, whose rollback
+            // would also end this one on SQLite.
+            if (transaction == null)
+            {
+                Database.UseTransaction(transaction = Database.Connection.BeginTransaction());
+            }
+
             return transaction ?? (transaction = Database.Connection.BeginTransaction());
         }
 

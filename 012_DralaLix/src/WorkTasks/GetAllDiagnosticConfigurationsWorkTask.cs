@@ -55,7 +55,8 @@ namespace DralaLix.WorkTasks
                                      Customer = m.Customer,
                                      CheckReadMails = m.CheckReadMails,
                                      IncludeAttachmentDetails = m.IncludeAttachmentDetails,
-                                     IncludeCvrCprLookupInfo = m.IncludeCvrCprLookupInfo
+                                     IncludeCvrCprLookupInfo = m.IncludeCvrCprLookupInfo,
+                                     IsActive = m.IsActive
                                  })
                     .OrderBy(m => m.MailAddress)
                     .ToList();

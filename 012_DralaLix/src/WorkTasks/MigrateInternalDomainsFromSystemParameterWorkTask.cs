@@ -47,13 +47,14 @@ namespace DralaLix.WorkTasks
                         .Where(i => string.IsNullOrWhiteSpace(i) == false)
                         .Select(i => i.TrimmSpecialCharacters().Trim().ToLowerInvariant())
                         .Where(i => EmailValidation.IsValid("abc@" + i))
+                        .Distinct()
                         .ToList();
 
                     foreach (var item in values)
                     {
                         // Skips domains the customer already has as INTERNAL, ignoring case, so
-                        // running again adds no duplicates; duplicates within one value are not
-                        // filtered.
+                        // running again adds no duplicates; duplicates within one value were
+                        // removed above (the domain and customer are the key of the row).
                         if(!existingItems.Any(c => c.MailFlowType == CustomMailFlowType.Internal && c.MailAddressOrDomain.Equals(item, System.StringComparison.InvariantCultureIgnoreCase)))
                         {
                             customMailFlowEntityRepository.Insert(new LorveTix.Entities.CustomMailFlowEntity

@@ -11,8 +11,9 @@ using SyraVan.Crypto;
 namespace DralaLix.WorkTasks
 {
     /// <summary>
-    /// Inserts or updates the IsActive switch per diagnostic mail address. Unlike the other save
-    /// tasks, it deletes nothing, so entries missing from the list stay stored.
+    /// Inserts a new diagnostic mail address with its settings, or updates the IsActive switch of
+    /// one the customer has. Unlike the other save tasks, it deletes nothing, so entries missing
+    /// from the list stay stored.
     /// </summary>
     [Service(typeof(SaveAllDiagnosticConfigurationsWorkTask))]
     public class SaveAllDiagnosticConfigurationsWorkTask : IWorkTask
@@ -41,17 +42,22 @@ namespace DralaLix.WorkTasks
 
             foreach(var dc in DiagnosticConfigurations)
             {
-                // The lookup matches on mail address alone, across all customers. An address
-                // stored under another customer is updated there rather than inserted for this
-                // one.
-                if(diagnosticConfigurationRepository.FindAll(c => c.MailAddress == dc.MailAddress).Count == 0)
+                // The lookup matches on mail address and customer (the key of the stored row), so
+                // the same address may be configured for several customers.
+                if(diagnosticConfigurationRepository.FindAll(c => c.MailAddress == dc.MailAddress && c.Customer == Customer).Count == 0)
                 {
-                    diagnosticConfigurationRepository.Insert(new DiagnosticConfiguration {Customer = Customer, IsActive = dc.IsActive, MailAddress = dc.MailAddress });
+                    // A new address is stored with all its settings (GetAndUpdateDiagnosticConfigurationsToProcessWorkTask
+                    // divides by TimesPrDay); an existing one only has IsActive switched below.
+                    diagnosticConfigurationRepository.Insert(new DiagnosticConfiguration {Customer = Customer, IsActive = dc.IsActive, MailAddress = dc.MailAddress,
+                        NumberOfMailsHandled = dc.NumberOfMailsHandled, NumberOfMailsWithError = dc.NumberOfMailsWithError, DetailedError = dc.DetailedError,
+                        IxnebexVersion = dc.IxnebexVersion, TimesPrDay = dc.TimesPrDay, LastRun = dc.LastRun, SendUnsecure = dc.SendUnsecure,
+                        ImmediateMailOnError = dc.ImmediateMailOnError, TriggerType = dc.TriggerType, CheckWhenCertificateExpires = dc.CheckWhenCertificateExpires,
+                        CheckReadMails = dc.CheckReadMails, IncludeAttachmentDetails = dc.IncludeAttachmentDetails, IncludeCvrCprLookupInfo = dc.IncludeCvrCprLookupInfo });
                 }
                 else
                 {
                     // Address matching is exact, so a different case creates a second entry.
-                    var configuration = diagnosticConfigurationRepository.FindSingle(c => c.MailAddress == dc.MailAddress);
+                    var configuration = diagnosticConfigurationRepository.FindSingle(c => c.MailAddress == dc.MailAddress && c.Customer == Customer);
                     configuration.IsActive = dc.IsActive;
                     diagnosticConfigurationRepository.Update(configuration);
                 }
