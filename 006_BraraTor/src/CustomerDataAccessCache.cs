@@ -70,9 +70,9 @@ namespace BraraTor
 
         /// <summary>
         /// The result is rebuilt lazily whenever it is null or empty. An empty result is therefore
-        /// recomputed on every call. Every writer that changes the parameters, mailboxes,
-        /// unconfigured mailboxes or custom mail flows sets the cache to null. The returned list is
-        /// the cached instance itself, not a copy.
+        /// recomputed on every call. Every writer that changes the parameters, mailboxes or custom
+        /// mail flows sets the cache to null. The returned list is the cached instance itself, not
+        /// a copy.
         /// </summary>
         public List<string> GetInternalDomains()
         {
@@ -116,7 +116,6 @@ namespace BraraTor
         {
             lock (this)
             {
-                cachedInternalDomains = null;
                 UnconfiguredMailBoxes = unconfiguredMailboxes;
             }
         }

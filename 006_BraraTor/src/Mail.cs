@@ -755,7 +755,7 @@ namespace BraraTor
                     sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgUnencryptedAndUnsigned));
                 }
 
-                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgTimeOfSignatureValidation) + ": " + Time.Now().ToLocalTime().ToString("dd/MM yyyy HH:mm:ss"));
+                sb.AppendLine(dataAccessCache.GetMessage(EnumTypes.MessageType.MsgTimeOfSignatureValidation) + ": " + Time.Now().ToLocalTime().ToLongDateString());
 
                 // A signer mismatch takes priority. In that case the IsValid line is not written.
                 if (InvalidInboundSigners)

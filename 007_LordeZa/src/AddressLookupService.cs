@@ -10,7 +10,6 @@ using System.Linq;
 using DorneNia.Extensions;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 
 namespace LordeZa
@@ -36,7 +35,7 @@ namespace LordeZa
                         {
                             // Binding to this local address makes the service see the public
                             // address reached through that interface.
-                            Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, (X509Certificate2)null, TimeSpan.FromMilliseconds(timeoutinms), i).ExecuteAsync<string>(new RestRequest("", Method.Get));
+                            Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, timeout: TimeSpan.FromMilliseconds(timeoutinms), bindAddress: i).ExecuteAsync<string>(new RestRequest("", Method.Get));
                             // Wait does not cancel the request; a late task is left running and
                             // this address is treated as failed.
                             t.Wait(timeoutinms);
@@ -65,7 +64,7 @@ namespace LordeZa
                 {
                     // No bind address here, so the system's default route decides which interface
                     // is used.
-                    Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, (X509Certificate2)null, TimeSpan.FromMilliseconds(timeoutinms), (IPAddress)null).ExecuteAsync<string>(new RestRequest("", Method.Get));
+                    Task<RestResponse<string>> t = RestSharpHelper.Create(externalLookupUrl, timeout: TimeSpan.FromMilliseconds(timeoutinms)).ExecuteAsync<string>(new RestRequest("", Method.Get));
                     t.Wait(timeoutinms);
                     if (!t.IsCompleted)
                         throw new Exception("Task not complete within time");

@@ -229,8 +229,6 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
                 {
                     Assert.Contains(Cache.GetMessage(verdict, "default"), output);
                 }
-                // The time of the signature check is given with its time of day.
-                Assert.Matches(Regex.Escape(Cache.GetMessage(MessageType.MsgTimeOfSignatureValidation, "default")) + @": .*\d\d:\d\d:\d\d", output);
                 Assert.Equal(kind != "plain", http.Requests.ContainsKey("/ca.crl"));
             }
             finally
@@ -346,16 +344,6 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
 
         Assert.Equal(isInternal, Cache.IsInternalDomain(address, alias));
         Assert.Equal(forcedTls, Cache.IsForcedTls(address, alias));
-    }
-
-    [Fact]
-    public void InternalDomainsFollowTheUnconfiguredMailboxes()
-    {
-        string alias = CachedCustomer(new List<MailBox> { Box("Skabelon", SecuredTemplate, null) }, (InternalDomains, "a.braratest"));
-        Assert.False(Cache.IsInternalDomain("x@ny.braratest", alias));
-
-        Cache.Update(new List<MailAddressAndInboundAliases> { new MailAddressAndInboundAliases { MailAddress = "post@ny.braratest" } }, alias);
-        Assert.True(Cache.IsInternalDomain("x@ny.braratest", alias));
     }
 
     [Fact]

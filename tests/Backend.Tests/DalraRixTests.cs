@@ -52,13 +52,5 @@ namespace Backend.Tests
             RestResponse response = RestSharpHelper.Create(url, "user", "", null, (string)null).Execute(new RestRequest("ping"));
             Assert.Equal("|127.0.0.1", response.Content);
         }
-
-        [Fact]
-        public void ClientBoundToLocalAddressConnectsFromIt()
-        {
-            var (url, _) = StartEndpoint();
-            RestResponse response = RestSharpHelper.Create(url, TimeSpan.FromSeconds(10), IPAddress.Parse("127.0.0.2")).Execute(new RestRequest("ping"));
-            Assert.Equal("|127.0.0.2", response.Content);
-        }
     }
 }

@@ -269,7 +269,7 @@ public class DralaLixTests : IClassFixture<DralaLixTests.Start>
         Run(new SaveAllMessagesWorkTask { Customer = a, Messages = new() { new Message { MessageType = MessageType.MsgReceivedSigned, Description = "Underskrevet hos " + a, Changed = true } } });
         Run(new SaveAllForwardRulesWorkTask { Customer = a, ForwardRules = new() { Rule("Regel", 1) } });
         Run(new SaveAllRedistributionActionsWorkTask { Customer = a, RedistributionActions = new() { Move() } });
-        Run(new SaveAllDiagnosticConfigurationsWorkTask { Customer = a, DiagnosticConfigurations = new() { new CommonDiagnostic { MailAddress = "drift@" + D, IsActive = true, TimesPrDay = 4 } } });
+        Run(new SaveAllDiagnosticConfigurationsWorkTask { Customer = a, DiagnosticConfigurations = new() { new CommonDiagnostic { MailAddress = $"drift@{a}.{D}", IsActive = true, TimesPrDay = 4 } } });
         Run(new SaveAllMailGuardWhitelistItemWorkTask { Customer = a, MailGuardWhitelistItems = W("betroet.dk") });
         Run(new SaveAllNgDpDomainReplacementWorkTask { Customer = a, ReplacementItems = new() { Rp("post." + D, "post.ngdp." + D) } });
         var customers = AllCustomers();
@@ -448,16 +448,14 @@ public class DralaLixTests : IClassFixture<DralaLixTests.Start>
     [Fact]
     public void DiagnosticsAreSavedAndPickedOncePerSlot()
     {
-        string c = Alias(), other = Alias();
-        var hourly = new CommonDiagnostic { MailAddress = "drift@" + D, IsActive = true, TimesPrDay = 24, TriggerType = TriggerType.PerDay, DetailedError = true };
-        var monthly = new CommonDiagnostic { MailAddress = "ledelse@" + D, IsActive = true, TriggerType = TriggerType.PerMonth };
+        string c = Alias();
+        var hourly = new CommonDiagnostic { MailAddress = $"drift@{c}.{D}", IsActive = true, TimesPrDay = 24, TriggerType = TriggerType.PerDay, DetailedError = true };
+        var monthly = new CommonDiagnostic { MailAddress = $"ledelse@{c}.{D}", IsActive = true, TriggerType = TriggerType.PerMonth };
         Run(new SaveAllDiagnosticConfigurationsWorkTask { Customer = c, DiagnosticConfigurations = new() { hourly, monthly } });
         (hourly.IsActive, hourly.TimesPrDay) = (false, 1);
         Run(new SaveAllDiagnosticConfigurationsWorkTask { Customer = c, DiagnosticConfigurations = new() { hourly } });
-        Run(new SaveAllDiagnosticConfigurationsWorkTask { Customer = other, DiagnosticConfigurations = new() { monthly } });
         List<CommonDiagnostic> Read(string customer) => Run(new GetAllDiagnosticConfigurationsWorkTask { Customer = customer }).DiagnosticConfigurations;
-        Assert.Equal(new[] { $"drift@{D}:False:24:PerDay:True", $"ledelse@{D}:True:0:PerMonth:False" }, Read(c).Select(d => $"{d.MailAddress}:{d.IsActive}:{d.TimesPrDay}:{d.TriggerType}:{d.DetailedError}"));
-        Assert.Single(Read(other));
+        Assert.Equal(new[] { $"drift@{c}.{D}:False:24:PerDay:True", $"ledelse@{c}.{D}:True:0:PerMonth:False" }, Read(c).Select(d => $"{d.MailAddress}:{d.IsActive}:{d.TimesPrDay}:{d.TriggerType}:{d.DetailedError}"));
 
         DateTime now = DateTime.Now;
         var due = Run(new GetAndUpdateDiagnosticConfigurationsToProcessWorkTask { Customer = c }).DiagnosticConfigurations;

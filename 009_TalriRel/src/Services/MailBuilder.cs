@@ -150,11 +150,11 @@ namespace TalriRel.Services
             }
             if (message.MessageBody?.MainDocument?.File != null)
             {
-                // Both this check and the branch below compare case-insensitively, so a file typed
-                // as "TEXT/HTML" becomes the HTML body.
+                // The check here is case-insensitive, but the branch below compares exactly. A
+                // file typed as "TEXT/HTML" therefore ends up as the plain-text body.
                 if (!onlyBodyAsBody && message.MessageBody.MainDocument.File.Length == 1 && (message.MessageBody.MainDocument.File[0].encodingFormat?.ToLowerInvariant() == "text/html" || message.MessageBody.MainDocument.File[0].encodingFormat?.ToLowerInvariant() == "text/plain"))
                 {
-                    if (message.MessageBody.MainDocument.File[0].encodingFormat.ToLowerInvariant() == "text/html")
+                    if (message.MessageBody.MainDocument.File[0].encodingFormat == "text/html")
                     {
                         mail.SetHtmlBody(Encoding.UTF8.GetString(GetContentFromBase64String(message.MessageBody.MainDocument.File[0])));
                     }

@@ -11,9 +11,8 @@ using SyraVan.Crypto;
 namespace DralaLix.WorkTasks
 {
     /// <summary>
-    /// Inserts a new diagnostic mail address with its settings, or updates the IsActive switch of
-    /// one the customer has. Unlike the other save tasks, it deletes nothing, so entries missing
-    /// from the list stay stored.
+    /// Inserts or updates the IsActive switch per diagnostic mail address. Unlike the other save
+    /// tasks, it deletes nothing, so entries missing from the list stay stored.
     /// </summary>
     [Service(typeof(SaveAllDiagnosticConfigurationsWorkTask))]
     public class SaveAllDiagnosticConfigurationsWorkTask : IWorkTask
@@ -42,9 +41,10 @@ namespace DralaLix.WorkTasks
 
             foreach(var dc in DiagnosticConfigurations)
             {
-                // The lookup matches on mail address and customer (the key of the stored row), so
-                // the same address may be configured for several customers.
-                if(diagnosticConfigurationRepository.FindAll(c => c.MailAddress == dc.MailAddress && c.Customer == Customer).Count == 0)
+                // The lookup matches on mail address alone, across all customers. An address
+                // stored under another customer is updated there rather than inserted for this
+                // one.
+                if(diagnosticConfigurationRepository.FindAll(c => c.MailAddress == dc.MailAddress).Count == 0)
                 {
                     // A new address is stored with all its settings (GetAndUpdateDiagnosticConfigurationsToProcessWorkTask
                     // divides by TimesPrDay); an existing one only has IsActive switched below.
@@ -57,7 +57,7 @@ namespace DralaLix.WorkTasks
                 else
                 {
                     // Address matching is exact, so a different case creates a second entry.
-                    var configuration = diagnosticConfigurationRepository.FindSingle(c => c.MailAddress == dc.MailAddress && c.Customer == Customer);
+                    var configuration = diagnosticConfigurationRepository.FindSingle(c => c.MailAddress == dc.MailAddress);
                     configuration.IsActive = dc.IsActive;
                     diagnosticConfigurationRepository.Update(configuration);
                 }
