@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -207,6 +208,9 @@ namespace Backend
             var cache = container.Resolve<IDataAccessCache>();
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            // The service writes its running version into the system parameter when started.
+            container.Resolve<IWorkManager>().Execute(new SaveAllSystemParametersWorkTask { Customer = "default", SystemParameters = new List<SystemParameter> {
+                new SystemParameter { SystemParameterType = SystemParameterType.IxnebexServiceVersion, Value = LogHelper.Version, Changed = true } } });
             using (new AdminRestApi(container, url))
             {
                 Console.WriteLine($"Serving {cache.GetAllCustomerAliases().Count} customers, admin REST API on {url}; Ctrl+C stops");
@@ -244,8 +248,8 @@ namespace Backend
 
         private static int Logs(IWindsorContainer container, string[] args)
         {
-            DateTime from = DateTime.Parse(args[1]).ToUniversalTime();
-            DateTime to = DateTime.Parse(args[2]).ToUniversalTime();
+            DateTime from = ParseUtc(args[1]);
+            DateTime to = ParseUtc(args[2]);
             int max = args.Length > 3 ? int.Parse(args[3]) : 1000;
 
             var entries = container.Resolve<IServiceLogFileParser>().GetLogEntries(from, to, KnownCustomers(container), max);
@@ -308,8 +312,8 @@ namespace Backend
     
         /// <summary>
         /// Updates the installation from the update list: when it names a newer version than the
-        /// running one, the package is downloaded and extracted, and each of its folders replaces
-        /// the content of the installation's folder of that name, with that service stopped.
+        /// running one, the package is downloaded and extracted, and the files of each of its folders
+        /// are copied over those of the installation's folder of that name, with that service stopped.
         /// </summary>
         private static int Update(IWindsorContainer container, string installFolder)
         {
@@ -335,7 +339,7 @@ namespace Backend
             {
                 RunServiceControl(() => updater.StopServices(folder), $"Stopped service {folder}");
                 updater.ReplaceFolderContent(package, installFolder, folder);
-                Console.WriteLine($"Replaced the content of {folder} in {installFolder}");
+                Console.WriteLine($"Copied the files of {folder} over those in {installFolder}");
                 RunServiceControl(() => updater.StartServices(folder), $"Started service {folder}");
             }
 
@@ -466,7 +470,7 @@ namespace Backend
         /// </summary>
         private static int NgDpEvents(IWindsorContainer container, string customerAlias, string organisationCvr, string from, string to)
         {
-            var events = container.Resolve<IEventSenderService>().GetLegalNotificationEvents(DateTime.Parse(from).ToUniversalTime(), DateTime.Parse(to).ToUniversalTime(), organisationCvr, customerAlias);
+            var events = container.Resolve<IEventSenderService>().GetLegalNotificationEvents(ParseUtc(from), ParseUtc(to), organisationCvr, customerAlias);
             using (container.BeginScope())
             {
                 var notifications = container.Resolve<JaltaRia.Repositories.ILegalNotificationRepository>();
@@ -492,6 +496,14 @@ namespace Backend
             var organisation = container.Resolve<IOrganisationService>().GetContactPoints(cvr, organisationCvr, customerAlias);
             Console.WriteLine(JsonConvert.SerializeObject(organisation, Formatting.Indented));
             return organisation.InfoOnError == null ? 0 : 1;
+        }
+
+        /// <summary>
+        /// A time given on the command line, read as UTC.
+        /// </summary>
+        private static DateTime ParseUtc(string time)
+        {
+            return DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
 
         /// <summary>

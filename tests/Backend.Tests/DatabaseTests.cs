@@ -52,6 +52,13 @@ namespace Backend.Tests
                     Assert.Contains("\"RootPasswordExist\": true", RunTask(folder, "CheckForRootPasswordWorkTask", "{}"));
                     // Every start that finds the files backs them up before migrating.
                     Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "DatabaseBackup"), "*Before-*.sdf").Length);
+                    Assert.Contains("\"UpdateNotification\": true", RunTask(folder, "GetAllCustomersWorkTask", "{}"));
+
+                    // On a host not on UTC a stored time reads back as stored, so a diagnostic is due once a slot.
+                    string diagnostics = "{\"Customer\":\"default\",\"DiagnosticConfigurations\":[{\"MailAddress\":\"drift@firma.dk\",\"IsActive\":true,\"TimesPrDay\":24}]}";
+                    RunTask(folder, "SaveAllDiagnosticConfigurationsWorkTask", diagnostics, "America/New_York");
+                    Assert.Contains("drift@firma.dk", RunTask(folder, "GetAndUpdateDiagnosticConfigurationsToProcessWorkTask", "{}", "America/New_York"));
+                    Assert.DoesNotContain("drift@firma.dk", RunTask(folder, "GetAndUpdateDiagnosticConfigurationsToProcessWorkTask", "{}", "America/New_York"));
                 }
             }
             finally
@@ -373,14 +380,19 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// Runs "Backend task NAME -" in its own process with the JSON on standard input, as a user does.
+        /// Runs "Backend task NAME -" in its own process with the JSON on standard input, as a user does,
+        /// in the time zone given (TZ) or the machine's.
         /// </summary>
-        private static string RunTask(string folder, string task, string json)
+        private static string RunTask(string folder, string task, string json, string timeZone = null)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetTempPath()
             };
+            if (timeZone != null)
+            {
+                start.Environment["TZ"] = timeZone;
+            }
             foreach (string argument in new[] { Path.Combine(folder, "Backend.dll"), "task", task, "-" })
             {
                 start.ArgumentList.Add(argument);

@@ -20,13 +20,14 @@ namespace LorveTix.DataContext
 
         /// <summary>
         /// The 'default' customer, which the code-based migrations AddCustomerTable and CustoeId
-        /// insert and the settings of every other customer fall back to.
+        /// insert and the settings of every other customer fall back to; CustomerNotifyOnUpdate
+        /// switches its update notification on.
         /// </summary>
         protected override void Seed(IxnebexContext context)
         {
             if (context.Customers.Find("default") == null)
             {
-                context.Customers.Add(new CustomerConfiguration { Alias = "default", Name = "default", Id = Guid.NewGuid().ToString("D") });
+                context.Customers.Add(new CustomerConfiguration { Alias = "default", Name = "default", Id = Guid.NewGuid().ToString("D"), UpdateNotification = true });
             }
         }
     }
