@@ -279,6 +279,12 @@ namespace Backend
                 mail.IsSigned = mail.Mime.NumSignerCerts > 0;
                 mail.IsEncrypted = mail.Mime.NumEncryptCerts > 0;
                 mail.IsValid = Enumerable.Range(0, mail.Mime.NumSignerCerts).All(i => mail.Mime.GetSignerCert(i).SignatureVerified);
+                if (mail.Mime.LastErrorText != "")
+                {
+                    // The security could not be read, e.g. an encrypted part that no certificate in the store decrypts.
+                    Console.Error.WriteLine(mail.Mime.LastErrorText);
+                    return 1;
+                }
                 Console.WriteLine($"Sender: {mail.FromAdd}; original sender: {mail.OriginalFromAdd}");
                 Console.WriteLine($"To: {string.Join(", ", mail.ToAdd)}; Cc: {string.Join(", ", mail.CcAdd)}; Bcc: {string.Join(", ", mail.BccAdd)}");
                 Console.WriteLine($"Mail type: {mail.MailType}");

@@ -1,11 +1,13 @@
 // Stand-in for the Chilkat library's Mime class (Chilkat is not served), written from the project's
 // callers (002 ChilkatExtensions/CertificateService, 006 Mail/RawMime): one MIME entity (a whole
 // message or one of its parts) over MimeKit's MimeEntity, with the signer certificates of S/MIME
-// signatures and the known recipient certificates of S/MIME encryption found in it.
+// signatures and the known recipient certificates of S/MIME encryption found in it; an encrypted
+// part is decrypted with the key of such a certificate and the signatures inside it are read too.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -114,7 +116,9 @@ namespace Chilkat
         /// Signers: the certificate of every signature of a multipart/signed or pkcs7-mime signed-data
         /// entity in this one, with SignatureVerified telling whether the signature over the content
         /// verified (MimeKit S/MIME). Recipients: for a pkcs7-mime enveloped-data entity, the
-        /// certificates in the current user's store that its recipient infos name.
+        /// certificate in the current user's store that its recipient infos name and whose key
+        /// decrypts it; the decrypted content is read the same way. An enveloped-data entity that no
+        /// certificate in the store decrypts leaves its reason in LastErrorText.
         /// </summary>
         private (List<Cert> signers, List<Cert> recipients) ReadSecurity()
         {
@@ -126,32 +130,7 @@ namespace Chilkat
                 {
                     using (var context = new TemporarySecureMimeContext())
                     {
-                        foreach (var part in Entities(entity))
-                        {
-                            DigitalSignatureCollection signatures = null;
-                            if (part is MultipartSigned signed)
-                            {
-                                signatures = signed.Verify(context);
-                            }
-                            else if (part is ApplicationPkcs7Mime pkcs7 && pkcs7.SecureMimeType == SecureMimeType.SignedData)
-                            {
-                                signatures = pkcs7.Verify(context, out _);
-                            }
-                            else if (part is ApplicationPkcs7Mime enveloped && enveloped.SecureMimeType == SecureMimeType.EnvelopedData)
-                            {
-                                encryptCerts.AddRange(RecipientsInStore(enveloped));
-                            }
-                            foreach (var signature in signatures ?? Enumerable.Empty<IDigitalSignature>())
-                            {
-                                if (signature.SignerCertificate is SecureMimeDigitalCertificate signer)
-                                {
-                                    var cert = new Cert();
-                                    cert.LoadFromBinary(signer.Certificate.GetEncoded());
-                                    cert.SignatureVerified = Verified(signature);
-                                    signerCerts.Add(cert);
-                                }
-                            }
-                        }
+                        ReadSecurity(entity, context);
                     }
                 }
                 catch (Exception ex)
@@ -160,6 +139,36 @@ namespace Chilkat
                 }
             }
             return (signerCerts, encryptCerts);
+        }
+
+        private void ReadSecurity(MimeEntity root, SecureMimeContext context)
+        {
+            foreach (var part in Entities(root))
+            {
+                DigitalSignatureCollection signatures = null;
+                if (part is MultipartSigned signed)
+                {
+                    signatures = signed.Verify(context);
+                }
+                else if (part is ApplicationPkcs7Mime pkcs7 && pkcs7.SecureMimeType == SecureMimeType.SignedData)
+                {
+                    signatures = pkcs7.Verify(context, out _);
+                }
+                else if (part is ApplicationPkcs7Mime enveloped && enveloped.SecureMimeType == SecureMimeType.EnvelopedData)
+                {
+                    ReadSecurity(Decrypt(enveloped), context);
+                }
+                foreach (var signature in signatures ?? Enumerable.Empty<IDigitalSignature>())
+                {
+                    if (signature.SignerCertificate is SecureMimeDigitalCertificate signer)
+                    {
+                        var cert = new Cert();
+                        cert.LoadFromBinary(signer.Certificate.GetEncoded());
+                        cert.SignatureVerified = Verified(signature);
+                        signerCerts.Add(cert);
+                    }
+                }
+            }
         }
 
         private static bool Verified(IDigitalSignature signature)
@@ -174,7 +183,12 @@ namespace Chilkat
             }
         }
 
-        private static IEnumerable<Cert> RecipientsInStore(ApplicationPkcs7Mime enveloped)
+        /// <summary>
+        /// The content of the enveloped-data entity, decrypted with the key of the first certificate
+        /// in the store that its recipient infos name and that can decrypt it; that certificate is
+        /// added to the recipients.
+        /// </summary>
+        private MimeEntity Decrypt(ApplicationPkcs7Mime enveloped)
         {
             var envelope = new EnvelopedCms();
             using (var content = new MemoryStream())
@@ -191,12 +205,22 @@ namespace Chilkat
                     var found = id.Value is X509IssuerSerial issuerSerial
                         ? store.Certificates.Find(X509FindType.FindBySerialNumber, issuerSerial.SerialNumber, false).Where(c => c.Issuer == issuerSerial.IssuerName)
                         : id.Value is string keyId ? store.Certificates.Find(X509FindType.FindBySubjectKeyIdentifier, keyId, false) : Enumerable.Empty<X509Certificate2>();
-                    foreach (var x509 in found)
+                    foreach (var x509 in found.Where(c => c.HasPrivateKey))
                     {
-                        yield return new Cert().Load(x509);
+                        try
+                        {
+                            envelope.Decrypt(recipient, new X509Certificate2Collection(x509));
+                        }
+                        catch (CryptographicException)
+                        {
+                            continue;
+                        }
+                        encryptCerts.Add(new Cert().Load(x509));
+                        return MimeEntity.Load(new MemoryStream(envelope.ContentInfo.Content));
                     }
                 }
             }
+            throw new CryptographicException("The encrypted part can't be decrypted: no certificate in the store with its private key is one of its recipients");
         }
 
         private static IEnumerable<MimeEntity> Entities(MimeEntity root)

@@ -20,6 +20,7 @@ using MimeKit;
 using MimeKit.Cryptography;
 using SyraVan.Crypto;
 using Xunit;
+using static Backend.Tests.Commands;
 using static DorneNia.EnumTypes.MailBoxType;
 using static DorneNia.EnumTypes.SystemParameterType;
 using MailBox = DorneNia.Types.MailBox;
@@ -132,23 +133,6 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
     private static string PlainMail(string subject, params string[] headers) =>
         Headers(subject, headers) + "Date: Sun, 13 Dec 2026 10:15:00 +0100\r\nMIME-Version: 1.0\r\nContent-Type: text/plain\r\n\r\nVi ses mandag.\r\n";
 
-    /// <summary>Runs the program's Main in this process and returns its exit code and standard output.</summary>
-    private static (int exitCode, string output) RunProgram(params string[] args)
-    {
-        var output = new StringWriter();
-        TextWriter original = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            int exitCode = Program.Main(args);
-            return (exitCode, output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(original);
-        }
-    }
-
     [Fact]
     public void ServeLoadsTwoCustomersAnswersTheirQueriesAndPicksUpAChangeSavedAfterItsStart()
     {
@@ -184,12 +168,15 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
 
     /// <summary>
     /// The command mail on a plain mail, a mail signed with a certificate in the store (its CRL served
-    /// on 127.0.0.1, read through the CRL settings) and that mail with its text changed.
+    /// on 127.0.0.1, read through the CRL settings), that mail with its text changed, and both
+    /// encrypted for a certificate in the store after signing.
     /// </summary>
     [Theory]
     [InlineData("plain", true, MessageType.MsgUnencryptedAndUnsigned)]
     [InlineData("signed", true, MessageType.MsgReceivedSigned, MessageType.MsgSignatureApproved, MessageType.MsgNoAlteration, MessageType.MsgIsNotRevokedAtChecktime)]
     [InlineData("tampered", false, MessageType.MsgReceivedSigned, MessageType.MsgWarningAboutInvalidSignature, MessageType.MsgAlterations)]
+    [InlineData("encrypted signed", true, MessageType.MsgEncryptedAndSigned, MessageType.MsgSignatureApproved, MessageType.MsgNoAlteration)]
+    [InlineData("encrypted tampered", false, MessageType.MsgEncryptedAndSigned, MessageType.MsgWarningAboutInvalidSignature, MessageType.MsgAlterations)]
     public void MailPrintsTheAddressesTypeAndSignatureReport(string kind, bool deliveryOk, params MessageType[] verdicts)
     {
         var ca = new TestCa("BraraTor Test CA");
@@ -215,10 +202,17 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
                 }
             }
             string text = message.ToString();
-            File.WriteAllText(file, kind == "tampered" ? text.Replace("til underskrift", "til betaling") : text);
+            text = kind.EndsWith("tampered") ? text.Replace("til underskrift", "til betaling") : text;
+            if (kind.StartsWith("encrypted"))
+            {
+                message = MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+                message.Body = Encrypt(message.Body, store.Add(ca.Issue(To)));
+                text = message.ToString();
+            }
+            File.WriteAllText(file, text);
             try
             {
-                var (exitCode, output) = RunProgram("mail", "default", file);
+                var (exitCode, output, _) = RunProgram("mail", "default", file);
 
                 Assert.Equal(0, exitCode);
                 Assert.Contains($"Sender: {From}; original sender: {Sender}", output);
@@ -235,6 +229,37 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
             {
                 File.Delete(file);
             }
+        }
+    }
+
+    [Fact]
+    public void MailEncryptedForACertificateNotInTheStoreIsRefused()
+    {
+        var message = new MimeMessage();
+        message.From.Add(MailboxAddress.Parse(From));
+        message.To.Add(MailboxAddress.Parse(To));
+        message.Body = Encrypt(new TextPart("plain") { Text = "Hemmeligt." }, new TestCa().Issue(To));
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".eml");
+        File.WriteAllText(file, message.ToString());
+        try
+        {
+            var (exitCode, output, error) = RunProgram("mail", "default", file);
+
+            Assert.Equal(1, exitCode);
+            Assert.DoesNotContain("Delivery ok", output);
+            Assert.Contains("can't be decrypted", error);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    private static MimeEntity Encrypt(MimeEntity entity, X509Certificate2 recipient)
+    {
+        using (var context = new TemporarySecureMimeContext())
+        {
+            return ApplicationPkcs7Mime.Encrypt(context, new CmsRecipientCollection { new CmsRecipient(recipient) }, entity);
         }
     }
 

@@ -24,6 +24,32 @@ namespace Backend.Tests
         }
     }
 
+    internal static class Commands
+    {
+        /// <summary>
+        /// Runs the program's Main in this process, as "dotnet run --project Backend -- args" does,
+        /// and returns its exit code, standard output and standard error.
+        /// </summary>
+        public static (int exitCode, string output, string error) RunProgram(params string[] args)
+        {
+            var output = new StringWriter();
+            var error = new StringWriter();
+            TextWriter originalOut = Console.Out, originalError = Console.Error;
+            Console.SetOut(output);
+            Console.SetError(error);
+            try
+            {
+                int exitCode = Program.Main(args);
+                return (exitCode, output.ToString(), error.ToString());
+            }
+            finally
+            {
+                Console.SetOut(originalOut);
+                Console.SetError(originalError);
+            }
+        }
+    }
+
     public class StartTests
     {
         [Fact]
