@@ -8,6 +8,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 using BraraTor;
 using Castle.Windsor;
@@ -17,6 +20,7 @@ using DralaLix;
 using DralaLix.WorkTasks;
 using IXNEBEXRestCaching;
 using MimeKit;
+using Newtonsoft.Json;
 using MimeKit.Cryptography;
 using SyraVan.Crypto;
 using Xunit;
@@ -134,35 +138,50 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
         Headers(subject, headers) + "Date: Sun, 13 Dec 2026 10:15:00 +0100\r\nMIME-Version: 1.0\r\nContent-Type: text/plain\r\n\r\nVi ses mandag.\r\n";
 
     [Fact]
-    public void ServeLoadsTwoCustomersAnswersTheirQueriesAndPicksUpAChangeSavedAfterItsStart()
+    public void ServeWritesItsVersionAnswersTheAdminApiAndPicksUpAKeySavedWithTaskAfterItsStart()
     {
-        Customer a = NewCustomer(), b = NewCustomer();
-        SaveCustomers(new[] { a, b });
+        Customer a = NewCustomer();
+        SaveCustomers(new[] { a });
+        string url = $"http://127.0.0.1:{HttpServer.FreePort()}/", json = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "Backend.dll"), "serve", url }, RedirectStandardOutput = true, RedirectStandardError = true
+        };
         try
         {
-            SaveParams(a.Alias, (InternalDomains, "a.braratest"));
-            Run(new SaveAllCustomMailFlowWorkTask { Customer = b.Alias, CustomMailFlowItems = new List<CustomMailFlow> { Flow("partner.braratest", CustomMailFlowType.ForcedTls) } });
-            Program.LoadCache(s.Container);
+            SaveParams(a.Alias, (AddInRestApiAdminUsername, "adm-" + a.Alias), (AddInRestApiAdminPassword, "pw-" + a.Alias), (AddInRestApiAdminApiKey, "key-1"));
+            using (var serve = Process.Start(start))
+            using (var http = new HttpClient())
+            {
+                var started = new TaskCompletionSource();
+                serve.OutputDataReceived += (_, e) => { if (e.Data?.StartsWith("Serving") == true) started.TrySetResult(); };
+                serve.BeginOutputReadLine();
+                serve.BeginErrorReadLine();
+                Assert.True(started.Task.Wait(TimeSpan.FromSeconds(60)), "serve did not start");
+                int Version(string key)
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Get, url + "admin/version") { Headers = { { "ApiKey", key } } };
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"adm-{a.Alias}:pw-{a.Alias}")));
+                    return (int)http.Send(request).StatusCode;
+                }
 
-            Assert.Equal(b.Alias, Cache.GetCustomerByName(b.Name).Alias);
-            Assert.Equal(a.Id, Cache.GetCustomerId(a.Alias));
-            Assert.True(Cache.IsInternalDomain("x@a.braratest", a.Alias));
-            Assert.False(Cache.IsInternalDomain("x@a.braratest", b.Alias));
-            Assert.True(Cache.IsForcedTls("x@partner.braratest", b.Alias));
-            Assert.Equal(a.Alias, RestCache.GetCustomerAliasFromName(a.Name));
+                Assert.Equal(DorneNia.Logging.LogHelper.Version, Run(new GetAllSystemParametersWorkTask { Customer = "default" }).Parameters.Single(p => p.SystemParameterType == IxnebexServiceVersion).Value);
+                Assert.Equal((200, 401), (Version("key-1"), Version("key-2")));
 
-            SaveParams(a.Alias, (InternalDomains, "a.braratest;a2.braratest"));
-            // serve's reload condition: the database shows a change newer than the loaded cache;
-            // after the reload the cache is as new as that change, so it is not reloaded again.
-            DateTime changed = Run(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate;
-            Assert.True(changed > Cache.CacheDataTimeStamp);
-            Program.LoadCache(s.Container);
-            Assert.True(Cache.IsInternalDomain("x@a2.braratest", a.Alias));
-            Assert.True(Cache.CacheDataTimeStamp >= changed);
+                // A save made with task from another shell: serve reloads its cache within seconds.
+                File.WriteAllText(json, JsonConvert.SerializeObject(new { Customer = a.Alias, SystemParameters = new[] { new SystemParameter { SystemParameterType = AddInRestApiAdminApiKey, Value = "key-2", Changed = true } } }));
+                Assert.Equal(0, RunProgram("task", "SaveAllSystemParametersWorkTask", json).exitCode);
+                for (int i = 0; i < 60 && Version("key-2") != 200; i++) Thread.Sleep(500);
+                Assert.Equal((200, 401), (Version("key-2"), Version("key-1")));
+
+                Process.Start("kill", "-TERM " + serve.Id).WaitForExit();
+                Assert.True(serve.WaitForExit(20000), "serve did not stop");
+            }
         }
         finally
         {
-            SaveCustomers(Array.Empty<Customer>(), a.Alias, b.Alias);
+            File.Delete(json);
+            SaveCustomers(Array.Empty<Customer>(), a.Alias);
         }
     }
 

@@ -86,9 +86,8 @@ namespace Backend.Tests
                     container.Resolve<IIxnebexContext>().SaveChanges();
                     throw new InvalidOperationException("task failed");
                 }));
-                // On SQLite the failed SaveChanges has already rolled the whole transaction back, and
-                // RolleBackTransaction then throws "No transaction is active" over the key error.
-                Assert.ThrowsAny<Exception>(() => Work(container, () =>
+                // The second "Post" of customer a is refused by the key: SaveChanges throws DbUpdateException.
+                Assert.Throws<DbUpdateException>(() => Work(container, () =>
                 {
                     container.Resolve<IMailBoxRepository>().Insert(new MailBox { DisplaySenderName = "Andet", Customer = b });
                     container.Resolve<IIxnebexContext>().SaveChanges();

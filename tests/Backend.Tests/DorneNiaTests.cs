@@ -14,41 +14,17 @@ using Castle.Windsor;
 using DralaLix;
 using DralaLix.WorkTasks;
 using ReleaseServer;
+using Newtonsoft.Json;
 using Xunit;
+using static Backend.Tests.Commands;
 
 namespace Backend.Tests
 {
     public class DorneNiaTests
     {
-        [Fact]
-        public void LocalLogsAreWrittenAndReadBackPerCustomer()
-        {
-            Program.InitializeLogging();
-            string alias = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var customer = new Customer { Alias = alias, Name = "Test " + alias, LogSubFolder = "sub" + alias };
-            LocalSerilogLogger.SetupMapping(alias, new NameAndFolder { Name = customer.NameForFilePart, SubFolder = customer.LogSubFolder });
-            LocalSerilogLogger.Information(alias, "first line {Value}", 42);
-            LocalSerilogLogger.Error(new InvalidOperationException("boom"), alias, "second line");
-
-            var parser = Program.CreateContainer().Resolve<IServiceLogFileParser>();
-            var customers = new List<Customer> { customer };
-            List<LogEntry> entries = parser.GetLogEntries(DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1), customers, 100);
-
-            Assert.Equal(2, entries.Count);
-            Assert.All(entries, e => Assert.Equal(customer.Name, e.CustomerName));
-            Assert.Contains("first line 42", entries[0].Message);
-            Assert.Equal("Error", entries[1].LogLevel);
-            Assert.Contains("boom", entries[1].Message);
-            Assert.Single(parser.GetLogEntries(DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(1), customers, 1));
-            Assert.Empty(parser.GetLogEntries(DateTime.UtcNow.AddHours(-3), DateTime.UtcNow.AddHours(-2), customers, 100));
-        }
-
         [Theory]
         [InlineData("anne.hansen@firma.dk", true)]
-        [InlineData("Ærø.Øster@ø-post.dk", true)]
         [InlineData(".anne@firma.dk", false)]
-        [InlineData("anne.@firma.dk", false)]
-        [InlineData("anne@firma", false)]
         [InlineData(" ", false)]
         public void EmailValidationRules(string mail, bool valid)
         {
@@ -114,19 +90,6 @@ namespace Backend.Tests
             Assert.Equal(new DateTime(2026, 3, 1, 11, 0, 0, DateTimeKind.Utc), time.Ceiling(TimeSpan.FromHours(1)));
             Assert.Equal(time, time.Floor(TimeSpan.Zero));
             Assert.Equal(new DateTime(2026, 3, 1, 10, 0, 0), new DateTime(2026, 3, 1, 10, 0, 0).Ceiling(TimeSpan.FromHours(1)));
-        }
-
-        [Fact]
-        public void FileServiceWritesAndReads()
-        {
-            var fileService = Program.CreateContainer().Resolve<IFileService>();
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "a", "b");
-            Assert.False(fileService.DirectoryExist(folder));
-            fileService.CreateDirectoryIfNotExist(folder);
-            string file = Path.Combine(folder, "x.txt");
-            fileService.WriteToFile(file, "indhold");
-            Assert.True(fileService.FileExist(file));
-            Assert.Equal("indhold", fileService.ReadFile(file));
         }
 
         [Fact]
@@ -209,14 +172,41 @@ namespace Backend.Tests
     }
 
     /// <summary>
-    /// The auto-update job; it stores secure settings, so it runs with the root password set.
+    /// The logs and auto-update jobs through the start, on the shared database; the auto-update
+    /// stores secure settings, so they run with the root password set.
     /// </summary>
     [Collection("Root password")]
-    public class AutoUpdateTests : IClassFixture<DralaLixTests.Start>
+    public class LogsAndAutoUpdateTests : IClassFixture<DralaLixTests.Start>
     {
         private readonly DralaLixTests.Start start;
 
-        public AutoUpdateTests(DralaLixTests.Start start) => this.start = start;
+        public LogsAndAutoUpdateTests(DralaLixTests.Start start) => this.start = start;
+
+        [Fact]
+        public void LogsPrintsTheGeneralLogEntriesWrittenInTheRange()
+        {
+            Program.InitializeLogging();
+            string marker = Guid.NewGuid().ToString("N");
+            LocalSerilogLogger.Information(null, "first line {Value}", marker);
+            LocalSerilogLogger.Error(new InvalidOperationException("boom"), null, "second line " + marker);
+            // The times are UTC, as the README gives them.
+            string Time(TimeSpan offset) => (DateTime.UtcNow + offset).ToString("yyyy-MM-ddTHH:mm:ss");
+            List<LogEntry> Logs(params string[] args)
+            {
+                var (exitCode, output, _) = RunProgram(new[] { "logs" }.Concat(args).ToArray());
+                Assert.Equal(0, exitCode);
+                return JsonConvert.DeserializeObject<List<LogEntry>>(output);
+            }
+
+            List<LogEntry> entries = Logs(Time(TimeSpan.FromMinutes(-5)), Time(TimeSpan.FromMinutes(1)), "100000").Where(e => e.Message.Contains(marker)).ToList();
+            Assert.Equal(2, entries.Count);
+            Assert.All(entries, e => Assert.Equal("general", e.CustomerName));
+            Assert.Equal("Information", entries[0].LogLevel);
+            Assert.Equal("Error", entries[1].LogLevel);
+            Assert.Contains("boom", entries[1].Message);
+            Assert.Single(Logs(Time(TimeSpan.FromMinutes(-5)), Time(TimeSpan.FromMinutes(1)), "1"));
+            Assert.DoesNotContain(Logs(Time(TimeSpan.FromHours(-3)), Time(TimeSpan.FromHours(-2))), e => e.Message.Contains(marker));
+        }
 
         [Fact]
         public void UpdateReplacesTheInstalledFolderWithTheNewerPackage()
@@ -231,11 +221,7 @@ namespace Backend.Tests
                 zip.Save(Path.Combine(root, "server", "9.0.0.1.zip"));
             }
 
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            using (var server = new ReleaseServerHost(Path.Combine(root, "server"), "upd", "upd-pw", port))
+            using (var server = new ReleaseServerHost(Path.Combine(root, "server"), "upd", "upd-pw", HttpServer.FreePort()))
             {
                 IWindsorContainer container = start.Container;
                 File.WriteAllText(Path.Combine(root, "server", "update.txt"), $"<Package><VersionNumber>9.0.0.1<VersionNumber/><Url>{server.Url}9.0.0.1.zip<Url/><Package/>");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Castle.MicroKernel.Lifestyle;
@@ -158,12 +157,8 @@ public class DralaLixTests : IClassFixture<DralaLixTests.Start>
 
     private static ReleaseServerHost StartReleaseServer(out string folder)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
         folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-        return new ReleaseServerHost(folder, "update-user", "rel-secret", port);
+        return new ReleaseServerHost(folder, "update-user", "rel-secret", HttpServer.FreePort());
     }
 
     // ---- Install and start-up
@@ -172,25 +167,29 @@ public class DralaLixTests : IClassFixture<DralaLixTests.Start>
     public void InstallSetsTheRootPasswordImportsTheOldInstallationAndStampsTheUpdate()
     {
         Assert.True(Run(new CheckForRootPasswordWorkTask()).RootPasswordExist);
-        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Calvevel", "IXNEBEX");
-        var init = new InitializeWorkTask { Password = Start.RootPassword, IxnebexAccessRfc822NameOrThumbprint = s.Certificate.Thumbprint, OldIxnebexPassword = "old-ixnebex-pw" };
-        Rejects("It is not possible to migrate the old IXNEBEX because the file can not be found!", init);
-
-        // The import adds to "default", whose mailboxes are replaced first so that a rerun on
-        // the same database does not meet the imported names again.
-        s.SaveBoxes("default", Boxes().Take(2).ToList());
-        Directory.CreateDirectory(folder);
-        var files = new[] { "conf.sys", "TunnelMail.csv" };
+        // The old installation's files are read from a data folder of the test's own (XDG_DATA_HOME),
+        // never from the user's.
+        string data = Directory.CreateTempSubdirectory("xdg").FullName, folder = Path.Combine(data, "Calvevel", "IXNEBEX");
+        string userData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
         try
         {
-            foreach (string file in files) File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "OldInstallation", file), Path.Combine(folder, file));
+            var init = new InitializeWorkTask { Password = Start.RootPassword, IxnebexAccessRfc822NameOrThumbprint = s.Certificate.Thumbprint, OldIxnebexPassword = "old-ixnebex-pw" };
+            Rejects("It is not possible to migrate the old IXNEBEX because the file can not be found!", init);
+
+            // The import adds to "default", whose mailboxes are replaced first so that a rerun on
+            // the same database does not meet the imported names again.
+            s.SaveBoxes("default", Boxes().Take(2).ToList());
+            Directory.CreateDirectory(folder);
+            foreach (string file in new[] { "conf.sys", "TunnelMail.csv" }) File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "OldInstallation", file), Path.Combine(folder, file));
             DateTime before = DateTime.UtcNow.AddSeconds(-1);
             Run(init);
             Assert.InRange(Run(new GetLastDbUpdateTimeStampWorkTask()).LastUpdate, before, DateTime.UtcNow);
         }
         finally
         {
-            foreach (string file in files) File.Delete(Path.Combine(folder, file));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", userData);
+            Directory.Delete(data, true);
         }
 
         Assert.Equal(new[] { "IXNEBEX System:0:sys-Pa55:True", "IXNEBEX Tunnel:1:tun-Pa55:True", "Sikker post:2:sik-Pa55:False" },

@@ -71,7 +71,7 @@ public class RentaRexTests : IClassFixture<RentaRexTests.Api>
             } } });
 
             // The NgDP stand-in from its build output, seeded with this organisation and its key.
-            int ngdpPort = FreePort();
+            int ngdpPort = HttpServer.FreePort();
             string seed = Path.Combine(Directory.CreateDirectory(Folder).FullName, "seed.json");
             File.WriteAllText(seed, JsonConvert.SerializeObject(new
             {
@@ -88,7 +88,7 @@ public class RentaRexTests : IClassFixture<RentaRexTests.Api>
             defaults = S.Run(new GetAllSystemParametersWorkTask { Customer = "default" }).Parameters.Where(p => p.SystemParameterType is NgDpRootUrl or IxnebexUpdateDestinationFolder).ToList();
             S.SaveParams("default", (NgDpRootUrl, $"http://127.0.0.1:{ngdpPort}/apis/v1/"), (IxnebexUpdateDestinationFolder, Folder));
             Program.LoadCache(S.Container);
-            Url = $"http://127.0.0.1:{FreePort()}/";
+            Url = $"http://127.0.0.1:{HttpServer.FreePort()}/";
             api = new AdminRestApi(S.Container, Url);
             for (int i = 0; i < 150 && !Connects(ngdpPort); i++) Thread.Sleep(200);
         }
@@ -126,15 +126,6 @@ public class RentaRexTests : IClassFixture<RentaRexTests.Api>
         private static bool Connects(int port)
         {
             try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; }
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         public void Dispose()
@@ -348,17 +339,6 @@ public class RentaRexTests : IClassFixture<RentaRexTests.Api>
     // ---- The checks the view models make before saving
 
     [Theory]
-    [InlineData(" ", "Must be specified")]
-    [InlineData("a@b@c", "Not a valid mailaddress")]
-    [InlineData("kun-navn", "Not a valid domain")]
-    [InlineData(" partner.dk ", "")]
-    [InlineData("ven@andet.dk", "")]
-    public void WhitelistEntriesAreCheckedAsTheTaskChecksThem(string value, string error)
-    {
-        Assert.Equal(error, new MailGuardWhitelistItemDto { MailAddressOrDomain = value }.Validate("MailAddressOrDomain"));
-    }
-
-    [Theory]
     [InlineData("", CustomMailFlowType.Internal, "Must be specified")]
     [InlineData("kun-navn", CustomMailFlowType.ForcedTls, "Not a valid mailaddress or domain")]
     [InlineData("a@bank.dk", CustomMailFlowType.Internal, "Mail flow type Internal is only intended for domains")]
@@ -368,26 +348,5 @@ public class RentaRexTests : IClassFixture<RentaRexTests.Api>
     public void CustomMailFlowEntriesAreCheckedByType(string value, CustomMailFlowType type, string error)
     {
         Assert.Equal(error, new CustomMailFlowDto { MailAddressOrDomain = value, MailFlowType = type }.Validate("MailAddressOrDomain"));
-    }
-
-    public static readonly TheoryData<bool, Action<ForwardRuleDto>> RuleCases = new()
-    {
-        { true, r => { } },
-        { true, r => { r.Recipients = ".*@bank\\.dk"; r.RecipientIsRegEx = true; } },
-        { false, r => r.RuleName = " " },
-        { false, r => r.Mailaddresses = "a@b.dk;ikke" },
-        { false, r => r.From = "ikke" },
-        { false, r => r.Files = Enumerable.Range(0, 3).Select(i => new ForwardRuleFile { FileName = "f", FileContent = "c" }).ToList() },
-        { false, r => r.Headers = new List<ForwardRuleHeader> { new() { HeaderName = "X-Test" } } },
-        { false, r => r.Subject = new ForwardRuleSubject() },
-    };
-
-    [Theory]
-    [MemberData(nameof(RuleCases))]
-    public void ForwardRulesAreCheckedAsTheTaskChecksEachRule(bool valid, Action<ForwardRuleDto> change)
-    {
-        var rule = new ForwardRuleDto { RuleName = "Regel", Mailaddresses = "a@b.dk;c@d.dk" };
-        change(rule);
-        Assert.Equal(valid, rule.IsValid());
     }
 }

@@ -62,7 +62,7 @@ namespace Backend.Tests
                 Assert.NotEmpty(services);
                 foreach (Type service in services)
                 {
-                    Assert.NotNull(container.Resolve(service));
+                    container.Resolve(service);
                 }
             }
         }

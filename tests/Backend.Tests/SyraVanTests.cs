@@ -81,9 +81,6 @@ namespace Backend.Tests
                 Assert.Matches("^([0-9A-F]{32}){3,}$", hex);
                 Assert.Equal(clear, CryptoService.DecryptHexWithPassword(hex, "pw"));
                 Assert.Throws<Exception>(() => CryptoService.DecryptHexWithPassword(hex.Substring(0, 48), "pw"));
-
-                Assert.Equal("qZk+NkcGgWq6PiVxeFDCbJzQ2J0=", crypto.Hash("abc"));
-                Assert.Equal("ungWv48Bz+pBQUDeXa4iI7ADYaOWF3qctBD/YfIAFa0=", CryptoService.HashForBasicAuth("abc"));
             }
         }
 

@@ -9,7 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using BraraTor;
-using Castle.MicroKernel.Lifestyle;
 using Castle.Windsor;
 using Dk.Digst.Digital.Post.Memolib.Model;
 using DorneNia.EnumTypes;
@@ -17,7 +16,6 @@ using DorneNia.Exceptions;
 using DorneNia.Types;
 using DralaLix;
 using DralaLix.WorkTasks;
-using JaltaRia.Repositories;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using SyraVan.Crypto;
@@ -25,7 +23,9 @@ using TalriRel;
 using TalriRel.Models;
 using TalriRel.Services;
 using TalriRel.Services.Interfaces;
+using Newtonsoft.Json;
 using Xunit;
+using static Backend.Tests.Commands;
 using static DorneNia.EnumTypes.MailBoxType;
 using static DorneNia.EnumTypes.SystemParameterType;
 using ContactPoint = Dk.Digst.Digital.Post.Memolib.Model.ContactPoint;
@@ -213,15 +213,29 @@ namespace Backend.Tests
 
         private static string B64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
+        /// <summary>Writes the text as a file of the class's folder and runs the command on it as the customer.</summary>
+        private (int exitCode, string output, string error) Command(string command, string text, string extension = ".eml")
+        {
+            string file = Path.Combine(s.Folder, Guid.NewGuid().ToString("N") + extension);
+            File.WriteAllText(file, text);
+            return RunProgram(command, s.Alias, file);
+        }
+
+        /// <summary>memo-send on the mail; the delivery result it prints.</summary>
+        private NgDpDeliveryResult MemoSend(string eml)
+        {
+            var (exitCode, output, error) = Command("memo-send", eml);
+            Assert.True(exitCode == 0, error);
+            return JsonConvert.DeserializeObject<NgDpDeliveryResult>(output);
+        }
+
         // ---- Jobs
 
         [Fact]
-        public void MailWithTwoRecipientsAndAnAttachmentGoesOutAsTwoMeMosAndAnOverLimitRecipientIsRefused()
+        public void MemoSendSendsAMailWithTwoRecipientsAndAnAttachmentAsTwoMeMosAndRefusesAnOverLimitRecipient()
         {
-            var mail = Outbound(Eml(To(Start.Cpr, $"{s.R}.{s.Cp2}"), "Faktura 7", F("faktura.pdf", Pdf)));
-            s.Resolve<IMeMoPushService>().SendMeMo(mail);
+            var result = MemoSend(Eml(To(Start.Cpr, $"{s.R}.{s.Cp2}"), "Faktura 7", F("faktura.pdf", Pdf)));
 
-            var result = mail.NgDpDeliveryResult;
             Assert.Equal((2, false), (result.MemoCount, result.MemoErrors));
             Assert.Equal(new[] { Start.Cpr, $"{s.R}.{s.Cp2}" }, result.NgDpDeliveryItemResults.Select(r => r.Recipient).OrderBy(r => r));
             foreach (string memo in result.NgDpDeliveryItemResults.Select(r => s.Memo(r.MessageUuid)))
@@ -231,15 +245,14 @@ namespace Backend.Tests
                 Assert.Contains(B64(Pdf), memo);
             }
 
-            var refused = Outbound(Eml(To($"{s.R}.{s.Cp1}", $"{s.R}.{s.Cp2}"), "Rykker 7", F("rykker.pdf", Pdf)));
-            var e = Assert.Throws<IxnebexSystemException>(() => s.Resolve<IMeMoPushService>().SendMeMo(refused));
-            Assert.StartsWith(s.Resolve<IDataAccessCache>().GetMessage(MessageType.MsgSendMemoFailedBecauseOfLimitations, s.Alias) + Environment.NewLine + $" ({s.Cp1}) for {s.R} er begrænset til 1 MB og 0 bilag", e.MailMessage);
-            Assert.DoesNotContain(s.Cp2, e.MailMessage);
-            Assert.Null(refused.NgDpDeliveryResult);
+            var (exitCode, output, error) = Command("memo-send", Eml(To($"{s.R}.{s.Cp1}", $"{s.R}.{s.Cp2}"), "Rykker 7", F("rykker.pdf", Pdf)));
+            Assert.Equal((1, ""), (exitCode, output));
+            Assert.StartsWith(s.Resolve<IDataAccessCache>().GetMessage(MessageType.MsgSendMemoFailedBecauseOfLimitations, s.Alias) + Environment.NewLine + $" ({s.Cp1}) for {s.R} er begrænset til 1 MB og 0 bilag", error);
+            Assert.DoesNotContain(s.Cp2, error);
         }
 
         [Fact]
-        public void ReceivedMeMoBecomesAMailForTheSecureMailboxOfItsContactPoint()
+        public void MemoMailTurnsAReceivedMeMoIntoAMailForTheSecureMailboxOfItsContactPoint()
         {
             string xml = $"""
                 <memo:Message xmlns:memo="https://DigitalPost.dk/MeMo-1" memoVersion="1.1" memoSchVersion="1.1.0"><memo:MessageHeader>
@@ -250,90 +263,80 @@ namespace Backend.Tests
                 <memo:content>{B64("Vi betaler.")}</memo:content></memo:File></memo:MainDocument><memo:AdditionalDocument><memo:File><memo:encodingFormat>application/pdf</memo:encodingFormat>
                 <memo:filename>plan.pdf</memo:filename><memo:content>{B64(Pdf)}</memo:content></memo:File></memo:AdditionalDocument></memo:MessageBody></memo:Message>
                 """;
-            Message message = s.Resolve<IParseMemoService>().ParseMemoHeader(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
-            var received = s.Resolve<IMailBuilder>().CreateMail(message);
+            var (exitCode, output, error) = Command("memo-mail", xml, ".xml");
 
-            Assert.Equal((Start.C, Start.B, (string)null), (received.ToMailAddress, received.OrganizationMainMailAddress, received.UserMailAddress));
-            var mail = MimeKit.MimeMessage.Load(new MemoryStream(received.Email));
+            Assert.True(exitCode == 0, error);
+            Assert.Contains($"To: {Start.C}; user: ; organisation's main mailbox: {Start.B}", output);
+            var mail = MimeKit.MimeMessage.Load(output.Split(Environment.NewLine)[0].Substring("Mail written to ".Length));
             Assert.Equal(("33333333@NgDP.DIGITAL-POST.DK", Start.C, "Betaling"), (mail.From.Mailboxes.Single().Address, mail.To.Mailboxes.Single().Address, mail.Subject));
             Assert.Equal(new[] { "besked.txt", "plan.pdf", "MemoHeader.json" }, mail.Attachments.Select(a => ((MimeKit.MimePart)a).FileName));
             Assert.Equal(Pdf, new StreamReader(mail.Attachments.OfType<MimeKit.MimePart>().Single(a => a.FileName == "plan.pdf").Content.Open()).ReadToEnd());
         }
 
         [Fact]
-        public void BusinessReceiptsArePostedAndTheLastOneIsRoutedToTheMailboxThatSentTheMeMos()
+        public void MemoReceiptPostsTheReceiptsAndRoutesTheLastOneToTheMailboxThatSentTheMeMos()
         {
-            var mail = Outbound(Eml(To(s.R, $"{s.R}.{s.Cp2}"), "Aftale 9"));
-            s.Resolve<IMeMoPushService>().SendMeMo(mail);
-            var uuids = mail.NgDpDeliveryResult.NgDpDeliveryItemResults.Select(r => r.MessageUuid.ToString()).OrderBy(u => u).ToList();
+            var result = MemoSend(Eml(To(s.R, $"{s.R}.{s.Cp2}"), "Aftale 9"));
+            var uuids = result.NgDpDeliveryItemResults.Select(r => r.MessageUuid.ToString()).OrderBy(u => u).ToList();
 
-            var routes = uuids.Select(uuid =>
+            var outputs = uuids.Select(uuid =>
             {
-                // The MeMo's message id, as memo-receipt finds it: from its event at the sending organisation.
-                string messageId = (string)JObject.Parse(s.Resolve<IEventSenderService>().GetEvent(uuid, s.S, s.Alias)).SelectToken("events[0].metaProperties.messageID");
-                Receipt receipt = s.Resolve<IBusinessReceiptFactory>().CreateBusinessReceipt(uuid, messageId, ReceiptStatus.Completed, null);
-                Assert.Equal(200, (int)s.Resolve<IBusinessReceiptService>().SendRestBusinessReceiptToNgDP(receipt, uuid, s.R, s.Alias).StatusCode);
-                string kept = File.ReadAllText(Directory.GetFiles(Path.Combine(s.Folder, "store", "receipts"), $"*.{uuid}.json").Single());
-                Assert.Contains($"\"organisation\":\"{s.R}\"", kept);
-                Assert.Contains($"\"MessageId\":\"{mail.NgDpDeliveryResult.MessageId}\"", kept);
-                return s.Resolve<IMeMoReceiptLinkService>().GetReceiptReceivingAddress(receipt, s.Alias);
+                var (exitCode, output, error) = RunProgram("memo-receipt", s.Alias, uuid, s.R, "COMPLETED");
+                Assert.True(exitCode == 0, error);
+                // The MeMo's message id, from its event at the sending organisation.
+                Assert.Contains($"Receipt Completed for MeMo {uuid} (message id {result.MessageId}) posted by {s.R}: 200", output);
+                return output;
             }).ToList();
 
-            Assert.Equal(((MessageLinkInfo)null, true), (routes[0].info, routes[0].exist));
-            Assert.Equal((Start.A, "Aftale 9"), (routes[1].info.MailAddress, routes[1].info.Subject));
-            Assert.Equal(uuids, routes[1].linkInfo.Select(l => l.MessageUuid).OrderBy(u => u));
+            Assert.Contains("Waiting for the receipts of the message's other MeMos", outputs[0]);
+            string route = outputs[1].Split(Environment.NewLine)[1];
+            Assert.StartsWith($"Receipts of message {result.MessageId} (Aftale 9) go to {Start.A}: ", route);
+            Assert.All(uuids, uuid => Assert.Contains($"{uuid} Completed", route));
         }
 
         [Theory]
-        [InlineData("0101-801234", "True 0101801234")]
-        [InlineData("0202802345", "False 0202802345")]
-        [InlineData("0303803456", "False 0303803456")]
-        [InlineData("0404804567", "False ")]
-        [InlineData("{R}", "True {R}")]
+        [InlineData("0101-801234", "Registered for Digital Post 0101801234")]
+        [InlineData("0202802345", "No registered Digital Post mailbox 0202802345")]
+        [InlineData("0303803456", "No registered Digital Post mailbox 0303803456")]
+        [InlineData("0404804567", "Not a Digital Post contact")]
+        [InlineData("{R}", "Registered for Digital Post {R}")]
         [InlineData("12345", "NgDP: input is not a cpr or cvr value 12345")]
-        public void ContactCheckTellsWhetherTheNumberHasARegisteredDigitalPostMailbox(string id, string expected)
+        public void NgDpContactTellsWhetherTheNumberHasARegisteredDigitalPostMailbox(string id, string expected)
         {
-            string actual;
-            try
-            {
-                var (registered, contact) = s.Resolve<IContactSenderService>().CheckContacts(Fill(id), s.S, s.Alias);
-                actual = $"{registered} {contact?.CprNumber ?? contact?.CvrNumber}";
-            }
-            catch (IxnebexSystemException e)
-            {
-                actual = e.Message;
-            }
+            var (exitCode, output, error) = RunProgram("ngdp-contact", s.Alias, Fill(id), s.S);
+            string[] lines = output.Split(Environment.NewLine, 2);
+            JObject contact = lines.Length > 1 && lines[1].Trim() != "" ? JObject.Parse(lines[1]) : null;
+            string actual = exitCode == 0 ? $"{lines[0]} {(string)contact?["cprNumber"] ?? (string)contact?["cvrNumber"]}".Trim() : error.Trim();
             Assert.Equal(Fill(expected), actual);
         }
 
         [Fact]
-        public void OrganisationContactPointsComeWithTheirLimitsAndAnUnknownOrganisationWithTheError()
+        public void NgDpOrgPrintsTheContactPointsWithTheirLimitsAndAnUnknownOrganisationWithTheError()
         {
-            var service = s.Resolve<IOrganisationService>();
-            var organisation = service.GetContactPoints(s.R, s.S, s.Alias);
-            Assert.Equal((s.R, "Org " + s.R, (string)null), (organisation.Cvr, organisation.Name, organisation.InfoOnError));
+            var (exitCode, output, _) = RunProgram("ngdp-org", s.Alias, s.R, s.S);
+            var organisation = JsonConvert.DeserializeObject<Organisation>(output);
+            Assert.Equal((0, s.R, "Org " + s.R, (string)null), (exitCode, organisation.Cvr, organisation.Name, organisation.InfoOnError));
             Assert.Equal(new[] { $"{s.Cp1} 1 0", $"{s.Cp2} 99.5 10" }, organisation.OrganisationContactPoints.Select(c => FormattableString.Invariant($"{c.Id} {c.MemoSizeThresholdMB} {c.AllowedNumberOfAttachments}")));
 
-            var unknown = service.GetContactPoints("44444444", s.S, s.Alias);
-            Assert.Equal(((string)null, "NgDP: unable to get the contact points of 44444444: StatusCode NotFound"), (unknown.Cvr, unknown.InfoOnError.Split(", ")[0]));
+            (exitCode, output, _) = RunProgram("ngdp-org", s.Alias, "44444444", s.S);
+            var unknown = JsonConvert.DeserializeObject<Organisation>(output);
+            Assert.Equal((1, (string)null, "NgDP: unable to get the contact points of 44444444: StatusCode NotFound"), (exitCode, unknown.Cvr, unknown.InfoOnError.Split(", ")[0]));
         }
 
         [Fact]
-        public void LegalNotificationEventsComeWithTheirPdfAndTheSenderRecordedAtSending()
+        public void NgDpEventsPrintsTheLegalNotificationsWithTheSenderRecordedAtSendingAndWritesTheirPdf()
         {
             string uuid = Guid.NewGuid().ToString();
-            var mail = Outbound(Eml("borger@talrirel.dk", "Afgoerelse 5", HeaderInfo(s.S, Rcpt(uuid, Start.Cpr))));
-            s.Resolve<IMeMoPushService>().SendMeMo(mail);
+            MemoSend(Eml("borger@talrirel.dk", "Afgoerelse 5", HeaderInfo(s.S, Rcpt(uuid, Start.Cpr))));
 
-            var events = s.Resolve<IEventSenderService>().GetLegalNotificationEvents(DateTime.UtcNow.AddMinutes(-10), DateTime.UtcNow.AddMinutes(10), s.S, s.Alias);
-            var e = events.Single(x => x.MessageUuid == Guid.Parse(uuid));
-            Assert.Equal(("Afgoerelse 5", Start.Cpr), (e.Title, e.Recipient));
-            Assert.Equal("%PDF", Encoding.ASCII.GetString(e.CreatePdf(), 0, 4));
-            using (s.Container.BeginScope())
-            {
-                var notification = s.Resolve<ILegalNotificationRepository>().GetById(Guid.Parse(uuid));
-                Assert.Equal((Start.A, Start.A), (notification.From, notification.OriginalFrom));
-            }
+            // The PDFs are written to the folder the command is run in; the range is UTC.
+            Environment.CurrentDirectory = s.Folder;
+            var (exitCode, output, error) = RunProgram("ngdp-events", s.Alias, s.S, DateTime.UtcNow.AddMinutes(-10).ToString("s"), DateTime.UtcNow.AddMinutes(10).ToString("s"));
+
+            Assert.True(exitCode == 0, error);
+            string pdf = Path.Combine(s.Folder, uuid + ".pdf");
+            Assert.Contains($" {uuid} to {Start.Cpr}: Afgoerelse 5; sent from {Start.A}, original sender {Start.A}; {pdf}", output);
+            Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(pdf), 0, 4));
         }
 
         // ---- Rules

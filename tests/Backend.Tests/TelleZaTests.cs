@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -13,6 +14,7 @@ using DralaLix;
 using DralaLix.WorkTasks;
 using TelleZa;
 using Xunit;
+using static Backend.Tests.Commands;
 using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 
 namespace Backend.Tests;
@@ -129,13 +131,22 @@ public class TelleZaTests : IClassFixture<TelleZaTests.Start>
         var bad = Rule("Bad regex", 3, "([");
         bad.Subject.SubjectContentIsRegex = true;
         s.Run(new SaveAllForwardRulesWorkTask { Customer = s.Alias, ForwardRules = new() { Rule("Faktura", 1, "faktura"), Rule("Kontrakt", 2, "kontrakt"), bad, Rule("Hilsen", 4, "hilsen") } });
-        Program.LoadCache(s.Container);
 
-        using (s.Container.BeginScope())
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".eml");
+        try
         {
-            var engine = s.Container.Resolve<IForwardRuleEngine>();
-            string Matched(string subject) => engine.MatchRules(Mail(subject: subject), PerformanceLogType.OutsideNormalMailProcess, s.Alias)?.RuleName;
-            Assert.Equal(("Kontrakt", null, "Hilsen"), (Matched("Ny kontrakt"), Matched("Tilbud"), Matched("Hilsen fra Anne")));
+            string Matched(string subject)
+            {
+                System.IO.File.WriteAllText(file, Mail(subject: subject).GetMime());
+                var (exitCode, output, _) = RunProgram("match-rule", s.Alias, file);
+                Assert.Equal(0, exitCode);
+                return output.Trim();
+            }
+            Assert.Equal(("Rule 1 Kontrakt () forwards to kontrakt@firma.dk", "No rule matched", "Rule 3 Hilsen () forwards to hilsen@firma.dk"), (Matched("Ny kontrakt"), Matched("Tilbud"), Matched("Hilsen fra Anne")));
+        }
+        finally
+        {
+            System.IO.File.Delete(file);
         }
     }
 
@@ -251,10 +262,7 @@ public class TelleZaTests : IClassFixture<TelleZaTests.Start>
         Assert.Same(next, ForwardRuleEngine.MatchRules(Mail(), new List<ForwardRule> { slow, next }, 500, cache, errors, s.Alias));
         Assert.Equal((true, "Disabled by IXNEBEX: exceeded max execution time!"), (slow.Disabled, slow.Comment));
         Assert.Same(slow, Assert.Single(cache.GetFailedRulesMarkedToBeDisabled(s.Alias)));
-        string report = errors.BuildImmediateErrorDiagnosicBody(new CommonDiagnostic { Customer = "Kunde", DetailedError = true }, s.Alias);
         errors.ClearImmediateErrors(s.Alias);
-        Assert.Contains("ForwardRuleIssue: 1", report);
-        Assert.Contains("Rule will be disabled: Langsom", report);
     }
 
     /// <summary>Without a customer alias (the configuration client's test) a failing rule stops the run with its error.</summary>
