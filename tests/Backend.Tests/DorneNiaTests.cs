@@ -161,6 +161,7 @@ namespace Backend.Tests
             var updater = new UpdaterService();
 
             Assert.True(updater.FolderExist(Path.Combine(root, "install"), "Service"));
+            Assert.False(updater.FolderExist(Path.Combine(root, "install"), "vice"));
             updater.ReplaceFolderContent(Path.Combine(root, "package"), Path.Combine(root, "install"), "Service");
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(root, "install", "x", "Service", "a.txt")));

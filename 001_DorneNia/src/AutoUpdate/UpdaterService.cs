@@ -290,7 +290,7 @@ namespace DorneNia.AutoUpdate
         {
             foreach (var dir in Directory.EnumerateDirectories(rootPath))
             {
-                if (dir.EndsWith(directory, StringComparison.InvariantCultureIgnoreCase))
+                if (dir.EndsWith(Path.DirectorySeparatorChar + directory, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return Path.Combine(rootPath, dir);
                 }
