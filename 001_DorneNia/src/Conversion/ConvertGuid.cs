@@ -50,8 +50,8 @@ namespace DorneNia.Conversion
             {
                 byte[] bytes = guids.SelectMany(g => StringToByteArray(g.ToString("N"))).ToArray();
 
-                // Removing '+' strips the padding but also any '+' in the original text.
-                return Encoding.UTF8.GetString(bytes).Replace("+", "");
+                // Trimming trailing '+' strips the padding while keeping any '+' inside the original text.
+                return Encoding.UTF8.GetString(bytes).TrimEnd('+');
             }
             catch (Exception ex)
             {
