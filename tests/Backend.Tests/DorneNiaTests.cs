@@ -207,6 +207,10 @@ namespace Backend.Tests
             Assert.Contains("boom", entries[1].Message);
             Assert.Single(Logs(Time(TimeSpan.FromMinutes(-5)), Time(TimeSpan.FromMinutes(1)), "1"));
             Assert.DoesNotContain(Logs(Time(TimeSpan.FromHours(-3)), Time(TimeSpan.FromHours(-2))), e => e.Message.Contains(marker));
+
+            // A customer's log subfolder that nothing has been written to yet adds no entries.
+            var customer = new Customer { Alias = "ny", LogSubFolder = Guid.NewGuid().ToString("N") };
+            Assert.Empty(new ServiceLogFileParser().GetLogEntries(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow, new List<Customer> { customer }, 10));
         }
 
         [Fact]

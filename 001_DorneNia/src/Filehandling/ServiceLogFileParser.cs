@@ -85,6 +85,10 @@ namespace DorneNia.Filehandling
         private List<LogEntry> GetLogEntries(DateTime from, DateTime to, string path, List<Customer> customers, Int32 currentSize, Int32 maxEntries)
         {
             List<LogEntry> entries = new List<LogEntry>();
+            if (!Directory.Exists(path))
+            {
+                return entries;
+            }
             foreach (string filePath in Directory.EnumerateFiles(path))
             {
                 Match match = regex.Match(filePath);
