@@ -125,7 +125,7 @@ namespace DorneNia.Types
             //2. match against aliases
             var isalias = (InboundMailAliases ?? "").Trim()
                 .Split(new[] {";"}, StringSplitOptions.RemoveEmptyEntries)
-                .Any(m => m.Equals(mailAddressToMatch, StringComparison.InvariantCultureIgnoreCase));
+                .Any(m => m.Trim().Equals(mailAddressToMatch, StringComparison.InvariantCultureIgnoreCase));
             if (isalias)
             {
                 // Only alias hits are logged; a main-address match has already returned.
