@@ -12,9 +12,9 @@ namespace DorneNia.Validation
                 return false;
             }
 
-            // The pattern is anchored only at the end, so a valid-looking suffix makes the whole
-            // string match. A new Regex is built on every call.
-            var domainRegex = new Regex(@"[a-z0-9][\w\.-]*[a-z0-9]*\.[a-z][a-z\.]*[a-z]$", RegexOptions.IgnoreCase);
+            // The pattern is anchored at both ends, so the whole
+            // string must match. A new Regex is built on every call.
+            var domainRegex = new Regex(@"^[a-z0-9][\w\.-]*[a-z0-9]*\.[a-z][a-z\.]*[a-z]$", RegexOptions.IgnoreCase);
 
             return domainRegex.IsMatch(domain);
         }
