@@ -243,6 +243,11 @@ namespace SyraVan.Certificates
                 // Indexing happens before the length check, so an empty Responses array throws
                 // here; VerifyResponseOrigin rejects that case first.
                 SingleResp sresp = brep.Responses[0];
+                // A reply whose next update time has passed is no longer current.
+                if (sresp.NextUpdate != null && sresp.NextUpdate.Value < DateTime.UtcNow)
+                {
+                    throw new Exception("OCSP response is no longer current.");
+                }
                 // When more than one single response comes back, the result falls through to -1.
                 if (brep.Responses.Length == 1)
                 {
