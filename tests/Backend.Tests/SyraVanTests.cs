@@ -65,9 +65,9 @@ namespace Backend.Tests
                 var crypto = container.Resolve<ICryptoService>();
                 const string clear = "Hemmelig adgangskode æøå";
 
-                string plain = crypto.Encrypt(clear, "pw");
+                string plain = crypto.Encrypt(clear, "pw", 128, false);
                 Assert.Equal(0, Convert.FromBase64String(plain).Length % 16);
-                Assert.Equal(plain, crypto.Encrypt(clear, "pw"));
+                Assert.Equal(plain, crypto.Encrypt(clear, "pw", 128, false));
                 Assert.Equal(clear, crypto.Decrypt(plain, "pw"));
                 Assert.Throws<Exception>(() => crypto.Decrypt(plain, "another pw"));
 

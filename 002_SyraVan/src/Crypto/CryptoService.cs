@@ -29,7 +29,7 @@ namespace SyraVan.Crypto
         /// <param name="keyLength"></param>
         /// <param name="useIv"></param>
         /// <returns></returns>
-        public string Encrypt(string clearData, string password, int keyLength = 128, bool useIv = false)
+        public string Encrypt(string clearData, string password, int keyLength = 128, bool useIv = true)
         {
             return EncryptWithPassword(clearData, password, keyLength, useIv);
         }
@@ -42,7 +42,7 @@ namespace SyraVan.Crypto
         /// <param name="keyLength"></param>
         /// <param name="useIv"></param>
         /// <returns></returns>
-        public static string EncryptWithPassword(string clearData, string password, int keyLength = 128, bool useIv = false)
+        public static string EncryptWithPassword(string clearData, string password, int keyLength = 128, bool useIv = true)
         {
             var crypt = CreateCryptoModelWithAesKey(password, keyLength);
             string initVector = null;

@@ -7,7 +7,7 @@ namespace SyraVan.Crypto
         /// <summary>
         /// Encrypt and Decrypt must be called with the same keyLength for a round trip to work.
         /// </summary>
-        string Encrypt(string clearData, string password, int keyLength = 128, bool useIv = false);
+        string Encrypt(string clearData, string password, int keyLength = 128, bool useIv = true);
         string Decrypt(string encryptedData, string password, int keyLength = 128);
         /// <summary>
         /// Compute hash over data. Supports hashing of strings and files. Default is SHA1.
