@@ -314,6 +314,15 @@ namespace RentaRex.ViewModel
 
 		private void MsiDownloadPackageCompleted(object sender, AsyncCompletedEventArgs e)
 		{
+			ButtonsEnabled = true;
+			ProgressVisible = false;
+			if (e.Error != null || e.Cancelled)
+			{
+				Logger.Error("Failed to download msi package", e.Error);
+				App.Messenger.Send(new NotificationMessage($"Failed to download msi package: {e.Error?.Message}"));
+				return;
+			}
+
 			App.Messenger.Send(new NotificationMessage($"Please close the application and install the new version: {msiPackageFileName}"));
 		}
 
