@@ -206,8 +206,8 @@ namespace RentaRex.ViewModel
                         // Index is taken from the filtered list before the item is removed and the
                         // filter is cleared, so it is only an approximation in the full list
                         // afterwards. Subtracting one selects the entry above the deleted one;
-                        // when the first row is deleted the index is -1 and the selection is left
-                        // as the collection setter did not change it.
+                        // when the first row is deleted the index is -1 and the first remaining
+                        // entry, if any, is selected instead.
                         var currentIndex = FilteredCustomMailFlowItems.IndexOf(SelectedCustomMailFlowItem) - 1; 
 
                         CustomMailFlowItems.Remove(SelectedCustomMailFlowItem);
@@ -215,9 +215,11 @@ namespace RentaRex.ViewModel
                         FilteredCustomMailFlowItems = CustomMailFlowItems;
 
                         // Guard needed because ElementAt throws on a negative index; when the
-                        // deleted row was at the top, nothing is re-selected here.
+                        // deleted row was at the top, the first remaining entry is selected.
                         if (currentIndex >= 0)
                             SelectedCustomMailFlowItem = FilteredCustomMailFlowItems.ElementAt(currentIndex);
+                        else
+                            SelectedCustomMailFlowItem = FilteredCustomMailFlowItems.FirstOrDefault();
 
                         OnCanExecuteChanged();
                         break;
