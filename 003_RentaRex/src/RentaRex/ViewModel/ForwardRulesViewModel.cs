@@ -470,12 +470,15 @@ namespace RentaRex.ViewModel
 					// - 1 there.
 					var indexOfCurrentRule = FilteredForwardRules.IndexOf(SelectedForwardRule);
 					ForwardRules.Remove(SelectedForwardRule);
-					// When the first visible rule is deleted, no neighbour is chosen here. The
-					// selection stays on the removed rule until UpdateOrderNumbersOnRules restores
-					// it.
+					// When the first visible rule is deleted, the first remaining visible rule is
+					// selected instead.
 					if(indexOfCurrentRule - 1 >= 0)
                     {
                         SelectedForwardRule = FilteredForwardRules.ElementAt(indexOfCurrentRule - 1);
+                    }
+                    else
+                    {
+                        SelectedForwardRule = FilteredForwardRules.FirstOrDefault(r => r != SelectedForwardRule);
                     }
 
 					UpdateOrderNumbersOnRules();
