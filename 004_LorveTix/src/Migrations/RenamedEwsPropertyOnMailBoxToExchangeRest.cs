@@ -37,6 +37,7 @@ namespace LorveTix.Migrations {
         public override void Down()
         {
             AddColumn("dbo.MailBoxes", "UseEwsInsteadOfImap", c => c.Boolean(nullable: false, defaultValue: false));
+            Sql("Update MailBoxes set UseEwsInsteadOfImap=UseExchangeRestInsteadOfImap");
             DropColumn("dbo.MailBoxes", "UseExchangeRestInsteadOfImap");
         }
     }
