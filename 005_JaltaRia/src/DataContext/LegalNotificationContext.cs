@@ -122,8 +122,7 @@ namespace JaltaRia.DataContext
                 ((IObjectContextAdapter)this).ObjectContext.Connection.Open();
             }
 
-            // Repeated calls return the same transaction, and it is never reset after commit or
-            // rollback.
+            // Repeated calls return the same transaction until it is committed or rolled back.
             // SaveChanges joins this transaction instead of opening one of its own, whose rollback
             // would also end this one on SQLite.
             if (transaction == null)
@@ -138,11 +137,13 @@ namespace JaltaRia.DataContext
         {
             // Nothing happens when no transaction was started.
             transaction?.Rollback();
+            transaction = null;
         }
 
         public void CommitTrancaction()
         {
             transaction?.Commit();
+            transaction = null;
         }
     }
 }
