@@ -19,6 +19,7 @@ namespace BraraTor {
 		/// </summary>
 		private Dictionary<string,List<DigitalPostAcknowledgeLinkItem>> digitalPostAcknowledgeLinkItems = new Dictionary<string, List<DigitalPostAcknowledgeLinkItem>>();
 		private readonly IDataAccessCache dataAccessCache;
+		private readonly object syncRoot = new object();
 
 		public DigitalPostAcknowledgeCache(IDataAccessCache dataAccessCache) {
 			this.dataAccessCache = dataAccessCache;
@@ -26,11 +27,14 @@ namespace BraraTor {
 
 		public void AddDigitalPostAcknowledgeLinkItem(DigitalPostAcknowledgeLinkItem item, string customerAlias) {
 			// Expired items are pruned on every add and lookup, so no separate timer is needed.
-			List<DigitalPostAcknowledgeLinkItem> acknowledgeItems = CleanupDigitalPostAcknowledgeList(customerAlias);
-			acknowledgeItems.Add(item);
+			lock (syncRoot) {
+				List<DigitalPostAcknowledgeLinkItem> acknowledgeItems = CleanupDigitalPostAcknowledgeList(customerAlias);
+				acknowledgeItems.Add(item);
+			}
 		}
 
 		public DigitalPostAcknowledgeLinkItem FindDigitalPostAcknowledgeLinkItem(string msgId, string dkalReceiver, string subject, string customerAlias) {
+			lock (syncRoot) {
 			List<DigitalPostAcknowledgeLinkItem> acknowledgeLinks = CleanupDigitalPostAcknowledgeList(customerAlias);
 			DigitalPostAcknowledgeLinkItem result = null;
 			if (!string.IsNullOrEmpty(msgId)) {
@@ -59,6 +63,7 @@ namespace BraraTor {
 				}
 			}
 			return result;
+			}
 		}
 
 		private List<DigitalPostAcknowledgeLinkItem> CleanupDigitalPostAcknowledgeList(string customerAlias) {
