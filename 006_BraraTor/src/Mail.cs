@@ -184,7 +184,7 @@ namespace BraraTor
 
                 // When mime was null, email is null here, so this loop needs both a file name and
                 // a password only for mails that came with a mime.
-                if (!string.IsNullOrWhiteSpace(extraInfoAttachmentFile) && !string.IsNullOrWhiteSpace(extraInfoAttachemntFilePassword))
+                if (email != null && !string.IsNullOrWhiteSpace(extraInfoAttachmentFile) && !string.IsNullOrWhiteSpace(extraInfoAttachemntFilePassword))
                 {
                     for (int i = 0; i < email.NumAttachments; i++)
                     {
