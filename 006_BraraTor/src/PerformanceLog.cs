@@ -207,13 +207,16 @@ namespace BraraTor
         /// </summary>
         public void CountError(string customerAlias)
         {
-            if (!statusItems.ContainsKey(customerAlias))
+            lock (this)
             {
-                statusItems.Add(customerAlias, new PerformanceStatusItem { CustomerAlias = customerAlias, MailErrorCount = 1, StartTime = Time.Now() });
-            }
-            else
-            {
-                statusItems[customerAlias].MailErrorCount++;
+                if (!statusItems.ContainsKey(customerAlias))
+                {
+                    statusItems.Add(customerAlias, new PerformanceStatusItem { CustomerAlias = customerAlias, MailErrorCount = 1, StartTime = Time.Now() });
+                }
+                else
+                {
+                    statusItems[customerAlias].MailErrorCount++;
+                }
             }
         }
 
