@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -329,9 +330,13 @@ namespace Backend.Tests
             string uuid = Guid.NewGuid().ToString();
             MemoSend(Eml("borger@talrirel.dk", "Afgoerelse 5", HeaderInfo(s.S, Rcpt(uuid, Start.Cpr))));
 
-            // The PDFs are written to the folder the command is run in; the range is UTC.
+            // The PDFs are written to the folder the command is run in; the range is UTC. It runs
+            // under Danish culture, whose time separator is a full stop.
             Environment.CurrentDirectory = s.Folder;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("da-DK");
             var (exitCode, output, error) = RunProgram("ngdp-events", s.Alias, s.S, DateTime.UtcNow.AddMinutes(-10).ToString("s"), DateTime.UtcNow.AddMinutes(10).ToString("s"));
+            CultureInfo.CurrentCulture = culture;
 
             Assert.True(exitCode == 0, error);
             string pdf = Path.Combine(s.Folder, uuid + ".pdf");

@@ -31,7 +31,7 @@ namespace TalriRel.Services
             var result = new List<NgDpEvent>();
             // The "Z" in the format is literal text, and the DateTime is not converted first.
             // Callers must pass UTC values, or the range is shifted by their offset.
-            var url = $"/events/?type=LEGALLY_NOTIFIED&dateFrom={from:yyyy-MM-ddTHH:mm:ss.fffZ}&dateTo={to:yyyy-MM-ddTHH:mm:ss.fffZ}" +
+            var url = FormattableString.Invariant($"/events/?type=LEGALLY_NOTIFIED&dateFrom={from:yyyy-MM-ddTHH:mm:ss.fffZ}&dateTo={to:yyyy-MM-ddTHH:mm:ss.fffZ}") +
                       $"&page=0&size=100";
             var response = SendGetRequest(url, organisationCvr, customerAlias).Content;
             try
@@ -56,7 +56,7 @@ namespace TalriRel.Services
                 for (var i = currentPage + 1; i < totalPages; i++)
                 {
                     url =
-                        $"/events/?type=LEGALLY_NOTIFIED&dateFrom={from:yyyy-MM-ddTHH:mm:ss.fffZ}&dateTo={to:yyyy-MM-ddTHH:mm:ss.fffZ}" +
+                        FormattableString.Invariant($"/events/?type=LEGALLY_NOTIFIED&dateFrom={from:yyyy-MM-ddTHH:mm:ss.fffZ}&dateTo={to:yyyy-MM-ddTHH:mm:ss.fffZ}") +
                         $"&page={i}&size=100";
                     response = SendGetRequest(url, organisationCvr, customerAlias).Content;
                     jobject = JsonConvert.DeserializeObject(response);
