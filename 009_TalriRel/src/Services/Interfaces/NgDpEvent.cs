@@ -25,7 +25,7 @@ namespace TalriRel.Services.Interfaces
 @"<!DOCTYPE html>
 <html>
 <body>
-<span style=""white-space: pre-wrap"">" + FullEvent.HideLast4ValuesInCpr("\"") + @"</span>
+<span style=""white-space: pre-wrap"">" + System.Net.WebUtility.HtmlEncode(FullEvent.HideLast4ValuesInCpr("\"")) + @"</span>
 </body>
 </html>";
 
