@@ -327,8 +327,8 @@ public class DralaLixTests : IClassFixture<DralaLixTests.Start>
         s.SaveUnconfigured(c, U(" Salg@" + D, "ordre@" + D, "ikke en adresse"), U("ikke gyldig"), U("hr@" + D));
         Assert.Equal(new[] { $"hr@{D}:", $"salg@{D}:ordre@{D}" }, Read());
 
-        // After an input error only new addresses are added, without aliases, and nothing goes.
-        Run(new SaveAllMailAddressAndInboundAliasesWorkTask { Customer = c, InputDataProcessedWithErrors = true, MailAddressAndInboundAliases = new() { U("ny@" + D, "x@" + D), U("salg@" + D) } });
+        // After an input error only new addresses are added, once each, without aliases, and nothing goes.
+        Run(new SaveAllMailAddressAndInboundAliasesWorkTask { Customer = c, InputDataProcessedWithErrors = true, MailAddressAndInboundAliases = new() { U("ny@" + D, "x@" + D), U("salg@" + D), U("ny@" + D) } });
         Assert.Equal(new[] { $"hr@{D}:", $"ny@{D}:", $"salg@{D}:ordre@{D}" }, Read());
     }
 

@@ -92,6 +92,7 @@ namespace DralaLix.WorkTasks
                         };
 
                         mailAddressAndInboundAliasesRepository.Insert(newItem);
+                        allMailAddressAndAliases.Add(mailadd);
 
                         allAvailableUnconfiguredMailaddresses.Add(mailadd.ToLowerInvariant());
                     }
@@ -115,7 +116,7 @@ namespace DralaLix.WorkTasks
                     var hasChanges = false;
                     foreach (var dbItem in existingItemsFromDb)
                     {
-                        var newItem = MailAddressAndInboundAliases.FirstOrDefault(m => m.MailAddress.Equals(dbItem.MailAddress, StringComparison.InvariantCultureIgnoreCase));
+                        var newItem = MailAddressAndInboundAliases.FirstOrDefault(m => m.MailAddress.TrimMailAddress(true).Equals(dbItem.MailAddress, StringComparison.InvariantCultureIgnoreCase));
                         if (newItem == null)
                         {
                             hasChanges = true;
@@ -148,7 +149,7 @@ namespace DralaLix.WorkTasks
 
                 foreach (var item in MailAddressAndInboundAliases)
                 {
-                    var existingDocInDb = existingItemsFromDb.FirstOrDefault(i => i.MailAddress.Equals(item.MailAddress, StringComparison.InvariantCultureIgnoreCase));
+                    var existingDocInDb = existingItemsFromDb.FirstOrDefault(i => i.MailAddress.Equals(item.MailAddress.TrimMailAddress(true), StringComparison.InvariantCultureIgnoreCase));
                     // Null aliases in the input keep the aliases from the stored row with the same
                     // address, if there is one.
                     var inboundMailAliases = item.InboundMailAliases?.Select(a => a.TrimMailAddress(true)).JoinToString(";") ?? existingDocInDb?.InboundMailAliases;
