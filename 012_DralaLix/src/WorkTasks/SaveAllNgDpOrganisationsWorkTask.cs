@@ -156,7 +156,7 @@ namespace DralaLix.WorkTasks
                 if (string.IsNullOrWhiteSpace(cvrContactPoint.SecureMailBoxMailAddress))
                     throw new Exception("The ContactPoint with ContactPointId " + org.Cvr + " must always have a SecureMailBoxMailAddress for the organisation " + org.Cvr + " (even when ActiveInIxnebex=false)");
 
-                if (!allUnconfiguredSecureMailBoxMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress)))
+                if (!allUnconfiguredSecureMailBoxMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress, StringComparison.InvariantCultureIgnoreCase)))
                     throw new Exception("The ContactPoint with ContactPointId " + org.Cvr + " must have a configured secure mailbox assigned for the organisation " + org.Cvr + " (unconfigured are not allowed as they might be removed automatically)");
             }
 
