@@ -146,8 +146,8 @@ namespace LorveTix.DataContext
         }
 
         /// <summary>
-        /// One transaction per context instance, which is scoped; it is never cleared after commit
-        /// or rollback.
+        /// One transaction per context instance, which is scoped; it is cleared after commit or
+        /// rollback.
         /// </summary>
         private DbTransaction transaction;
 
@@ -161,7 +161,7 @@ namespace LorveTix.DataContext
                     .ObjectContext.Connection.Open();
             }
 
-            // Repeated calls return the same transaction rather than nesting a new one.
+            // Repeated calls return the same transaction until it is committed or rolled back.
             // SaveChanges joins this transaction instead of opening one of its own, whose rollback
             // would also end this one on SQLite.
             if (transaction == null)
@@ -178,6 +178,7 @@ namespace LorveTix.DataContext
             if (transaction != null)
             {
                 transaction.Rollback();
+                transaction = null;
             }
         }
 
@@ -186,6 +187,7 @@ namespace LorveTix.DataContext
             if (transaction != null)
             {
                 transaction.Commit();
+                transaction = null;
             }
 
         }
