@@ -131,7 +131,7 @@ namespace RentaRex.ViewModel
             else if (cmd == "DeleteCmd")
             {
                 // Index of the entry just above the deleted one, taken before removal; a deleted
-                // first entry gives -1 and leaves the selection on the removed item.
+                // first entry gives -1 and the first remaining entry, if any, is selected instead.
                 int index = FilteredMailGuardItems.IndexOf(SelectedMailGuardItem) - 1;
                 MailGuardItems.Remove(SelectedMailGuardItem);
                 Filter = "";
@@ -141,6 +141,10 @@ namespace RentaRex.ViewModel
                     // The list was just reset to the full list, so this index counts from the
                     // unfiltered list even if it came from a filtered view.
                     SelectedMailGuardItem = FilteredMailGuardItems.ElementAt(index);
+                }
+                else
+                {
+                    SelectedMailGuardItem = FilteredMailGuardItems.FirstOrDefault();
                 }
                 OnCanExecuteChanged();
             }
