@@ -164,9 +164,9 @@ namespace DralaLix.WorkTasks
                     throw new Exception("The ContactPoint with ContactPointId "+ org.Cvr + " must always have a SecureMailBoxMailAddress for the organisation " + org.Cvr + " (even when ActiveInIxnebex=false)");
                 }
 
-                // This check uses only configured mailboxes, not aliases, and compares
-                // case-sensitively, unlike the check above.
-                if (!configuredMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress)))
+                // This check uses only configured mailboxes, not aliases, and ignores case, like
+                // the check above.
+                if (!configuredMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     throw new Exception("The ContactPoint with ContactPointId "+ org.Cvr + " must have a configured secure mailbox assigned for the organisation " + org.Cvr + " (unconfigured are not allowed as they might be removed automatically)");
                 }
