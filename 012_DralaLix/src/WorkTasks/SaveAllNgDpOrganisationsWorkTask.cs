@@ -105,12 +105,12 @@ namespace DralaLix.WorkTasks
             if (!Organisations.Any())
                 return;
 
-            // Find all unconfigured secure mailboxes - they need to be checked as well if any ActiveinIxnebex ContactPoints have been added using them as SecureMailBoxMailAddress
-            var allUnconfiguredSecureMailBoxMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
+            // Find all configured secure mailboxes - they need to be checked as well if any ActiveinIxnebex ContactPoints have been added using them as SecureMailBoxMailAddress
+            var allConfiguredSecureMailBoxMailAddresses = mailBoxRepository.GetAllByCustomer(Customer).Where(m => (m.MailBoxType == MailBoxType.SecuredMailBox || m.MailBoxType == MailBoxType.SecuredDefaultTunnelMailBox) && !m.SendAsMailBox).Select(m => m.MailAddress).ToList();
 
-            // A copy, so that adding the aliases below leaves the unconfigured-only list intact
+            // A copy, so that adding the aliases below leaves the configured-only list intact
             // for the later per-organisation check.
-            var mailAddresses = allUnconfiguredSecureMailBoxMailAddresses.ToList();
+            var mailAddresses = allConfiguredSecureMailBoxMailAddresses.ToList();
 
             // Find all inbound aliases for all recipient mailboxes.
             mailAddresses.AddRange(mailAddressAndInboundAliasesRepository.GetAllByCustomer(Customer).Select(m => m.MailAddress));
@@ -141,7 +141,7 @@ namespace DralaLix.WorkTasks
                     throw new Exception("The Name must be specified for all contact points for organisation " + org.Cvr);
 
                 // Any contact point that is ActiveInIxnebex or names an address must point at a known
-                // unconfigured secure mailbox or an inbound alias. The comparison ignores case. An
+                // configured secure mailbox or an unconfigured address. The comparison ignores case. An
                 // inactive contact point with no address is allowed.
                 if (org.ContactPoints.Any(c => (c.ActiveInIxnebex || !String.IsNullOrWhiteSpace(c.SecureMailBoxMailAddress)) && !mailAddresses.Any(add => add.Equals(c.SecureMailBoxMailAddress, StringComparison.InvariantCultureIgnoreCase))))
                     throw new Exception("The SecureMailBoxMailAddress must exist as a secure (configured/unconfigured) mailbox ContactPoints ActiveInIxnebex for organisation " + org.Cvr);
@@ -156,7 +156,7 @@ namespace DralaLix.WorkTasks
                 if (string.IsNullOrWhiteSpace(cvrContactPoint.SecureMailBoxMailAddress))
                     throw new Exception("The ContactPoint with ContactPointId " + org.Cvr + " must always have a SecureMailBoxMailAddress for the organisation " + org.Cvr + " (even when ActiveInIxnebex=false)");
 
-                if (!allUnconfiguredSecureMailBoxMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress, StringComparison.InvariantCultureIgnoreCase)))
+                if (!allConfiguredSecureMailBoxMailAddresses.Exists(m => m.Equals(cvrContactPoint.SecureMailBoxMailAddress, StringComparison.InvariantCultureIgnoreCase)))
                     throw new Exception("The ContactPoint with ContactPointId " + org.Cvr + " must have a configured secure mailbox assigned for the organisation " + org.Cvr + " (unconfigured are not allowed as they might be removed automatically)");
             }
 
