@@ -18,7 +18,7 @@ using TalriRel.Services.Interfaces;
 namespace Backend
 {
     /// <summary>
-    /// The admin REST API that the configuration client's REST clients (003_RentaRex/src/SydaFen/Service)
+    /// The admin REST API that the configuration client's REST clients (RentaRex/src/SydaFen/Service)
     /// call, on an HttpListener. Every request signs in as a customer (Basic user and password and the
     /// header ApiKey, against the customer's AddInRestApiAdmin* settings in the REST cache) and runs as
     /// that customer's work task; a wrong user, password or key gets 401 with a Basic challenge, a

@@ -1,6 +1,6 @@
 // Stand-in for System.Management.Instrumentation.InstanceNotFoundException of the .NET Framework
 // (System.Management.dll), which .NET 10 and the System.Management package do not have. Only what
-// 012_DralaLix/src/WorkManager.cs calls: an exception built from a message.
+// DralaLix/src/WorkManager.cs calls: an exception built from a message.
 namespace System.Management.Instrumentation
 {
     /// <summary>

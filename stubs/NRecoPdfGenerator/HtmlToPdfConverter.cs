@@ -1,5 +1,5 @@
 // Stand-in for NReco.PdfGenerator.HtmlToPdfConverter (HTML to PDF through wkhtmltopdf; not served on NuGet),
-// written from the project's callers in 009_TalriRel. It does not render the page: it lays out the
+// written from the project's callers in TalriRel. It does not render the page: it lays out the
 // page's text (tags dropped, line breaks of block elements, <br>, <pre> and "white-space: pre" kept)
 // on A4 pages of a real PDF made with PDFsharp. Of CustomWkHtmlArgs only --title is read; without it
 // the page's <title> is the PDF title.

@@ -1,4 +1,4 @@
-// Stand-in for the NgDP (Digital Post) REST API that 009_TalriRel calls under the system parameter
+// Stand-in for the NgDP (Digital Post) REST API that TalriRel calls under the system parameter
 // NgDpRootUrl (e.g. http://127.0.0.1:5380/apis/v1/). It takes MeMo posts and business receipts, keeps
 // them (in memory and in a store folder), and answers contacts, organisations with their contact
 // points and events from its seed file and from what it was sent. Every request needs

@@ -1,4 +1,4 @@
-// Stand-in for System.Windows.Application (WPF), written from the callers in 003_RentaRex.
+// Stand-in for System.Windows.Application (WPF), written from the callers in RentaRex.
 // Nothing in this program creates an Application, so Current stays null and the view models
 // raise their notifications directly, as their code does without one.
 using System.Windows.Threading;

@@ -1,5 +1,5 @@
 // Stand-in for System.Windows.Threading.Dispatcher and DispatcherPriority (WPF), written from the
-// callers in 003_RentaRex. Without a UI thread and its message loop the queued work runs at once
+// callers in RentaRex. Without a UI thread and its message loop the queued work runs at once
 // on the calling thread.
 namespace System.Windows.Threading
 {

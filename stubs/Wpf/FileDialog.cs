@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Win32.OpenFileDialog and SaveFileDialog (WPF), written from the callers
-// in 003_RentaRex. The file is asked for on the console: the prompt and filter are written to
+// in RentaRex. The file is asked for on the console: the prompt and filter are written to
 // standard output and the path is read from standard input; an empty answer, or no input, is
 // Cancel (ShowDialog returns false).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for System.Windows.MessageBox (WPF), written from the callers in 003_RentaRex.
+// Stand-in for System.Windows.MessageBox (WPF), written from the callers in RentaRex.
 // The question is asked on the console: the caption and text are written to standard output and
 // the answer is read from standard input ("y" or "yes" is Yes; anything else, or no input, is No).
 namespace System.Windows

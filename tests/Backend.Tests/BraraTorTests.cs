@@ -33,7 +33,7 @@ using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 namespace Backend.Tests;
 
 /// <summary>
-/// Parts 006_BraraTor (per-customer cache, mail model) and 010_IXNEBEXRestCaching (REST cache): the
+/// Parts BraraTor (per-customer cache, mail model) and IXNEBEXRestCaching (REST cache): the
 /// jobs serve, mail and the customer-portal log through the start, then the cache's and the mail
 /// model's rules. Sets the root password and replaces the stored customer list, so it shares the
 /// "Root password" collection with DralaLixTests.

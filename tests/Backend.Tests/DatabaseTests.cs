@@ -25,7 +25,7 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>
-    /// Parts 004_LorveTix (configuration database) and 005_JaltaRia (legal-notification database).
+    /// Parts LorveTix (configuration database) and JaltaRia (legal-notification database).
     /// Run alone: the root password and its in-memory cache are shared by the whole test process.
     /// </summary>
     [CollectionDefinition(nameof(DatabaseTests), DisableParallelization = true)]

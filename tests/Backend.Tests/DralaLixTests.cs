@@ -26,7 +26,7 @@ using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 namespace Backend.Tests;
 
 /// <summary>
-/// Work tasks of 012_DralaLix through IWorkManager as the start joins them. Classes that set the
+/// Work tasks of DralaLix through IWorkManager as the start joins them. Classes that set the
 /// root password share this collection.
 /// </summary>
 [Collection("Root password")]

@@ -27,7 +27,7 @@ using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 namespace Backend.Tests;
 
 /// <summary>
-/// 003_RentaRex: the configuration client's view models and SydaFen REST clients against the admin
+/// RentaRex: the configuration client's view models and SydaFen REST clients against the admin
 /// REST API as `serve` answers it (started in-process on a free loopback port), for a customer of
 /// its own with admin settings, mailboxes and an NgDP organisation that the NgDP stand-in knows.
 /// </summary>

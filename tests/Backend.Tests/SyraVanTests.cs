@@ -22,7 +22,7 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>
-    /// 002_SyraVan: crypto, certificates in the user store, classification, revocation by CRL
+    /// SyraVan: crypto, certificates in the user store, classification, revocation by CRL
     /// (served on 127.0.0.1) and OCSP (`openssl ocsp` on 127.0.0.1), the tunnel-mail memory cache.
     /// </summary>
     public class SyraVanTests

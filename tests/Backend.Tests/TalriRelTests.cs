@@ -38,7 +38,7 @@ using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 namespace Backend.Tests
 {
     /// <summary>
-    /// Digital Post (NgDP) and MeMo of 009_TalriRel through the start's container and cache, against
+    /// Digital Post (NgDP) and MeMo of TalriRel through the start's container and cache, against
     /// the NgDP stand-in (stubs/NgDpServer) run as a child process. Shares the "Root password"
     /// collection with the classes that replace the stored customer list.
     /// </summary>

@@ -20,7 +20,7 @@ using SystemParameter = DralaLix.WorkTasks.SystemParameter;
 namespace Backend.Tests;
 
 /// <summary>
-/// Forward-rule matching of 008_TelleZa: the job through the start's container and cache, then the
+/// Forward-rule matching of TelleZa: the job through the start's container and cache, then the
 /// rules of ForwardRuleEngine on one mail. Sets the root password and replaces the stored customer
 /// list, so it shares the "Root password" collection with DralaLixTests.
 /// </summary>

@@ -1,5 +1,5 @@
 // Stand-in for the MeMo library (Dk.Digst.Digital.Post.Memolib.Model), written from the project's callers.
-// Only the members 009_TalriRel uses. The member names are also the JSON names of the customers'
+// Only the members TalriRel uses. The member names are also the JSON names of the customers'
 // MemoHeaderInfo.json / MemoHeader.json files (Newtonsoft) and the XML element names (XmlSerializer),
 // so they are kept exactly as the callers write them. A "...Specified" flag says whether its value is
 // written to XML.
