@@ -186,9 +186,9 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
     }
 
     /// <summary>
-    /// The command mail on a plain mail, a mail signed with a certificate in the store (its CRL served
-    /// on 127.0.0.1, read through the CRL settings), that mail with its text changed, and both
-    /// encrypted for a certificate in the store after signing.
+    /// The command mail on a plain mail, a mail signed with a certificate in the store (its CRL and its
+    /// CA's certificate served on 127.0.0.1, read through the CRL settings), that mail with its text
+    /// changed, and both encrypted for a certificate in the store after signing.
     /// </summary>
     [Theory]
     [InlineData("plain", true, MessageType.MsgUnencryptedAndUnsigned)]
@@ -204,7 +204,8 @@ public class BraraTorTests : IClassFixture<BraraTorTests.Start>
         using (var store = new UserStore())
         {
             http.Files["/ca.crl"] = ca.Crl();
-            X509Certificate2 signer = store.Add(ca.Issue(From, crlUrl: http.BaseUrl + "/ca.crl"));
+            http.Files["/ca.cer"] = ca.Certificate.RawData;
+            X509Certificate2 signer = store.Add(ca.Issue(From, crlUrl: http.BaseUrl + "/ca.crl", caIssuersUrl: http.BaseUrl + "/ca.cer"));
             var message = new MimeMessage();
             message.From.Add(new MailboxAddress("Jens Hansen", From));
             message.Sender = MailboxAddress.Parse(Sender);

@@ -216,10 +216,11 @@ namespace Backend.Tests
             using (container.BeginScope())
             {
                 var ca = new TestCa();
-                string crlUrl = http.BaseUrl + "/issues.crl";
+                string crlUrl = http.BaseUrl + "/issues.crl", issuers = http.BaseUrl + "/ca.cer";
+                http.Files["/ca.cer"] = ca.Certificate.RawData;
                 string soon = NewMail("snart"), fine = NewMail("fin"), revoked = NewMail("spaerret");
-                X509Certificate2 soonOld = ca.Issue(soon, validDays: 3, crlUrl: crlUrl), soonNew = ca.Issue(soon, validDays: 10, crlUrl: crlUrl);
-                X509Certificate2 fineCert = ca.Issue(fine, validDays: 400, crlUrl: crlUrl), revokedCert = ca.Issue(revoked, validDays: 400, crlUrl: crlUrl);
+                X509Certificate2 soonOld = ca.Issue(soon, validDays: 3, crlUrl: crlUrl, caIssuersUrl: issuers), soonNew = ca.Issue(soon, validDays: 10, crlUrl: crlUrl, caIssuersUrl: issuers);
+                X509Certificate2 fineCert = ca.Issue(fine, validDays: 400, crlUrl: crlUrl, caIssuersUrl: issuers), revokedCert = ca.Issue(revoked, validDays: 400, crlUrl: crlUrl, caIssuersUrl: issuers);
                 http.Files["/issues.crl"] = ca.Crl(revokedCert);
                 foreach (X509Certificate2 certificate in new[] { soonOld, soonNew, fineCert, revokedCert })
                 {
@@ -247,8 +248,9 @@ namespace Backend.Tests
             using (container.BeginScope())
             {
                 var ca = new TestCa();
-                string crlUrl = http.BaseUrl + "/ca.crl";
-                X509Certificate2 good = ca.Issue(NewMail("god"), crlUrl: crlUrl), revoked = ca.Issue(NewMail("spaerret"), crlUrl: crlUrl);
+                string crlUrl = http.BaseUrl + "/ca.crl", issuers = http.BaseUrl + "/ca.cer";
+                http.Files["/ca.cer"] = ca.Certificate.RawData;
+                X509Certificate2 good = ca.Issue(NewMail("god"), crlUrl: crlUrl, caIssuersUrl: issuers), revoked = ca.Issue(NewMail("spaerret"), crlUrl: crlUrl, caIssuersUrl: issuers);
                 http.Files["/ca.crl"] = ca.Crl(revoked);
                 var checker = container.Resolve<IRevocationChecker>();
                 Assert.False(checker.IsRevoked(Wrap(good), true, false));
@@ -266,7 +268,8 @@ namespace Backend.Tests
             {
                 var ca = new TestCa();
                 string crlUrl = http.BaseUrl + "/ca.crl";
-                X509Certificate2 x509 = ca.Issue(NewMail("cache"), crlUrl: crlUrl);
+                http.Files["/ca.cer"] = ca.Certificate.RawData;
+                X509Certificate2 x509 = ca.Issue(NewMail("cache"), crlUrl: crlUrl, caIssuersUrl: http.BaseUrl + "/ca.cer");
                 ICertificate certificate = Wrap(x509);
                 var crlCache = container.Resolve<ICrlCache>();
                 var checker = container.Resolve<IRevocationChecker>();
@@ -284,15 +287,21 @@ namespace Backend.Tests
             }
         }
 
-        [Fact]
-        public void CrlOfAnotherIssuerLeavesTheStatusUnknown()
+        /// <summary>A CRL of another CA, or of one that has the issuer's name but another key.</summary>
+        [Theory]
+        [InlineData("Other CA")]
+        [InlineData("SyraVan Test CA")]
+        public void CrlOfAnotherIssuerLeavesTheStatusUnknown(string crlIssuer)
         {
             using (var http = new HttpServer())
             using (WindsorContainer container = Start())
             using (container.BeginScope())
             {
-                ICertificate certificate = Wrap(new TestCa().Issue(NewMail("fremmed"), crlUrl: http.BaseUrl + "/ca.crl"));
-                http.Files["/ca.crl"] = new TestCa("Other CA").Crl();
+                var ca = new TestCa();
+                http.Files["/ca.cer"] = ca.Certificate.RawData;
+                X509Certificate2 x509 = ca.Issue(NewMail("fremmed"), crlUrl: http.BaseUrl + "/ca.crl", caIssuersUrl: http.BaseUrl + "/ca.cer");
+                ICertificate certificate = Wrap(x509);
+                http.Files["/ca.crl"] = new TestCa(crlIssuer).Crl(x509);
                 var checker = container.Resolve<IRevocationChecker>();
                 Assert.False(checker.IsRevoked(certificate, false, true));
                 Assert.True(checker.IsRevoked(certificate, false, false));
@@ -357,9 +366,10 @@ namespace Backend.Tests
             using (container.BeginScope())
             {
                 var ca = new TestCa();
-                string crlUrl = http.BaseUrl + "/ca.crl";
+                string crlUrl = http.BaseUrl + "/ca.crl", issuers = http.BaseUrl + "/ca.cer";
+                http.Files["/ca.cer"] = ca.Certificate.RawData;
                 string mail = NewMail("tunnel"), revokedMail = NewMail("tunnelspaerret");
-                X509Certificate2 x509 = ca.Issue(mail, crlUrl: crlUrl), revoked = ca.Issue(revokedMail, crlUrl: crlUrl);
+                X509Certificate2 x509 = ca.Issue(mail, crlUrl: crlUrl, caIssuersUrl: issuers), revoked = ca.Issue(revokedMail, crlUrl: crlUrl, caIssuersUrl: issuers);
                 http.Files["/ca.crl"] = ca.Crl(revoked);
                 var service = container.Resolve<ICertificateService>();
                 var memCache = (TunnelmailCertificateMemCache)container.Resolve<ITunnelmailCertificateMemCache>();

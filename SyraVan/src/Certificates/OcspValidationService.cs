@@ -83,7 +83,7 @@ namespace SyraVan.Certificates
         /// </summary>
         /// <param name="leafCert"></param>
         /// <returns></returns>
-        private static X509Certificate2 GetIssuer(X509Certificate2 leafCert)
+        internal static X509Certificate2 GetIssuer(X509Certificate2 leafCert)
         {
             // Compares the subject and issuer name strings only, without checking any signature.
             if (leafCert.Subject == leafCert.Issuer)

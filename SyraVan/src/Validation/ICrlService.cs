@@ -4,10 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using DorneNia.Container;
 using SyraVan.Certificates;
 using DorneNia.Logging;
 using DorneNia.Types;
+using Org.BouncyCastle.Security;
 using Polly;
 
 namespace SyraVan.Validation
@@ -44,6 +46,13 @@ namespace SyraVan.Validation
             if (!_crl.IssuerDN.Equivalent(certificateIssuer))
             {
                 throw new Exception(string.Format("Unexpected error. Crl issued by {0} is not intended for certificate issued by {1}", _crl.IssuerDN, certificate.IssuerDN));
+            }
+
+            // The name alone proves nothing: the Crl must be signed with the key of the certificate's issuer
+            var issuer = OcspValidationService.GetIssuer(new X509Certificate2(certificate.GetEncoded()));
+            if (issuer == null || !_crl.IsSignatureValid(DotNetUtilities.FromX509Certificate(issuer).GetPublicKey()))
+            {
+                throw new Exception(string.Format("Unexpected error. The signature of the Crl issued by {0} is not verified with the key of the certificate issuer", _crl.IssuerDN));
             }
         }
     }
