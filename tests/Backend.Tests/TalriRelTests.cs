@@ -402,9 +402,11 @@ namespace Backend.Tests
         [Theory]
         [InlineData(null, "It was not possible to Parse MemoHeaderInfo.json")]
         [InlineData("99999999", "Invalid Sender in messageHeader")]
+        [InlineData("{R}", "Invalid Sender in messageHeader")]
         public void MemoHeaderInfoJsonWithoutHeaderOrWithAnotherCustomersSenderStopsTheMail(string sender, string error)
         {
-            var header = sender == null ? F("MemoHeaderInfo.json", "null") : HeaderInfo(sender, Rcpt(Guid.NewGuid().ToString(), Start.Cpr));
+            // {R}: an organisation of the customer whose own contact point is another mailbox than the sender's
+            var header = sender == null ? F("MemoHeaderInfo.json", "null") : HeaderInfo(Fill(sender), Rcpt(Guid.NewGuid().ToString(), Start.Cpr));
             var e = Assert.ThrowsAny<Exception>(() => s.Resolve<IMemoBuilder>().CreateMemoThreadParts(Outbound(Eml("x@talrirel.dk", "Fejl", header))));
             Assert.StartsWith(error, e.Message);
         }

@@ -298,11 +298,12 @@ namespace TalriRel.Services
 
             // Sender checks: the organisation must exist. If a contact point is given, it must be
             // active, tied to the From mailbox and match the header. Without a contact point, the
-            // sender id must equal the organisation CVR.
+            // organisation's own contact point (its CVR) must be active and tied to the From mailbox.
             if (sender == null
                 || (messageHeaderInfo.MessageHeader.Sender.ContactPoint != null
                     && (sender.ContactPoints == null || !sender.ContactPoints.Any(c => c.ActiveInIxnebex && c.SecureMailBoxMailAddress.Equals(securemailbox.MailAddress, StringComparison.InvariantCultureIgnoreCase) && c.ContactPointId.Equals(messageHeaderInfo.MessageHeader.Sender.ContactPoint.contactPointID, StringComparison.InvariantCultureIgnoreCase))))
-                || (messageHeaderInfo.MessageHeader.Sender.ContactPoint == null && !messageHeaderInfo.MessageHeader.Sender.senderID.Equals(sender.Cvr, StringComparison.InvariantCultureIgnoreCase)))
+                || (messageHeaderInfo.MessageHeader.Sender.ContactPoint == null
+                    && (sender.ContactPoints == null || !sender.ContactPoints.Any(c => c.ActiveInIxnebex && c.SecureMailBoxMailAddress.Equals(securemailbox.MailAddress, StringComparison.InvariantCultureIgnoreCase) && c.ContactPointId.Equals(sender.Cvr, StringComparison.InvariantCultureIgnoreCase)))))
                 //don't allow if client registers the contactpoint sikker mail and doesn't use contactpoint in memo message
                 throw new Exception("Invalid Sender in messageHeader, does not comply with selected sender secure mailbox");
 
